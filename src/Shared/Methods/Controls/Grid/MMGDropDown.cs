@@ -1,0 +1,485 @@
+namespace SharedUI.Shared.Methods.Controls.Grid;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using Syncfusion.Blazor.DropDowns;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.Extensions.Localization;
+using Metis.Domain.Grid;
+using Metis.Domain.Common.Definitions;
+using SharedUI.Shared.Methods.Controls.Common;
+
+public class MMGDropDown : ComponentBase
+{
+    private Dictionary<string, object> Atributos;
+
+    [Parameter]
+    public List<CatItem> Catalogo { get; set; }
+
+    [Parameter]
+    public DataType? ContentType { get; set; }
+
+    [Parameter]
+    public string PlaceHolder { get; set; }
+    
+
+    private string ValorS { get; set; }
+    private int? ValorI { get; set; }
+    private double? ValorD { get; set; }
+    private bool? ValorB { get; set; }
+    private DateTime? ValorDT { get; set; }
+
+    [Parameter]
+    public CeldValue Celda { get; set; }
+
+    [Parameter]
+    public string ControlId { get; set; }
+
+    [Parameter]
+    public string DescribedBy { get; set; }
+
+    [Parameter]
+    public bool ReadOnly { get; set; } = false;
+
+    [Parameter]
+    public bool IsRecovered { get; set; }
+
+    [Parameter]
+    public MGridValidator GridValidator { get; set; }
+
+    private EventCallback<CeldValue> OnBlurValidation{ get; set; }
+    [Parameter] public MetisColumn RowColumn { get; set; }
+    private string csValidation = "";
+
+    [Inject] private IStringLocalizer<SharedUI.Localization.Resources> Localizer{ get; set; } = default;
+
+    protected override void OnInitialized()
+    {
+        Atributos = new Dictionary<string, object>();
+        Atributos.Add("aria-labelledby", DescribedBy);
+        Atributos.Add("style", "height:40px;");
+        if (GridValidator != null)
+        {
+            OnBlurValidation = GridValidator.OnRowValidation;
+        }
+        // A recovered cell resumes from its pending EditedValue instead of the original Value.
+        // Each branch writes the converted value back to EditedValue, so later comparisons against
+        // Value see the typed form.
+        switch (ContentType)
+        {
+            case DataType.Number:
+                if (IsRecovered == true)
+                {
+                    ValorI = Convert.ToInt32(Celda.EditedValue);
+                }
+                else
+                {
+                    ValorI = Convert.ToInt32(Celda.Value);
+                }
+                Celda.EditedValue = ValorI;
+                break;
+            case DataType.Decimal:
+            case DataType.Float:
+            case DataType.Currency:
+                if (IsRecovered == true)
+                {
+                    ValorD = Convert.ToDouble(Celda.EditedValue);
+                }
+                else
+                {
+                    ValorD = Convert.ToDouble(Celda.Value);
+                }
+                Celda.EditedValue = ValorD;
+                break;
+            case DataType.Boolean:
+                if (IsRecovered == true)
+                {
+                    ValorB = Convert.ToBoolean(Celda.EditedValue);
+                }
+                else
+                {
+                    ValorB = Convert.ToBoolean(Celda.Value);
+                }
+                Celda.EditedValue = ValorB;
+                break;
+            case DataType.Date:
+                if (IsRecovered == true)
+                {
+                    ValorDT = Convert.ToDateTime(Celda.EditedValue);
+                }
+                else
+                {
+                    ValorDT = Convert.ToDateTime(Celda.Value);
+                }
+                // Date cells keep the DateTime in ValorDT for the control but store EditedValue as
+                // a "yyyy-MM-dd" string, e.g. 2024-03-07 14:30 becomes "2024-03-07".
+                Celda.EditedValue = Convert.ToDateTime(ValorDT).ToString("yyyy-MM-dd");
+                break;
+            default:
+                if (IsRecovered == true)
+                {
+                    ValorS = Convert.ToString(Celda.EditedValue);
+                }
+                else
+                {
+                    ValorS = Convert.ToString(Celda.Value);
+                }
+                Celda.EditedValue = ValorS;
+                break;
+        }
+
+        var CurrentText = "";
+        if (Catalogo != null)
+        {
+            // Only the string and default branches fill ValorS, so only those content types can
+            // find their catalogue item here and get an initial tooltip.
+            CatItem ? tmp = Catalogo.FirstOrDefault(ci=> ci.Key == ValorS);
+            if (tmp != null)
+            {
+                CurrentText = tmp.Text ?? string.Empty;
+                SetTooltip(CurrentText);
+            }
+        }
+    }
+
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    {
+        // With no ContentType set, nothing is rendered at all.
+        if (ContentType != null)
+        {
+            __builder.OpenElement(0, "span");
+            __builder.AddAttribute(1, "class", Celda?.GetValidationStyle());
+            switch (ContentType)
+            {
+                case DataType.Number:
+                    BuildDropDown<int?>(__builder, ValorI, v => ValorI = v, () => ValorI, false);
+                    break;
+                case DataType.Decimal:
+                case DataType.Float:
+                    BuildDropDown<double?>(__builder, ValorD, v => ValorD = v, () => ValorD, false);
+                    break;
+                case DataType.Currency:
+                    BuildDropDown<double?>(__builder, ValorD, v => ValorD = v, () => ValorD, false);
+                    break;
+                case DataType.String:
+                case DataType.Textarea:
+                    BuildDropDown<string>(__builder, ValorS, v => ValorS = v, () => ValorS, false);
+                    break;
+                case DataType.Boolean:
+                    BuildDropDown<bool?>(__builder, ValorB, v => ValorB = v, () => ValorB, false);
+                    break;
+                case DataType.Date:
+                    BuildDropDown<DateTime?>(__builder, ValorDT, v => ValorDT = v, () => ValorDT, false);
+                    break;
+                default:
+                    // Only the fallback branch adds the item template, which repeats each item's
+                    // text as a title so long entries can be read in the list.
+                    BuildDropDown<string>(__builder, ValorS, v => ValorS = v, () => ValorS, true);
+                    break;
+            }
+            __builder.CloseElement();
+        }
+    }
+
+    private void BuildDropDown<TValue>(RenderTreeBuilder __builder, TValue value, Action<TValue> setValue, Expression<Func<TValue>> valueExpression, bool withItemTemplate)
+    {
+        // The sequence numbers stay fixed whatever TValue is, so the renderer can diff the same
+        // frame positions between renders.
+        __builder.OpenComponent<SfDropDownList<TValue, CatItem>>(2);
+        __builder.AddAttribute(3, "AllowFiltering", true);
+        __builder.AddAttribute(4, "FilterType", FilterType.Contains);
+        __builder.AddAttribute(5, "HtmlAttributes", Atributos);
+        __builder.AddAttribute(6, "PopupHeight", "230px");
+        __builder.AddAttribute(7, "Placeholder", PlaceHolder);
+        __builder.AddAttribute(8, "DataSource", (IEnumerable<CatItem>)Catalogo);
+        __builder.AddAttribute(9, "Enabled", !this.ReadOnly);
+        __builder.AddAttribute(10, "CssClass", Celda?.GetValidationStyle());
+        __builder.AddAttribute(11, "Value", value);
+        __builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<TValue>(this, setValue));
+        __builder.AddAttribute(13, "ValueExpression", valueExpression);
+        __builder.AddAttribute(14, "ChildContent", (RenderFragment)(__builder2 =>
+        {
+            __builder2.OpenComponent<DropDownListEvents<string, CatItem>>(15);
+            // The change handler is always bound with string values, whichever TValue the list
+            // uses.
+            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<string, CatItem>>(this, new Action<ChangeEventArgs<string, CatItem>>(OnChange)));
+            __builder2.CloseComponent();
+            __builder2.OpenComponent<DropDownListFieldSettings>(17);
+            __builder2.AddAttribute(18, "Text", "Text");
+            __builder2.AddAttribute(19, "Value", "Value");
+            __builder2.CloseComponent();
+            if (withItemTemplate)
+            {
+                __builder2.OpenComponent<DropDownListTemplates<CatItem>>(20);
+                __builder2.AddAttribute(21, "ItemTemplate", (RenderFragment<CatItem>)(context => __builder3 =>
+                {
+                    __builder3.OpenElement(22, "div");
+                    __builder3.AddAttribute(23, "class", "name");
+                    __builder3.AddAttribute(24, "title", context.Text);
+                    __builder3.AddContent(25, context.Text);
+                    __builder3.CloseElement();
+                }));
+                __builder2.CloseComponent();
+            }
+            __builder2.AddMarkupContent(26, "<style>\r\n                        input {\r\n                            height: 40px;\r\n                        }\r\n                    </style>");
+        }));
+        __builder.CloseComponent();
+    }
+
+    /// <summary>
+    /// Handles a selection. The required-field check runs first, and then the row validator is
+    /// notified only when the edited value differs from the stored one.
+    /// </summary>
+    private void OnChange(ChangeEventArgs<string, CatItem> item)
+    {
+        if (item.Value != null)
+        {
+            Celda.EditedValue = item.ItemData.Value;
+            if (RowColumn.Required)
+            {
+                ValidaCelda(item.ItemData.Value);
+            }
+        }
+        // This is an object comparison, so boxed values count as changed unless they are the same
+        // instance.
+        if (Celda.EditedValue != Celda.Value)
+        {
+            Celda.Dirty = true;
+            // With no GridValidator this is a default EventCallback, and invoking it does nothing.
+            OnBlurValidation.InvokeAsync(Celda);
+        }
+
+        if (item != null)
+        {
+            if (item.ItemData != null && !string.IsNullOrEmpty(item.ItemData.Text))
+            {
+                if (!string.IsNullOrEmpty(item.ItemData.Text))
+                {
+                    SetTooltip(item.ItemData.Text);
+                }
+            }
+        }
+    }
+
+    private void SetTooltip(string value)
+    {
+        // Empty text leaves the previous tooltip in place.
+        if (!string.IsNullOrEmpty(value))
+        {
+            if (Atributos != null)
+            {
+                // Dictionary.Add throws on a duplicate key, so any old title is removed first.
+                // Atributos is the same dictionary handed to the drop-down as HtmlAttributes, so
+                // the new title reaches the control on its next render.
+                if (Atributos.ContainsKey("title"))
+                {
+                    Atributos.Remove("title");
+                }
+                Atributos.Add("title", value ?? "");
+            }
+        }
+    }
+
+    private void OnChange(ChangeEventArgs<int, CatItem> item)
+    {
+        if (item.ItemData != null)
+        {
+            Celda.EditedValue = item.ItemData.Value;
+            if (Celda.IsValueChanged<int>())
+            {
+                Celda.Dirty = true;
+                OnBlurValidation.InvokeAsync(Celda);    
+            }
+        }
+        if (RowColumn.Required)
+        {
+            ValidaCelda(item.ItemData.Value);
+        }
+    }
+
+    private void OnChange(ChangeEventArgs<double, CatItem> item)
+    {
+        if (item.ItemData != null)
+        {
+            Celda.EditedValue = item.ItemData.Value;
+            if (Celda.IsValueChanged<double>())
+            {
+                Celda.Dirty = true;
+                OnBlurValidation.InvokeAsync(Celda);
+            }    
+        }
+        if (RowColumn.Required)
+        {
+            ValidaCelda(item.ItemData.Value);
+        }
+    }
+
+    private void OnChange(ChangeEventArgs<bool, CatItem> item)
+    {
+        if (item.ItemData != null)
+        {
+            Celda.EditedValue = item.ItemData.Value;
+            if (Celda.IsValueChanged<bool>())
+            {
+                Celda.Dirty = true;
+                OnBlurValidation.InvokeAsync(Celda);
+            }    
+        }
+        if (RowColumn.Required)
+        {
+            ValidaCelda(item.ItemData.Value);
+        }
+    }
+
+    /// <summary>
+    /// A required cell is validated, and that validation itself notifies the row validator. Other
+    /// cells go straight to the row validator.
+    /// </summary>
+    private void OnBlur()
+    {
+        if (RowColumn.Required)
+        {
+            ValidaCelda(Celda.EditedValue as string);
+        }
+        else
+        {
+            OnBlurValidation.InvokeAsync(Celda);
+        }
+    }
+
+    /// <summary>
+    /// Sets Celda.Valid and ValidationMessage for the current ContentType, then reports the cell to
+    /// the row validator and re-renders.
+    /// </summary>
+    private void ValidaCelda(string Valor)
+    {
+        switch(ContentType)
+        {
+            case DataType.Base64File:
+            case DataType.DateTime:
+            case DataType.FileURL:
+            case DataType.Image:
+            case DataType.Time:
+            case DataType.Date:
+            default:
+                // A trimmed "0" counts as empty too, so in these types a key of 0 does not satisfy
+                // a required cell.
+                if (Celda.EditedValue.ToString().Trim() == "" || Celda.EditedValue.ToString().Trim() == "0")
+                {
+                    Celda.Valid = false;
+                    Celda.ValidationMessage = $"{@Localizer["Required Field"]}";
+                }
+                else
+                {
+                    Celda.Valid = true;
+                }
+                break;
+            case DataType.Number:
+                // Convert turns a null MinValue or MaxValue into 0, which is why the range checks
+                // below also test for null or "" before using the limits.
+                int ValorIn = Convert.ToInt32(Celda.EditedValue);
+                int MinValueI = Convert.ToInt32(RowColumn.MinValue);
+                int MaxValueI = Convert.ToInt32(RowColumn.MaxValue);
+
+                if (Celda.EditedValue.ToString().Trim() == "")
+                {
+                    Celda.Valid = false;
+                }
+                else
+                {
+                    // Min is checked before Max, and Max only when the cell is still valid, so the
+                    // message names the first limit broken. For example, MinValue "5" with value 3
+                    // gives invalid and "Min Value is 5".
+                    if (RowColumn.MinValue != null && RowColumn.MinValue != "")
+                    {
+                        Celda.Valid = ValorIn < MinValueI ? false : true;
+                        Celda.ValidationMessage = $"{@Localizer["Min Value is"]} {RowColumn.MinValue}";
+                    }
+                    // When no MinValue is set, Valid keeps whatever it held before this call when
+                    // deciding whether to check Max.
+                    if (Celda.Valid)
+                    {
+                        if (RowColumn.MaxValue != null && RowColumn.MaxValue != "")
+                        {
+                            Celda.Valid = ValorIn > MaxValueI ? false : true;
+                            Celda.ValidationMessage = $"{@Localizer["Max Value is"]} {RowColumn.MaxValue}";
+                        }
+                    }
+                }
+                break;
+            case DataType.Decimal:
+            case DataType.Float:
+            case DataType.Currency:
+                double ValorDo = Convert.ToDouble(Celda.EditedValue);
+                double MinValueD = Convert.ToDouble(RowColumn.MinValue);
+                double MaxValueD = Convert.ToDouble(RowColumn.MaxValue);
+                 if (Celda.EditedValue.ToString().Trim() == "")
+                {
+                    Celda.Valid = false;
+                }
+                else
+                {
+                    if (RowColumn.MinValue != null && RowColumn.MinValue != "")
+                    {
+                        Celda.Valid = (ValorDo < MinValueD) ? false : true;
+                        Celda.ValidationMessage = $"{@Localizer["Min Value is"]} {RowColumn.MinValue}";
+                    }
+                    if (Celda.Valid)
+                    {
+                        if (RowColumn.MaxValue != null && RowColumn.MaxValue != "")
+                        {
+                            Celda.Valid = ValorDo > MaxValueD ? false : true;
+                            Celda.ValidationMessage = $"{@Localizer["Max Value is"]} {RowColumn.MaxValue}";
+                        }
+                    }
+                }
+                break;
+            case DataType.Boolean:
+                 if (Celda.EditedValue.ToString().Trim() == "")
+                {
+                    Celda.Valid = false;
+                    Celda.ValidationMessage = $"{@Localizer["Required Field"]}";
+                }
+                else
+                {
+                    // A required boolean is valid only when it is true, so a false selection
+                    // fails.
+                    Celda.Valid = Convert.ToBoolean(Celda.EditedValue);
+                }
+                break;
+            case DataType.String:
+            case DataType.Textarea:
+                if (Celda.EditedValue.ToString().Trim() == "")
+                {
+                    Celda.Valid = false;
+                    Celda.ValidationMessage = $"{@Localizer["Required Field"]}";
+                }
+                else
+                {
+                    Celda.Valid = true;
+                }
+                break;   
+        }
+
+        // A valid cell has its message cleared, so a stale limit or required text is not shown
+        // afterwards.
+        if (!Celda.Valid)
+        {
+            csValidation = "";
+            csValidation = "e-error";
+        }
+        else
+        {
+            csValidation = "";
+            Celda.ValidationMessage = null;
+        }
+
+        OnBlurValidation.InvokeAsync(Celda);
+        // The validation class is read from Celda during rendering, so a re-render is needed for
+        // the new state to appear.
+        StateHasChanged();
+    }
+}

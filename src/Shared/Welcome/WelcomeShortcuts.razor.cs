@@ -1,0 +1,123 @@
+using Metis.WebUI.Shared.Welcome;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using Microsoft.Extensions.Localization;
+using SharedUI.Localization;
+using SharedUI.Shared.Common;
+using SharedUI.Shared.Common.Utilities;
+using System.Net.Http.Json;
+
+namespace SharedUI.Shared.Welcome;
+
+/// <summary>
+/// Shows the shortcut cards returned by the server, each with its own footer colors.
+/// </summary>
+public class WelcomeShortcuts : ComponentBase
+{
+    [Inject]
+    public HttpClient Http { get; set; }
+    [Inject]
+    private NavigationManager Navigation { get; set; }
+
+    public List<WelcomeShorcutsVm> Shortcuts { get; set; } 
+
+    [Inject]
+    private IStringLocalizer<Resources> Localizer { get; set; }
+    public WelcomeShortcuts()
+    {
+        // Starts empty so BuildRenderTree can read Count before the request completes.
+        Shortcuts = new List<WelcomeShorcutsVm>();
+    }
+
+
+    protected override async Task OnInitializedAsync()
+    {
+        try
+        {        
+            List<WelcomeShorcutsVm>? model = await Http.GetFromJsonAsync<List<WelcomeShorcutsVm>>("api/WelcomeShortcuts");
+
+            // A null response becomes an empty list, which keeps the loading placeholder visible
+            // rather than rendering nothing.
+            Shortcuts = model ?? Enumerable.Empty<WelcomeShorcutsVm>().ToList();
+        }
+        catch (AccessTokenNotAvailableException exception)
+        {
+            exception.Redirect();
+        }
+    }
+
+    private void NavTo(string url) => Navigation?.NavigateTo(url, false, false);
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenElement(0, "section");
+        __builder.AddAttribute(1, "aria-labelledby", "shortcuts");
+        __builder.AddAttribute(2, "b-8pbucn96a6");
+        __builder.OpenElement(3, "h2");
+        __builder.AddAttribute(4, "id", "shortcuts");
+        __builder.AddAttribute(5, "b-8pbucn96a6");
+        __builder.AddContent(6, Localizer["Click on shortcuts below to get started on your work."].Value);
+        __builder.CloseElement();
+        // An empty list cannot be told apart from a load still in progress, so a user with no
+        // shortcuts keeps seeing the loading placeholder.
+        if (Shortcuts.Count == 0)
+        {
+            __builder.OpenComponent<MMSmallCardLoading>(7);
+            __builder.CloseComponent();
+        }
+        else
+        {
+            __builder.OpenElement(8, "div");
+            __builder.AddAttribute(9, "class", "row mt-2");
+            __builder.AddAttribute(10, "role", "list");
+            __builder.AddAttribute(11, "b-8pbucn96a6");
+            int position = 1;
+            foreach (var shortcut in Shortcuts)
+            {
+                IDictionary<string, object> attributes = new Dictionary<string, object>();
+                // Position is 1-based, e.g. "Title Description 2 of 5", so screen readers can
+                // announce each item's place in the list.
+                attributes.Add("aria-label", $"{shortcut.Title} {shortcut.Description} {position} of {Shortcuts.Count}");
+
+                // Each card sits in its own listitem wrapper, which carries the column classes;
+                // that is why the card's CardContainerCssClass is left blank.
+                __builder.OpenElement(12, "div");
+                __builder.AddAttribute(13, "role", "listitem");
+                __builder.AddAttribute(14, "class", "col-md-6 col-lg-3");
+                __builder.AddAttribute(15, "b-8pbucn96a6");
+                __builder.OpenComponent<MMCardGeneric>(16);
+                __builder.AddAttribute(17, "Link", shortcut.Uri);
+                __builder.AddAttribute(18, "CardContainerCssClass", " ");
+                __builder.AddAttribute(19, "CardAdditionalCssClass", "welcome-card-shortcut-decor cursor-pointer");
+                // The color string is concatenated straight into the style; an empty color
+                // produces "background-color:;".
+                __builder.AddAttribute(20, "CardFooterStyle", "background-color:" + shortcut.Color + ";");
+                __builder.AddAttribute(21, "AdditionalParameters", attributes);
+                __builder.AddAttribute(22, "CardBody", (RenderFragment)(__builder2 =>
+                {
+                    __builder2.OpenElement(23, "div");
+                    __builder2.AddAttribute(24, "class", "shortcut-text");
+                    __builder2.AddAttribute(25, "b-8pbucn96a6");
+                    __builder2.AddContent(26, shortcut.Description);
+                    __builder2.CloseElement();
+                }));
+                __builder.AddAttribute(27, "CardFooter", (RenderFragment)(__builder2 =>
+                {
+                    __builder2.OpenElement(28, "span");
+                    __builder2.AddAttribute(29, "style", "color: " + shortcut.ColorTetxFooter);
+                    __builder2.AddAttribute(30, "class", "ml-4");
+                    __builder2.AddAttribute(31, "title", shortcut.Title);
+                    __builder2.AddAttribute(32, "b-8pbucn96a6");
+                    __builder2.AddContent(33, shortcut.Title);
+                    __builder2.CloseElement();
+                }));
+                __builder.CloseComponent();
+                __builder.CloseElement();
+                position++;
+            }
+            __builder.CloseElement();
+        }
+        __builder.CloseElement();
+    }
+}
