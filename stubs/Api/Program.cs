@@ -1,0 +1,19 @@
+// Stand-in for the back end (see README.md): hosts the WebAssembly client and answers its api/... calls.
+namespace Api;
+
+public partial class Program
+{
+    public static void Main(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+        builder.WebHost.UseStaticWebAssets();
+        builder.Services.AddSingleton(new Store(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
+        var app = builder.Build();
+
+        app.UseBlazorFrameworkFiles();
+        app.UseStaticFiles();
+        app.UseRouting();
+        app.MapFallbackToFile("index.html");
+        app.Run();
+    }
+}
