@@ -8,6 +8,7 @@ public partial class Program
         var builder = WebApplication.CreateBuilder(args);
         builder.WebHost.UseStaticWebAssets();
         builder.Services.AddSingleton(new Store(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")));
+        builder.Services.AddSingleton<NodeStore>();
         var app = builder.Build();
 
         app.UseBlazorFrameworkFiles();

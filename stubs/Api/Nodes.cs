@@ -1,0 +1,59 @@
+// Stand-in for the back end's node tables: the database items, their types and their attribute values.
+namespace Api;
+
+public class NodeType
+{
+    public int Oid { get; set; }
+    public string Key { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
+    public string Section { get; set; } = "";
+}
+
+public class Node
+{
+    public int Oid { get; set; }
+    public string Identity { get; set; } = "";
+    public string Key { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
+    public string TypeKey { get; set; } = "";
+    public string TypeName { get; set; } = "";
+    public string ProcessKey { get; set; } = "";
+    public string ProcessName { get; set; } = "";
+    public string StepKey { get; set; } = "";
+    public string StepName { get; set; } = "";
+    public int QueueOid { get; set; }
+    public string Owner { get; set; } = "";
+    public string Sender { get; set; } = "";
+    public DateTime Modified { get; set; }
+    public Dictionary<string, string> Attributes { get; set; } = new();
+}
+
+/// <summary>The "nodes" and "nodeTypes" sections of the seed file.</summary>
+public class NodeStore
+{
+    private readonly Store store;
+
+    public NodeStore(Store store) { this.store = store; }
+
+    public List<Node> Nodes => store.Get<List<Node>>("nodes");
+    public List<NodeType> Types => store.Get<List<NodeType>>("nodeTypes");
+
+    public Node? Find(int oid) => Nodes.FirstOrDefault(n => n.Oid == oid);
+
+    public Node? FindByIdentity(string identity) => Nodes.FirstOrDefault(n => string.Equals(n.Identity, identity, StringComparison.OrdinalIgnoreCase));
+
+    public Node Add(Node node)
+    {
+        lock (store.Sync)
+        {
+            node.Oid = Nodes.Count == 0 ? 1 : Nodes.Max(n => n.Oid) + 1;
+            if (node.Identity == "")
+                node.Identity = $"{node.TypeKey}-{node.Oid}";
+            node.Modified = DateTime.UtcNow;
+            Nodes.Add(node);
+            return node;
+        }
+    }
+}
