@@ -1,5 +1,8 @@
 using Metis.WebUI.Shared.Common;
+using Metis.WebUI.Shared.Common.Models;
 using Metis.WebUI.Shared.Nodes;
+using Microsoft.AspNetCore.Components;
+using SharedUI.Shared.Common.Menu.Breadcumbs;
 
 namespace SharedUI.Helpers;
 
@@ -9,15 +12,42 @@ namespace SharedUI.Helpers;
 /// </summary>
 public class MMAppState
 {
+    private readonly NavigationManager navigation;
+
+    public MMAppState(NavigationManager navigation)
+    {
+        this.navigation = navigation;
+        Breadcrumb = new Breadcrumb(navigation);
+    }
+
     public event Action? ChangeState;
 
     public void StateChanged() => ChangeState?.Invoke();
 
     public bool IsDebugMode { get; set; }
 
+    public Breadcrumb Breadcrumb { get; }
+
+    public PageContextInfo? CurrentContext { get; set; }
+
     public NodesCriteriaDto SearchCriteria { get; set; } = new();
     public NodesCriteriaDto TasksCriteria { get; set; } = new();
     public NodesCriteriaDto NodesCriteria { get; set; } = new();
 
     public bool WorkflowChange { get; set; }
+
+    public void SetCurrentNode(MNodeDto node)
+    {
+        Breadcrumb.CurrentNode = node;
+        StateChanged();
+    }
+
+    /// <summary>Makes the page the current context, and adds it to the breadcrumb (or starts a new trail).</summary>
+    public void SetCurrentContext(InfoPageVm page)
+    {
+        CurrentContext = new PageContextInfo { SectionKey = page.SectionKey, XPath = page.Xpath, Identity = page.Identity, RegionKey = page.RegionKey };
+        var url = navigation.ToBaseRelativePath(navigation.Uri);
+        Breadcrumb.AddItem(string.IsNullOrEmpty(page.Title) ? page.Name : page.Title, url, page.ReplaceBreadcrum || page.IsSection);
+        StateChanged();
+    }
 }
