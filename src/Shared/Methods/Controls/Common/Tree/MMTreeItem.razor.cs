@@ -11,7 +11,7 @@ using SharedUI.Shared.Common;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TreeNode = Brabenia.WebUI.Shared.Method.Tree.TreeNode;
-using Brabenia.Domain.Enums;
+using Metis.Domain.Enums;
 
 namespace SharedUI.Shared.Methods.Controls.Common.Tree
 {

@@ -1,0 +1,9 @@
+// Stand-in for Syncfusion.Blazor.DropDowns.FilterType.
+namespace Syncfusion.Blazor.DropDowns;
+
+public enum FilterType
+{
+    StartsWith,
+    EndsWith,
+    Contains
+}
