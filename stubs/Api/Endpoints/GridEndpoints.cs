@@ -58,7 +58,10 @@ public static class GridEndpoints
             if (grid == null)
                 return Results.Ok<MetisGridVm?>(null);
             lock (store.Sync)
+            {
+                Adopt(nodes, grid, contextIdentity ?? "");
                 return Results.Ok<MetisGridVm?>(BuildGrid(store, nodes, grid, contextIdentity ?? ""));
+            }
         });
 
         app.MapPost("api/grid/rows", (int methodOid, int controlOid, string? contextIdentity, MetisRowDto row, Store store, NodeStore nodes) =>
@@ -157,12 +160,28 @@ public static class GridEndpoints
         .OrderBy(Order).ThenBy(n => n.Oid)
         .ToList();
 
+    /// <summary>The identity a global action's method gives the row node its save creates.</summary>
+    private static string NewRowIdentity(GridDefinition grid, string contextIdentity) => $"{contextIdentity}/{grid.RowType}-NEW";
+
+    /// <summary>A node saved under the new-row identity becomes the context's last row, with an identity of its own.</summary>
+    private static void Adopt(NodeStore nodes, GridDefinition grid, string contextIdentity)
+    {
+        var identity = NewRowIdentity(grid, contextIdentity);
+        foreach (var node in nodes.Nodes.Where(n => string.Equals(n.Identity, identity, StringComparison.OrdinalIgnoreCase)).ToList())
+        {
+            var order = RowsOf(nodes, grid, contextIdentity).Select(Order).DefaultIfEmpty(0).Max() + 1;
+            node.Identity = $"{grid.RowType}-{node.Oid}";
+            node.Attributes[ParentAttribute] = contextIdentity;
+            node.Attributes[ControlAttribute] = grid.ControlOid.ToString(CultureInfo.InvariantCulture);
+            node.Attributes[OrderAttribute] = order.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+
     private static List<CatItem>? Catalog(Store store, string? key) =>
         key == null ? null : store.Get<Dictionary<string, List<CatItem>>>("catalogs").GetValueOrDefault(key) ?? new();
 
     private static MetisGridVm BuildGrid(Store store, NodeStore nodes, GridDefinition grid, string contextIdentity)
     {
-        var context = nodes.FindByIdentity(contextIdentity);
         return new MetisGridVm
         {
             IsOnlineEdit = grid.IsOnlineEdit,
@@ -184,16 +203,15 @@ public static class GridEndpoints
                 Identity = n.Identity,
                 Attributes = grid.Columns.Select(c => new CeldValue { Key = c.Key, Value = n.Attributes.GetValueOrDefault(c.Key) }).ToList()
             }).ToList(),
-            // A global action opens its method for a new row of this context node.
+            // A global action opens its method for a new row node of this context node.
             GlobalActions = grid.GlobalActions.Select(a => new ActionButton
             {
                 Key = a.Key,
                 Name = a.Name,
                 Icon = a.Icon,
                 DisplayKey = a.DisplayKey,
-                Oid = context?.Oid ?? 0,
-                Identity = contextIdentity,
-                XPath = a.XPath
+                Identity = a.DisplayKey == null ? null : NewRowIdentity(grid, contextIdentity),
+                XPath = a.DisplayKey == null ? null : $"{grid.RowType}"
             }).ToList(),
             RowActions = grid.RowActions.Select(a => new ActionButton { Key = a.Key, Name = a.Name, Icon = a.Icon, DisplayKey = a.DisplayKey }).ToList()
         };

@@ -71,6 +71,9 @@ namespace SharedUI.Shared.Methods.Controls
             await base.OnInitializedAsync();
             Control = (MultipleControl)BControl;
             await LoadContextValue();
+            // Without a value in the form, the rows come from the grid call.
+            if (MetisGrid is null)
+                await LoadDataAsync();
 
             // GlobalActions is taken only from the grid that exists when the control initializes;
             // later reloads do not refresh it.
@@ -95,7 +98,7 @@ namespace SharedUI.Shared.Methods.Controls
 
         protected override Task LoadContextValue()
         {
-            if (Control?.ControlValue?.item.value is null)
+            if (Control?.ControlValue?.item?.value is null)
                 return Task.CompletedTask;
 
             MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(Control?.ControlValue.item.value);

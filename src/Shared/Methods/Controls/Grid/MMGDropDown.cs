@@ -202,10 +202,10 @@ public class MMGDropDown : ComponentBase
         __builder.AddAttribute(13, "ValueExpression", valueExpression);
         __builder.AddAttribute(14, "ChildContent", (RenderFragment)(__builder2 =>
         {
-            __builder2.OpenComponent<DropDownListEvents<string, CatItem>>(15);
-            // The change handler is always bound with string values, whichever TValue the list
-            // uses.
-            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<string, CatItem>>(this, new Action<ChangeEventArgs<string, CatItem>>(OnChange)));
+            __builder2.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
+            // The events bind to the list's own TValue (they attach only to a list of the same
+            // types) and hand the pick on to the string handler.
+            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, new Action<ChangeEventArgs<TValue, CatItem>>(e => OnChange(new ChangeEventArgs<string, CatItem> { Value = Convert.ToString(e.Value), ItemData = e.ItemData }))));
             __builder2.CloseComponent();
             __builder2.OpenComponent<DropDownListFieldSettings>(17);
             __builder2.AddAttribute(18, "Text", "Text");

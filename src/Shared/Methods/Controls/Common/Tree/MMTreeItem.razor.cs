@@ -86,9 +86,9 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "style", "display: flex; align-items: center;");
 
-            // Expand / collapse toggle
+            // Expand / collapse toggle: a click shows or hides the child list as Enter does.
             builder.OpenElement(11, "span");
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnOpen(TreeNode)));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { SelectedKey = !SelectedKey; return OnOpen(TreeNode); }));
             builder.AddAttribute(13, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => OnOpenTreeNodes(e, TreeNode)));
             builder.AddAttribute(14, "tabindex", "0");
             builder.AddAttribute(15, "role", "button");
