@@ -1,6 +1,10 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Blazored.LocalStorage;
+using Blazored.Toast;
+using SharedUI.Helpers;
 using SharedUI.Repositories;
+using SharedUI.Shared;
 
 namespace Client;
 
@@ -27,5 +31,10 @@ public class Program
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Brabenia.WebUI.ServerAPI"));
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
+        // The method form: app state, toasts, and the local draft of unsaved values.
+        services.AddScoped<MMAppState>();
+        services.AddBlazoredToast();
+        services.AddBlazoredLocalStorage();
+        services.AddScoped<MLocalStorage>();
     }
 }

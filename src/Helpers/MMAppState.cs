@@ -36,6 +36,19 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    // The method form: the installation settings it reads, the method being shown and the draft key.
+    public SystemInfoDto SystemInfo { get; set; } = new();
+    public string AppName { get; set; } = "";
+    public bool LoadingMethod { get; set; }
+    public bool IsSavingGrid { get; set; }
+    public string AutoSavedMethodOid { get; set; } = "";
+    public int CurrentMethodOid { get; private set; }
+
+    public void SetCurrentMethodOid(int oid)
+    {
+        CurrentMethodOid = oid;
+    }
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

@@ -1,7 +1,6 @@
 using Blazored.LocalStorage;
-using Brabenia.Domain.Common.Controls;
-using Brabenia.WebUI.Shared.Method;
-using Brabenia.WebUI.Shared.ObjectData;
+using Metis.Domain.Common.Controls;
+using Metis.WebUI.Shared.Method;
 using Microsoft.AspNetCore.Components.Authorization;
 using System;
 using System.Collections.Generic;
@@ -9,8 +8,8 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using AnyClone;
-using Brabenia.Domain.Common.Definitions;
-using Brabenia.Domain.Grid;
+using Metis.Domain.Common.Definitions;
+using BrabeniaGridVm = Metis.Domain.Grid.MetisGridVm;
 
 namespace SharedUI.Shared
 {

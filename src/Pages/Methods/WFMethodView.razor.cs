@@ -1,4 +1,5 @@
-using Brabenia.WebUI.Shared.Nodes;
+using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Newtonsoft.Json.Linq;
@@ -10,12 +11,13 @@ using System.Net.Http.Json;
 namespace SharedUI.Pages.Methods
 {
     /// <summary>
-    /// Three routes share one page, so the step and rule keys may be null when the shorter routes
+    /// The workflow routes and "/new" share one page, so the step and rule keys may be null when the shorter routes
     /// match; they are passed to the breadcrumb builder as they are.
     /// </summary>
     [Route("/wfview/{WFKey}/method/{MethodOid:int}")]
     [Route("/wfview/{WFKey}/{WFStepKey}/method/{MethodOid:int}")]
     [Route("/wfview/{WFKey}/{WFStepKey}/{WFRuleKey}/method/{MethodOid:int}")]
+    [Route("/new/{MethodOid:int}")]
     public class WFMethodView : MPageManager, IDisposable
     {
         [Parameter]
@@ -57,7 +59,15 @@ namespace SharedUI.Pages.Methods
             // Cleared before the await so the stale node from the previous route is not kept while
             // the new breadcrumb loads.
             _node = null;
-            await BuildWFBreadcrum(WFKey, WFStepKey, WFRuleKey);
+            if (WFKey == null)
+            {
+                // "/new/{oid}" from the New dialog: a new item, at the system root.
+                State.SetCurrentContext(new InfoPageVm { Name = "New", SectionKey = "NEW", Xpath = "SYSTEM_ROOT", IsSection = true });
+            }
+            else
+            {
+                await BuildWFBreadcrum(WFKey, WFStepKey, WFRuleKey);
+            }
             _node = State.Breadcrumb.CurrentNode;
             StateHasChanged();
         }

@@ -1,6 +1,5 @@
-using Brabenia.Domain.Common.Controls;
-using Brabenia.Domain.Configuration.Catalog;
-using Brabenia.WebUI.Shared.Common;
+using Metis.Domain.Common.Controls;
+using Metis.WebUI.Shared.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;

@@ -1,6 +1,5 @@
 using Blazored.LocalStorage;
 using Blazored.Toast.Services;
-using BlazorMonaco;
 using Metis.Domain.Common.Controls;
 using Metis.Domain.Common.Extensions;
 using Metis.Domain.Enums;
@@ -23,7 +22,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
-using static Metis.Domain.Enums.MethodExceptionEnums;
 
 namespace SharedUI.Shared.Methods.Controls
 {

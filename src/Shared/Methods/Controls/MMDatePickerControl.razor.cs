@@ -140,8 +140,9 @@ public partial class MMDatePickerControl : MMBaseControl
 
     private void ValidateDateTime()
     {
-        // IsFocusOut is set before hiding so CloseHandler allows this close.
-        Control.ValueString = SelectedDate.ToString();
+        // IsFocusOut is set before hiding so CloseHandler allows this close. The value is kept
+        // as yyyy-MM-dd whatever the culture shows.
+        Control.ValueString = SelectedDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         ControlChange();
         IsFocusOut = true;
         DatePicker.HidePopupAsync(null);

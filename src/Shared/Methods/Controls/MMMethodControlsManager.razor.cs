@@ -1,17 +1,13 @@
 using AnyClone;
 using Blazored.Toast.Configuration;
 using Blazored.Toast.Services;
-using Metis.Domain;
 using Metis.Domain.Common;
 using Metis.Domain.Common.Controls;
-using Metis.Domain.Common.Controls.BModels;
 using Metis.Domain.Common.Extensions;
 using Metis.Domain.Common.Identity;
 using Metis.Domain.Common.Language;
-using Metis.Domain.Contracts;
 using Metis.Domain.Enums;
 using Metis.Domain.Grid;
-using Metis.Domain.Resources;
 using Metis.WebUI.Shared.Common.Models;
 using Metis.WebUI.Shared.Method;
 using Microsoft.AspNetCore.Components;
@@ -126,7 +122,7 @@ namespace SharedUI.Shared.Methods.Controls
         public bool IsWizard { get; set; } = false;
 
         [Parameter]
-        public Wizard WizardState { get; set; } = null!;
+        public Metis.Domain.Common.Language.Wizard WizardState { get; set; } = null!;
 
         [Parameter]
         public int CurrentIndexWizard { get; set; } = 0;
@@ -543,16 +539,15 @@ namespace SharedUI.Shared.Methods.Controls
                                     State.AutoSavedMethodOid = Model.Oid.ToString();
 
                                     saved = false;
-                                    // Both checks can match, and the second one wins. An editable
-                                    // model, or Mode "editable", ends in editable mode even when
-                                    // the first check already set read-only.
+                                    // Editable mode needs both Mode "editable" and an editable
+                                    // model; otherwise the form opens read-only.
                                     if (Mode?.ToLower().Equals("readonly") == true || !Model.Editable)
                                     {
                                         Model.ViewMode = MethodViewMode.Readonly;
                                         _nameButtonMode = Localizer["Edit"];
                                         ChangeControls(MethodViewMode.Readonly);
                                     }
-                                    if (Mode?.ToLower().Equals("editable") == true || Model.Editable)
+                                    if (Mode?.ToLower().Equals("editable") == true && Model.Editable)
                                     {
                                         Model.ViewMode = MethodViewMode.Editable;
                                         _nameButtonMode = Localizer["Cancel Edit"];
@@ -1510,7 +1505,7 @@ namespace SharedUI.Shared.Methods.Controls
         /// check in onWizardSave blocks until those steps are processed again. Keys are compared
         /// as-is, without trimming.
         /// </summary>
-        private void FindMandatorySteps(Wizard wizard, int currentIndex)
+        private void FindMandatorySteps(Metis.Domain.Common.Language.Wizard wizard, int currentIndex)
         {
             string? value = wizard?.Steps[currentIndex]?.GetAttributeValue("MandatoryAfterSave");
             if (value != null && value.Length > 0)

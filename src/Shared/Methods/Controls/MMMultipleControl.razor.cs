@@ -1,8 +1,6 @@
 using AnyClone;
-using Metis.Domain;
 using Metis.Domain.Common.Controls;
 using Metis.Domain.Common.Definitions;
-using Metis.Domain.Common.Entities;
 using Metis.Domain.Common.Extensions;
 using Metis.Domain.Enums;
 using Metis.Domain.Grid;
@@ -14,7 +12,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using SharedUI.Helpers;
-using SharedUI.Helpers.EventArgs;
 using SharedUI.Shared.Methods.Controls.Grid;
 using System.Collections;
 using System.Net.Http.Json;
@@ -26,7 +23,7 @@ namespace SharedUI.Shared.Methods.Controls
     public class MMMultipleControl : MMBaseControl
     {
         [Inject]
-        private IStringLocalizer<Localization.Resources> Localizer { get; set; }
+        private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; }
         [Parameter] public ActionButton MethodParamas { get; set; }
         private MultipleControl Control { get; set; }
         private List<Values> Elements = new();

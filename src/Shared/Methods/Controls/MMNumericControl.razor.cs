@@ -1,11 +1,6 @@
 using Blazored.LocalStorage;
-using Metis.Domain;
 using Metis.Domain.Common.Extensions;
-using Metis.WebUI.Shared.Services;
-using Metis.Domain.Common.Auth;
 using Metis.Domain.Common.Controls;
-using Metis.Domain.Common.DTO;
-using Metis.Domain.Common.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -14,10 +9,6 @@ using Microsoft.JSInterop;
 using SharedUI.Helpers;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
-using SharedUI.Services;
-using SharedUI.Services.Storage;
-using Metis.Domain.Common.Entities;
-using Metis.WebUI.Shared.Providers;
 
 namespace SharedUI.Shared.Methods.Controls
 {

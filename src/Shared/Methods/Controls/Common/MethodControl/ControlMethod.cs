@@ -1,4 +1,3 @@
-using Brabenia.Domain;
 
 namespace SharedUI.Shared.Methods.Controls.Common.MethodControl
 {

@@ -1,4 +1,4 @@
-using Brabenia.Domain.Common;
+using Metis.Domain.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Linq;

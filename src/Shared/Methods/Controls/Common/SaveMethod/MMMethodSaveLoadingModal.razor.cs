@@ -1,4 +1,4 @@
-using Brabenia.Domain.Common;
+using Metis.Domain.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -8,7 +8,7 @@ using SharedUI.Helpers;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
 using Timer = System.Timers.Timer;
-using Message = Brabenia.Domain.Common.Message;
+using Message = Metis.Domain.Common.Message;
 using System;
 using System.Threading.Tasks;
 

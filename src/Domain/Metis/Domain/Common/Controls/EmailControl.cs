@@ -1,0 +1,5 @@
+namespace Metis.Domain.Common.Controls;
+
+public class EmailControl : InputControlBase
+{
+}

@@ -1,0 +1,7 @@
+namespace Metis.Domain.Common.Language;
+
+/// <summary>The serialized wizard state.</summary>
+public class XmlManager
+{
+    public string Xml { get; set; } = "";
+}

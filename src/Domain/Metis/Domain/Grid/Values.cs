@@ -1,0 +1,7 @@
+namespace Metis.Domain.Grid;
+
+public class Values
+{
+    public string Key { get; set; } = "";
+    public string Value { get; set; } = "";
+}
