@@ -1,5 +1,3 @@
-global using BrabeniaGridVm = Metis.Domain.Grid.MetisGridVm;
-
 namespace Metis.Domain.Grid;
 
 /// <summary>
