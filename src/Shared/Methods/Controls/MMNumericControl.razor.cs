@@ -25,12 +25,14 @@ namespace SharedUI.Shared.Methods.Controls
         private NumericControl? Control { get; set; }
 
         public DotNetObjectReference<MMNumericControl>? RefControl;
+        private string? _handledValue;
 
         protected override async Task OnInitializedAsync()
         {
             await base.OnInitializedAsync();
 
             Control = (NumericControl)BControl;
+            _handledValue = Control.ValueDecimalStr;
             // A missing or zero digit count falls back to the system setting, or to 2 digits when
             // that is not positive either.
             if (!(Control.DecimalDigits > 0)) Control.DecimalDigits = State.SystemInfo.DecimalDigits > 0 ? State.SystemInfo.DecimalDigits : 2;
@@ -66,9 +68,9 @@ namespace SharedUI.Shared.Methods.Controls
         {
             if (Control == null) return;
             var strValue = StrToValidNumeric();
-            // Nothing happens when the shown text already matches the normalized form, so a value
-            // that is already formatted is not notified or saved again.
-            if (Control.ValueString.Equals(strValue))
+            // Nothing happens when the shown text already matches the normalized form of the value
+            // last handled, so a value that is already formatted is not notified or saved again.
+            if (Control.ValueString.Equals(strValue) && Control.ValueDecimalStr == _handledValue)
             {
                 return;
             }
@@ -77,6 +79,7 @@ namespace SharedUI.Shared.Methods.Controls
                 // The displayed text at this point is what the user typed, so it becomes the
                 // editing value before validation and formatting replace the display.
                 Control.ValueDecimalStr = Control.ValueString;
+                _handledValue = Control.ValueDecimalStr;
                 Control.IsValid();
                 Control.ValueString = Control.GetFormattedStringValue();
                 Control.NotifyValueChanged();

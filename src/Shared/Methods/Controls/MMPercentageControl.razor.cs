@@ -66,7 +66,7 @@ namespace SharedUI.Shared.Methods.Controls
                     {
                         if (double.TryParse(Control?.ControlValue.item.value, out double val))
                         {
-                            Value = val;
+                            Value = val * 100;
                             Control.ValueString = ToPercentageValueString(val);
                         }
                     }
@@ -79,7 +79,7 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double defaultValue))
                     {
-                        Value = defaultValue;
+                        Value = defaultValue * 100;
                         Control.ValueString = ToPercentageValueString(defaultValue);
                     }
                 }
@@ -129,7 +129,7 @@ namespace SharedUI.Shared.Methods.Controls
             if (!IsReadOnly())
             {
                 PercentageControl cloned = (PercentageControl)Cloner.Clone(Control);
-                cloned.ValueString = System.Convert.ToString(System.Convert.ToDouble(cloned.ValueString) / 100);
+                cloned.ValueString = double.TryParse(cloned.ValueString, out double percent) ? System.Convert.ToString(percent / 100) : "";
                 MethodStorage?.AutoSaveHandler(State.AutoSavedMethodOid, Parameters?.MethodContext?.Identity, cloned);
             }
         }
@@ -143,7 +143,7 @@ namespace SharedUI.Shared.Methods.Controls
             // and the flag is cleared, so this happens only once per recovery.
             if (Control.IsRecoveringData)
             {
-                SetVal(e.Value);
+                SetVal(Value);
                 Control.IsRecoveringData = false;
             }
 

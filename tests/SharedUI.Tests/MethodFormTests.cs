@@ -1,0 +1,107 @@
+using AngleSharp.Dom;
+using Bunit;
+using Metis.WebUI.Shared.Common.Models;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Helpers;
+using SharedUI.Pages.Methods;
+using SharedUI.Shared.Methods.Controls;
+
+namespace SharedUI.Tests;
+
+/// <summary>The method form: its fields, their values for the context node, their checks and cascades.</summary>
+public class MethodFormTests : ProgramTest
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
+
+    public MethodFormTests(ApiFactory api) : base(api)
+    {
+        AddAuthorization().SetAuthorized("admin");
+    }
+
+    /// <summary>The form as a node's page hosts it, in that node's context.</summary>
+    private IRenderedComponent<MMMethodControlsManager> Open(int oid, string identity, string mode = "editable")
+    {
+        Services.GetRequiredService<MMAppState>().CurrentContext = new PageContextInfo { SectionKey = "MYTASKS", Identity = identity, XPath = "WORKFLOW/" + identity };
+        var cut = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, oid).Add(m => m.ContextIdentity, identity)
+            .Add(m => m.ContextXpath, "WORKFLOW/" + identity).Add(m => m.Mode, mode));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("h1")), Wait);
+        return cut;
+    }
+
+    private static IElement Button(IRenderedComponent<MMMethodControlsManager> cut, string text) =>
+        cut.FindAll("button").First(b => b.TextContent.Trim() == text);
+
+    [Fact]
+    public void AMethodOpensReadOnlyWithTheNodesValuesAndEditMakesItsFieldsEditable()
+    {
+        var cut = Open(2002, "REG_PROCESS", "readonly");
+
+        cut.WaitForAssertion(() => Assert.Contains("2026-06-30", cut.Find("#m2002_REVIEW_DUE-m-readonly").TextContent), Wait);
+        Assert.Contains("Yes", cut.Find("#m2002_REVIEW_DONE-m-readonly").TextContent);
+        Assert.Contains("4", cut.Find("#m2002_CYCLE_WEEKS-m-readonly").TextContent);
+        Assert.Contains("25 %", cut.Find("#m2002_PROGRESS-m-readonly").TextContent);
+        Assert.NotNull(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none"));
+
+        Button(cut, "Edit").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("d-none", cut.Find("#m2002_CYCLE_WEEKS-m-readonly").ClassName), Wait);
+        Assert.Null(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none"));
+        Assert.Equal("4", cut.Find("#m2002_CYCLE_WEEKS").GetAttribute("value"));
+        Assert.Contains(cut.FindAll("button"), b => b.TextContent.Trim() == "Save");
+    }
+
+    [Fact]
+    public void TheWorkflowRouteOpensTheFormOnTheWorkflowsNodeAndNewOpensItEmpty()
+    {
+        var wf = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.MethodOid, 2002));
+        wf.WaitForAssertion(() => Assert.Equal("Review timelines", wf.Find("h1").TextContent), Wait);
+        wf.WaitForAssertion(() => Assert.Equal("2026-06-30", wf.Find("#m2002_REVIEW_DUE").GetAttribute("value")), Wait);
+
+        var created = Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2001));
+        created.WaitForAssertion(() => Assert.Equal("Register a product", created.Find("h1").TextContent), Wait);
+        Assert.Equal("", created.Find("#m2001_APPROVAL_DATE").GetAttribute("value"));
+        Assert.Equal("Shelf life and composition", created.Find("#accordion-button-id-STOCK").TextContent);
+    }
+
+    [Fact]
+    public void AnEmptyRequiredFieldAndANumberOutOfRangeShowTheirMessagesAndTheSummary()
+    {
+        var cut = Open(2002, "REG_PROCESS");
+        cut.WaitForAssertion(() => cut.Find("#m2002_REVIEW_DUE"), Wait);
+
+        cut.Find("#m2002_REVIEW_DUE").Change("");
+        cut.Find("#m2002_CYCLE_WEEKS").Input("60");
+        cut.Find("#m2002_CYCLE_WEEKS").Change("60");
+
+        cut.WaitForAssertion(() => Assert.Contains("required", cut.Find("[id='Review due date-error']").TextContent), Wait);
+        Assert.Contains("between 1 and 52", cut.Find("[id='Review cycle (weeks)-error']").TextContent);
+
+        Button(cut, "Save").Click();
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("d-none", cut.Find(".mm-messagebox-error").ClassName), Wait);
+        var summary = cut.FindAll(".mm-summary-error-item:not(.d-none) a");
+        Assert.Equal(new[] { "#m2002_REVIEW_DUE", "#m2002_CYCLE_WEEKS" }, summary.Select(a => a.GetAttribute("href")));
+        Assert.Contains("Review cycle (weeks): The value must be between 1 and 52.", summary[1].TextContent);
+    }
+
+    [Fact]
+    public void AFieldThatObservesAnotherFollowsItsValue()
+    {
+        var cut = Open(2002, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("28", cut.Find("#m2002_CYCLE_DAYS").GetAttribute("value")), Wait);
+
+        cut.Find("#m2002_CYCLE_WEEKS").Input("6");
+        cut.Find("#m2002_CYCLE_WEEKS").Change("6");
+
+        cut.WaitForAssertion(() => Assert.Equal("42.00", cut.Find("#m2002_CYCLE_DAYS").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
+    {
+        var cut = Open(2003, "");
+
+        cut.WaitForAssertion(() => Assert.Contains("\"Signature\" is not implemented", cut.Find("#m2003_INSPECTOR_SIGNATURE").TextContent), Wait);
+        Assert.NotNull(cut.Find("#m2003_PASSED"));
+    }
+}
