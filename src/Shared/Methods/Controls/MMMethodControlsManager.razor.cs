@@ -285,12 +285,12 @@ namespace SharedUI.Shared.Methods.Controls
                             string controlType = control.Type;
                             if (controlType == "Multiple")
                             {
-                                control.ControlValue.item.value = value;
+                                control.ControlValue?.item?.value = value;
                                 control.RaiseValueChanged(value, true);
                             }
                             else
                             { 
-                                control.ControlValue.item.value = value;
+                                control.ControlValue?.item?.value = value;
                                 control.ValueString = value;
                                 control.RaiseValueChanged(value, true);
                             }
@@ -1533,8 +1533,8 @@ namespace SharedUI.Shared.Methods.Controls
         /// <summary>
         /// Builds the form body for the save POST. The first fields are methodOid, the context, the
         /// notification key and, in a wizard, the escaped wizard XML and display key. After them
-        /// comes one field per control. Input controls are skipped, except read-only controls,
-        /// which send their decimal string for MONEY and NUMERIC and their plain string otherwise.
+        /// comes one field per control. Read-only controls send their decimal string for MONEY and
+        /// NUMERIC and their plain string otherwise; input controls send their value by type.
         /// Radio buttons with no value are omitted.
         /// </summary>
         private async Task<FormUrlEncodedContent> BuildParameters()
@@ -1578,8 +1578,8 @@ namespace SharedUI.Shared.Methods.Controls
 
                         dataTypeReadControl = null!;
                         datos.Add(new KeyValuePair<string?, string?>(control?.Key, value));
+                        continue;
                     }
-                    continue;
                 }
                 if (control is RadioControl && string.IsNullOrEmpty(control.ValueString))
                 {

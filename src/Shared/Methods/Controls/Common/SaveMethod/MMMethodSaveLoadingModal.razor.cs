@@ -114,11 +114,10 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
                     builder.AddAttribute(30, "class", "col-3 btn btn-outline-primary");
                     builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SetModalSavingFeedBack(true)));
                     builder.AddContent(32, $"{Localizer["Ok"]} ");
-                    // Written as a plain HTML element named MMCountdownSaving, not as a component,
-                    // so Time is only an attribute.
-                    builder.OpenElement(33, "MMCountdownSaving");
+                    // The seconds left before the modal continues by itself.
+                    builder.OpenComponent<MMCountdownSaving>(33);
                     builder.AddAttribute(34, "Time", (object)_countdown);
-                    builder.CloseElement();
+                    builder.CloseComponent();
                     builder.CloseElement();
                 }
                 else
@@ -152,6 +151,14 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
 
                     return Task.CompletedTask;
                 }
+                // An acceptable result continues by itself when the countdown ends.
+                if (_timer == null && WFResult.HasAnAcceptableStatus())
+                {
+                    _countdown = 10;
+                    _timer = new Timer(_countdown * 1000);
+                    _timer.Elapsed += _timer_Elapsed;
+                    _timer.Start();
+                }
             }
             return Task.CompletedTask;
         }
@@ -166,7 +173,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
             // Only acceptable results continue automatically; others wait for Back.
             if (WFResult.HasAnAcceptableStatus())
             {
-                SetModalSavingFeedBack(WFResult.HasAnAcceptableStatus());
+                InvokeAsync(() => SetModalSavingFeedBack(WFResult.HasAnAcceptableStatus()));
             }
         }
 
@@ -182,6 +189,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
         /// </summary>
         public void Dispose()
         {
+            _timer?.Dispose();
             JS.InvokeVoidAsync("OpenSavingModal", false);
             JS.InvokeVoidAsync("BodyModalstate", false);
         }

@@ -1,0 +1,97 @@
+using Bunit;
+using Metis.WebUI.Shared.Common.Models;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Helpers;
+using SharedUI.Shared.Methods.Controls;
+
+namespace SharedUI.Tests;
+
+/// <summary>Saving the method form: the values reach the node, the server's verdict, the local draft.</summary>
+public class MethodSaveTests : ProgramTest
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+    public MethodSaveTests(ApiFactory api) : base(api)
+    {
+        AddAuthorization().SetAuthorized("admin");
+    }
+
+    private IRenderedComponent<MMMethodControlsManager> Open(int oid, string identity)
+    {
+        Services.GetRequiredService<MMAppState>().CurrentContext = new PageContextInfo { SectionKey = "MYTASKS", Identity = identity, XPath = "PRODUCTS/" + identity };
+        var cut = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, oid).Add(m => m.ContextIdentity, identity).Add(m => m.ContextXpath, "PRODUCTS/" + identity));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("input")), Wait);
+        return cut;
+    }
+
+    /// <summary>Clicks the button once it is there (and wired).</summary>
+    private static void Click(IRenderedComponent<MMMethodControlsManager> cut, string text) =>
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Trim().StartsWith(text)).Click(), Wait);
+
+    private static void Type(IRenderedComponent<MMMethodControlsManager> cut, string id, string value)
+    {
+        cut.Find(id).Input(value);
+        cut.Find(id).Change(value);
+    }
+
+    [Fact]
+    public void ASaveStoresTheTypedValuesAndTheReopenedMethodShowsThem()
+    {
+        var cut = Open(2001, "PRODUCT-5002");
+        cut.WaitForAssertion(() => Assert.Equal("3", cut.Find("#m2001_SHELF_LIFE_YEARS").GetAttribute("value")), Wait);
+
+        Type(cut, "#m2001_SHELF_LIFE_YEARS", "5");
+        cut.Find("#m2001_RX_ONLY").Input();
+        cut.Find("#m2001_EXPIRY_DATE").Change("2029-01-31");
+        Click(cut, "Save");
+
+        cut.WaitForAssertion(() => Assert.Contains("The values of Losartan 50 mg tablets were saved.", cut.Find("#mm-method-loading-modal").TextContent), Wait);
+        Click(cut, "Ok");
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("#mm-method-loading-modal")), Wait);
+
+        var reopened = Open(2001, "PRODUCT-5002");
+        reopened.WaitForAssertion(() => Assert.Equal("5", reopened.Find("#m2001_SHELF_LIFE_YEARS").GetAttribute("value")), Wait);
+        Assert.Equal("60", reopened.Find("#m2001_SHELF_LIFE_MONTHS").GetAttribute("value"));
+        Assert.Equal("2029-01-31", reopened.Find("#m2001_EXPIRY_DATE").GetAttribute("value"));
+        Assert.Null(reopened.Find("#m2001_RX_ONLY").GetAttribute("checked"));
+        Assert.Equal("40", reopened.Find("#m2001_ACTIVE_PCT").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void AValueThatBreaksTheServersRuleComesBackAsValidationAndNothingIsStored()
+    {
+        var cut = Open(2001, "PRODUCT-5002");
+        cut.WaitForAssertion(() => Assert.Equal("40", cut.Find("#m2001_ACTIVE_PCT").GetAttribute("value")), Wait);
+
+        cut.Find("#m2001_ACTIVE_PCT").Change("95");
+        Click(cut, "Save");
+
+        cut.WaitForAssertion(() => Assert.Contains("The active ingredient cannot exceed 90 %.", cut.Find("#mm-method-loading-modal .alert-warning").TextContent), Wait);
+        Click(cut, "Back");
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("#mm-method-loading-modal")), Wait);
+        Assert.Equal("95", cut.Find("#m2001_ACTIVE_PCT").GetAttribute("value"));
+
+        var reopened = Open(2001, "PRODUCT-5002");
+        reopened.WaitForAssertion(() => Assert.Equal("40", reopened.Find("#m2001_ACTIVE_PCT").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public void ValuesTypedAndNotSavedAreOfferedAgainRestoredAndClearedBySaving()
+    {
+        var cut = Open(2002, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("4", cut.Find("#m2002_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        Type(cut, "#m2002_CYCLE_WEEKS", "8");
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"]), Wait);
+        var draft = JSInterop.Invocations["localStorage.setItem"][0];
+        var key = (string)draft.Arguments[0]!;
+        Assert.EndsWith("_2002_REG_PROCESS", key);
+
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == key).SetResult((string)draft.Arguments[1]!);
+        var reopened = Open(2002, "REG_PROCESS");
+        Click(reopened, "Yes");
+
+        reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2002_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        Click(reopened, "Save");
+        reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.removeItem"], i => (string?)i.Arguments[0] == key), Wait);
+    }
+}
