@@ -48,6 +48,11 @@ public class MethodFormTests : ProgramTest
         Assert.Null(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none"));
         Assert.Equal("4", cut.Find("#m2002_CYCLE_WEEKS").GetAttribute("value"));
         Assert.Contains(cut.FindAll("button"), b => b.TextContent.Trim() == "Save");
+
+        Button(cut, "Cancel Edit").Click();
+        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none")), Wait);
+        Button(cut, "Edit").Click();
+        cut.WaitForAssertion(() => Assert.Null(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none")), Wait);
     }
 
     [Fact]

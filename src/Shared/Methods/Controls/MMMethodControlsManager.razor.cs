@@ -882,8 +882,7 @@ namespace SharedUI.Shared.Methods.Controls
                 ChangeControls(MethodViewMode.Readonly);
                 _showButtons = false;
                 _readOnlyMode = true;
-                Model!.Editable = false;
-                Model.ViewMode = MethodViewMode.Readonly;
+                Model!.ViewMode = MethodViewMode.Readonly;
 
                 if (_razorGridControls != null && _razorGridControls.Count > 0)
                 {
