@@ -31,6 +31,7 @@ namespace SharedUI.Shared
 		/// do not share entries.
 		/// </summary>
 		private string _userNameB64;
+		private readonly SemaphoreSlim _saving = new(1, 1);
 
 		public MLocalStorage(ILocalStorageService ls)
         {
@@ -74,8 +75,11 @@ namespace SharedUI.Shared
 
             var MethodToSave = new AutoSavedMethod();
 
-			// Read-modify-write of the whole control list; overlapping saves to the same key can
-			// lose an update.
+			// Read-modify-write of the whole control list; saves wait for each other, so a field
+			// and the field that follows it do not overwrite each other's entry.
+			await _saving.WaitAsync();
+			try
+			{
 			var metodojson = await _localStorage.GetItemAsStringAsync($"{_userNameB64}_{methodOID}_{contextIdentity}");
             if (metodojson != null)
             {
@@ -112,6 +116,11 @@ namespace SharedUI.Shared
             var jsonControls = JsonSerializer.Serialize(MethodToSave.Controls);
 
             await _localStorage.SetItemAsStringAsync($"{_userNameB64}_{methodOID}_{contextIdentity}", jsonControls);
+			}
+			finally
+			{
+				_saving.Release();
+			}
 
         }
 

@@ -12,13 +12,12 @@ public class MPageManager : ComponentBase
 
     /// <summary>
     /// Makes the workflow (or its step or rule) the current context: the section is the workflow
-    /// key, the trail starts at the workflow's page.
+    /// key, the node is the workflow's.
     /// </summary>
     protected async Task BuildWFBreadcrum(string wfKey, string wfStepKey, string wfRuleKey)
     {
         await Task.Yield();
         var path = string.Join("/", new[] { wfKey, wfStepKey, wfRuleKey }.Where(k => !string.IsNullOrEmpty(k)));
-        PageState.Breadcrumb.AddItem(wfKey, "wfview/" + path, true);
         PageState.CurrentContext = new PageContextInfo { SectionKey = wfKey, XPath = "WORKFLOW/" + path, Identity = wfKey, RegionKey = "ITEMMENU" };
         PageState.StateChanged();
     }
