@@ -71,7 +71,7 @@ public static class MethodEndpoints
             return Results.Json(new { item = Value(def!, control, ContextNode(nodes, null, contextIdentity), filter) }, Store.Json);
         });
 
-        app.MapGet("api/systeminfo/getdecimaldigits", () => Results.Text("2"));
+        app.MapGet("api/systeminfo/getdecimaldigits", (IConfiguration config) => Results.Text(config["System:DecimalDigits"] ?? "2"));
 
         app.MapPost("api/method/save", async (HttpRequest request, Store store, NodeStore nodes) =>
         {
@@ -79,12 +79,12 @@ public static class MethodEndpoints
             var key = form["notificationUniqueKey"].ToString();
             int.TryParse(form["methodOid"], out var methodOid);
             var def = Methods(store).FirstOrDefault(m => m.Oid == methodOid);
-            if (def == null)
-                return Results.NotFound();
-            var result = Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString());
+            var result = def == null
+                ? new { Status = "Error", Messages = new[] { new { Description = "The method does not exist.", Status = "Error" } } }
+                : Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString());
             if (key != "")
                 lock (store.Sync)
-                    Notifications(store)[key] = new Notification { Key = key, Title = def.Name, Metadata = JsonSerializer.Serialize(result), Created = DateTime.UtcNow };
+                    Notifications(store)[key] = new Notification { Key = key, Title = def?.Name ?? "", Metadata = JsonSerializer.Serialize(result), Created = DateTime.UtcNow };
             return Results.Ok();
         });
 
