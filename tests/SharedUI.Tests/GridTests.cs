@@ -90,6 +90,7 @@ public class GridTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.Contains("Pack size", page.Find(".modal .modal-body").TextContent), TimeSpan.FromSeconds(10));
     }
 
+
     [Fact]
     public void ATreeExpandsANodeIntoItsChildren()
     {
@@ -144,6 +145,39 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.Contains("Required Field", Rows(page)[added].TextContent), TimeSpan.FromSeconds(10));
 
         Assert.Equal(before, Descriptions(OpenGrid()));
+    }
+
+    [Fact]
+    public void AGlobalActionsMethodSavedInTheModalAddsItsRowToTheGrid()
+    {
+        var page = OpenGrid();
+        var count = Rows(page).Count;
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New presentation"));
+        Click(() => page.Find("button[id^=mm-multiple-control-meditor-modal-button]"));
+        page.WaitForAssertion(() => Assert.NotNull(page.Find(".modal #m6003_PACK_SIZE")), TimeSpan.FromSeconds(10));
+        Settle(page);
+        page.Find(".modal #m6003_PACK_SIZE").Input("24");
+        page.Find(".modal #m6003_PACK_SIZE").Change("24");
+        Click(() => page.FindAll(".modal button").First(b => b.TextContent.Trim() == "Save"));
+        page.WaitForAssertion(() => Assert.Equal(count + 1, Rows(page).Count), TimeSpan.FromSeconds(20));
+        Assert.Contains("24", Rows(page)[count].TextContent);
+    }
+
+    [Fact]
+    public void UnsavedCellEditsAreKeptInTheDraftAndRestored()
+    {
+        var page = OpenGrid();
+        Click(page, 1, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[1].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Rows(page)[1].QuerySelector("input[type=text]")!.Input("Bottle of 50 capsules");
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[1]!).Contains("Bottle of 50 capsules")), TimeSpan.FromSeconds(10));
+        var draft = JSInterop.Invocations["localStorage.setItem"].Last(i => ((string)i.Arguments[1]!).Contains("Bottle of 50 capsules"));
+        Assert.EndsWith("_6001_PRODUCT-101", (string)draft.Arguments[0]!);
+
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        page = Open(6001, "button");
+        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        page.WaitForAssertion(() => Assert.Equal("Bottle of 50 capsules", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
