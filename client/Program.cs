@@ -1,4 +1,14 @@
+using System.Globalization;
+using Blazor.AdminLte;
+using Blazored.LocalStorage;
+using Blazored.Toast;
+using Metis.WebUI.Shared.Authorization;
+using Metis.WebUI.Shared.Workers;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using Packages.SignIn;
+using SharedUI.Helpers;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using SharedUI.Repositories;
 
@@ -13,6 +23,13 @@ public class Program
         builder.RootComponents.Add<HeadOutlet>("head::after");
         ConfigureServices(builder.Services, builder.HostEnvironment.BaseAddress);
         var host = builder.Build();
+        // The culture chosen in SelectCulture (kept by cultura.set) applies from the start.
+        var culture = await host.Services.GetRequiredService<IJSRuntime>().InvokeAsync<string?>("cultura.get");
+        if (!string.IsNullOrEmpty(culture))
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(culture);
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(culture);
+        }
         await host.RunAsync();
     }
 
@@ -27,5 +44,14 @@ public class Program
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Brabenia.WebUI.ServerAPI"));
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
+        services.AddScoped<MMAppState>();
+        services.AddScoped<ISessionWorker, SessionWorker>();
+        services.AddBlazoredLocalStorage();
+        services.AddBlazoredToast();
+        services.AddAdminLte();
+        // Supers: users with the role Super.
+        services.AddAuthorizationCore(options => options.AddPolicy("OnlySupersAllowed", policy => policy.RequireRole("Super")));
+        services.AddSingleton<IAuthorizationPolicyProvider, PermissionsPolicyProvider>();
+        services.AddStandInSignIn();
     }
 }

@@ -36,6 +36,15 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    /// <summary>The signed-in user (api/systeminfo); an empty one until it answers.</summary>
+    public UserInfoDto UserInfo { get; set; } = new();
+
+    /// <summary>The installation's settings (api/systeminfo); empty until it answers.</summary>
+    public SystemInfoDto SystemInfo { get; set; } = new();
+
+    /// <summary>The admins' state viewer, so that any component can open it.</summary>
+    public SharedUI.Shared.Common.GenericModal? StateModalInfo { get; set; }
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

@@ -4,7 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using SharedUI;
 using Blazor.AdminLte;
-using Brabenia.WebUI.Shared.Authorization;
+using Metis.WebUI.Shared.Authorization;
 
 namespace SharedUI.Shared
 {

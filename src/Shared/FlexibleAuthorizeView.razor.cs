@@ -1,4 +1,4 @@
-using Brabenia.WebUI.Shared.Authorization;
+using Metis.WebUI.Shared.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 

@@ -33,7 +33,7 @@ namespace SharedUI.Shared
     /// menus.
     /// </summary>
     [Microsoft.AspNetCore.Authorization.Authorize]
-    public class MainLayout: Microsoft.AspNetCore.Components.LayoutComponentBase
+    public class MainLayout: Microsoft.AspNetCore.Components.LayoutComponentBase, IDisposable
     {
         [Inject]
         ISessionWorker sessionWorker { get; set; } = null!;

@@ -53,7 +53,7 @@ namespace SharedUI.Shared.Common
         {
             if (string.IsNullOrEmpty(Message))
             {
-                Message = Localizer["No information to display"];
+                Message = Localizer["NoInformationMessage"];
             }
 
             if (string.IsNullOrEmpty(Type))

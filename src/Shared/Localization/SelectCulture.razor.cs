@@ -90,7 +90,7 @@ namespace SharedUI.Shared.Localization
             {
                 // Selecting the culture that is already active does nothing, which avoids a
                 // pointless reload.
-                if (CultureInfo.CurrentUICulture != value)
+                if (!CultureInfo.CurrentUICulture.Equals(value))
                 {
                     // The cast needs the in-process JS runtime that WebAssembly provides. The
                     // synchronous call makes sure the value is stored before the reload starts.

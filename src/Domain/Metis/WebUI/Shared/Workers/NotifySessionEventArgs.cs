@@ -1,0 +1,5 @@
+namespace Metis.WebUI.Shared.Workers;
+
+public class NotifySessionEventArgs : EventArgs
+{
+}

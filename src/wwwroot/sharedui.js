@@ -1,0 +1,44 @@
+// The global functions that SharedUI invokes by name (index.html loads this script).
+window.app = {
+    // Applies the side bar's collapsed state that AdminLTE's push menu remembered.
+    leftMenuCollapsed: function () {
+        var collapsed = localStorage.getItem("remember.lte.pushmenu") === "sidebar-collapse";
+        document.body.classList.toggle("sidebar-collapse", collapsed);
+    },
+    // Lets AdminLTE's push menu (its click handler is on the document) remember its state.
+    initializePushmenu: function () {
+        document.querySelectorAll('[data-widget="pushmenu"]').forEach(function (el) {
+            el.setAttribute("data-enable-remember", "true");
+        });
+    }
+};
+
+// The chosen culture, read at start by the client.
+window.cultura = {
+    get: function () { return localStorage.getItem("cultura"); },
+    set: function (name) { localStorage.setItem("cultura", name); }
+};
+
+window.focusOn = function (selector) {
+    var el = document.querySelector(selector);
+    if (el) el.focus();
+};
+
+window.elementClick = function (selector) {
+    var el = document.querySelector(selector);
+    if (el) el.click();
+};
+
+// Some markup is written with Bootstrap 5's data-bs-* attributes; AdminLTE 3 brings Bootstrap 4,
+// which reads data-*: do what the Bootstrap 5 attributes ask.
+document.addEventListener("click", function (e) {
+    if (!window.jQuery) return;
+    var toggle = e.target.closest('[data-bs-toggle]');
+    if (toggle) {
+        var kind = toggle.getAttribute("data-bs-toggle");
+        if (kind === "dropdown") { e.preventDefault(); jQuery(toggle).dropdown("toggle"); }
+        if (kind === "modal") { jQuery(toggle.getAttribute("data-bs-target")).modal("show"); }
+    }
+    var dismiss = e.target.closest('[data-bs-dismiss="modal"]');
+    if (dismiss) jQuery(dismiss).closest(".modal").modal("hide");
+});
