@@ -50,4 +50,18 @@ public class MMAppState
         Breadcrumb.AddItem(string.IsNullOrEmpty(page.Title) ? page.Name : page.Title, url, page.ReplaceBreadcrum || page.IsSection);
         StateChanged();
     }
+
+    /// <summary>Empties the breadcrumb trail when it holds items, so a page can lay its own trail.</summary>
+    public void InitBreadCrumIfApply()
+    {
+        if (Breadcrumb.Items.Count > 0)
+            Breadcrumb.Clean();
+    }
+
+    /// <summary>Empties the breadcrumb: its items and the current node.</summary>
+    public void CleanBreadCrum()
+    {
+        Breadcrumb.CurrentNode = new();
+        Breadcrumb.Clean();
+    }
 }

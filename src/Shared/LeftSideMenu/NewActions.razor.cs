@@ -47,6 +47,7 @@ namespace SharedUI.Shared.LeftSideMenu
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
+            Title = Localizer["New"];
             try
             {
                 _methods = await Http.GetFromJsonAsync<MethodVm>("api/homemethods");
