@@ -28,5 +28,7 @@ public class Program
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
         services.AddScoped<SharedUI.Helpers.MMAppState>();
+        services.AddScoped<Blazor.AdminLte.NavBarLeftInjectableMenu>();
+        services.AddScoped<Blazor.AdminLte.ILayoutManager, Blazor.AdminLte.LayoutManager>();
     }
 }

@@ -15,6 +15,7 @@ public partial class Program
         app.UseStaticFiles();
         app.UseRouting();
         app.MapHome();
+        app.MapDashboards();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -250,8 +250,9 @@ namespace SharedUI.Pages.Views
                 {
                     await _jsEmbeddedModule.InvokeVoidAsync("embedReport", "embed-container", _embeddedReportVM?.ReportId.ToString(), _embeddedReportVM?.EmbedUrl, _embeddedReportVM?.AccessToken, DashboardDto?.FilterPaneEnabled);
                 }
-                StateHasChanged();
             }
+            // Also after an embed error or a failed lookup, so the message replaces the loader.
+            StateHasChanged();
         }
     }
 }

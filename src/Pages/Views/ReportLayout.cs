@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
-using static Metis.WebUI.Shared.Users.UserState;
 using SharedUI.Helpers;
 using Microsoft.JSInterop;
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using static Metis.WebUI.Shared.Users.UserState;
 using Microsoft.AspNetCore.Components.Forms;
 using SharedUI.Localization;
 using SharedUI.Helpers;

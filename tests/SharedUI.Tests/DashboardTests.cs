@@ -1,0 +1,94 @@
+using System.Text.RegularExpressions;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Pages.Views;
+
+namespace SharedUI.Tests;
+
+public class DashboardTests : ProgramTest
+{
+    public DashboardTests(ApiFactory api) : base(api)
+    {
+        AddAuthorization().SetAuthorized("admin");
+    }
+
+    [Fact]
+    public void TheListLinksDashboardsAndReports()
+    {
+        var cut = Render<SharedUI.Pages.Dashboard.Dashboard>();
+        Assert.Equal("Dashboards & Reports", cut.Find("h1").TextContent);
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".mm-dashboard-item").Count));
+
+        cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("My workload")).Click();
+        Assert.EndsWith("/dashboards/dashboard/MY_WORKLOAD", Services.GetRequiredService<NavigationManager>().Uri);
+        cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("Product sheet")).Click();
+        Assert.EndsWith("/dashboards/report/PRODUCT_SHEET", Services.GetRequiredService<NavigationManager>().Uri);
+    }
+
+    private BunitJSModuleInterop Interop()
+    {
+        var module = JSInterop.SetupModule("./_content/SharedUI/interop.js");
+        module.Mode = JSRuntimeMode.Loose;
+        return module;
+    }
+
+    [Fact]
+    public async Task ABiDashboardIsEmbeddedWithTheReportsIdAddressAndToken()
+    {
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
+
+        cut.WaitForAssertion(() => module.VerifyInvoke("embedReport"));
+        var call = module.Invocations["embedReport"].Single();
+        Assert.Equal("embed-container", call.Arguments[0]);
+        Assert.Equal("6f1c2a10-0b7e-4c55-9d4a-2201a0000001", call.Arguments[1]);
+        Assert.Equal(true, call.Arguments[4]);
+        Assert.Empty(module.Invocations["embedReportFilters"]);
+        Assert.NotNull(cut.Find("#embed-container"));
+
+        // The address and token are the ones the BI service issued: its page shows the report with them.
+        var page = await Api.CreateClient().GetAsync($"{call.Arguments[2]}&token={call.Arguments[3]}");
+        Assert.True(page.IsSuccessStatusCode);
+        Assert.Contains("Regulatory portfolio", await page.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public void ADashboardWithTableAndColumnIsEmbeddedFiltered()
+    {
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "MY_WORKLOAD"));
+
+        cut.WaitForAssertion(() => module.VerifyInvoke("embedReportFilters"));
+        var call = module.Invocations["embedReportFilters"].Single();
+        Assert.Equal("6f1c2a10-0b7e-4c55-9d4a-2202a0000002", call.Arguments[1]);
+        Assert.False(string.IsNullOrEmpty((string?)call.Arguments[3]));
+        Assert.Equal(new object?[] { 1, "Tasks", "UserOid", false }, call.Arguments.Skip(4));
+        Assert.Empty(module.Invocations["embedReport"]);
+    }
+
+    [Fact]
+    public void AnUnknownDashboardSaysItDoesNotExist()
+    {
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "NO_SUCH_DASHBOARD"));
+        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup));
+        Assert.Empty(cut.FindAll("#embed-container"));
+        Assert.Empty(module.Invocations);
+    }
+
+    [Fact]
+    public async Task AWebReportFramesTheReportServiceWithTheNodesAndAOneTimeKey()
+    {
+        var cut = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "PRODUCT_SHEET").Add(v => v.NodeId, "2101"));
+        var src = cut.WaitForElement("iframe").GetAttribute("src")!;
+
+        var match = Regex.Match(src, @"^http://localhost/fenix/WebReport\.aspx\?iNodeId=2101&coNodes=1&coViewId=2203&otk=(\w+)$");
+        Assert.True(match.Success, src);
+        var page = await Api.CreateClient().GetAsync(src);
+        Assert.Contains("Clopidogrel 75 mg tablets", await page.Content.ReadAsStringAsync());
+
+        var unknown = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "NO_SUCH_REPORT"));
+        unknown.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", unknown.Markup));
+    }
+}
