@@ -84,6 +84,26 @@ public class HomeTests : ProgramTest
     }
 
     [Fact]
+    public void HelpWithoutItsNodeKeepsTheHeader()
+    {
+        AddAuthorization().SetAuthorized("admin");
+        var portal = Api.Services.GetRequiredService<Api.NodeStore>().Nodes.Single(n => n.Key == "HELP_PORTAL");
+        portal.Key = "HELP_PORTAL_MOVED";
+        try
+        {
+            var asked = Api.Services.GetRequiredService<Api.Store>().Get<Api.ApiCaches>("apiCaches").Entries["Nodes"];
+            var cut = Render<Help>();
+            cut.WaitForAssertion(() => Assert.Contains("/api/node/bytypeandkey?type=HELP_PORTAL&key=HELP_PORTAL", asked));
+            cut.WaitForAssertion(() => Assert.Equal("Help", cut.Find("main h1").TextContent));
+            Assert.DoesNotContain("/help/", Uri);
+        }
+        finally
+        {
+            portal.Key = "HELP_PORTAL";
+        }
+    }
+
+    [Fact]
     public async Task CacheShowsTheCountsAndClearEmptiesThem()
     {
         AddAuthorization().SetAuthorized("admin").SetPolicies("OnlySupersAllowed");

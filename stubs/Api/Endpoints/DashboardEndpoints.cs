@@ -74,8 +74,8 @@ public static class DashboardEndpoints
             store.Get<List<DashboardDef>>("dashboards").OrderBy(d => d.Name).ToList());
 
         app.MapGet("/api/dashboard/viewbydk", (string? displaykey, Store store) =>
-            Results.Json(store.Get<List<DashboardDef>>("dashboards").FirstOrDefault(d =>
-                string.Equals(d.DisplayKey, displaykey, StringComparison.OrdinalIgnoreCase)), Store.Json));
+            HomeEndpoints.JsonOrNull(store.Get<List<DashboardDef>>("dashboards").FirstOrDefault(d =>
+                string.Equals(d.DisplayKey, displaykey, StringComparison.OrdinalIgnoreCase))));
 
         // The BI service: an embed address and a short-lived token for the report, and the value its rows are filtered on.
         app.MapGet("/api/powerbi/report", (string? reportId, HttpRequest request, Store store) =>

@@ -56,6 +56,9 @@ public static class HomeEndpoints
         n.Oid, n.Identity, n.Name, n.Description, n.TypeKey, n.TypeName, n.ProcessName, n.StepName, ModifiedTimeZone = n.Modified,
     };
 
+    /// <summary>The value as JSON, and a "nothing" answer as 200 with the body null.</summary>
+    public static IResult JsonOrNull(object? value) => value == null ? Results.Content("null", "application/json") : Results.Json(value, Store.Json);
+
     public static void MapHome(this WebApplication app)
     {
         var config = app.Configuration;
@@ -96,8 +99,8 @@ public static class HomeEndpoints
         });
 
         app.MapGet("/api/node/bytypeandkey", (string? type, string? key, NodeStore nodes) =>
-            Results.Json(NodeDto(nodes.Nodes.FirstOrDefault(n =>
-                string.Equals(n.TypeKey, type, StringComparison.OrdinalIgnoreCase) && string.Equals(n.Key, key, StringComparison.OrdinalIgnoreCase))), Store.Json));
+            JsonOrNull(NodeDto(nodes.Nodes.FirstOrDefault(n =>
+                string.Equals(n.TypeKey, type, StringComparison.OrdinalIgnoreCase) && string.Equals(n.Key, key, StringComparison.OrdinalIgnoreCase)))));
 
         app.MapGet("/api/admin/cache", (Store store) =>
         {
