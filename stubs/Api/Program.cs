@@ -15,6 +15,8 @@ public partial class Program
         app.UseStaticFiles();
         app.UseRouting();
         app.MapShell();
+        app.MapHome();
+        app.MapDashboards();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -1,5 +1,6 @@
 namespace Metis.WebUI.Shared.Home;
 
+/// <summary>A startable method, shown in the New dialog under its Group.</summary>
 public class MethodDto
 {
     public int Oid { get; set; }
