@@ -14,6 +14,8 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
+        app.MapSearch();
+        app.MapExplore();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

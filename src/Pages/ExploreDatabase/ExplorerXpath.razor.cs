@@ -11,8 +11,8 @@ using SharedUI.Shared.Common.Utilities;
 using SharedUI.Shared.ExploreDatabase;
 using System.Net.Http.Json;
 using System.Web;
-using Brabenia.WebUI.Shared.Common.Models;
-using Brabenia.WebUI.Shared.ExploreDatabase;
+using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.ExploreDatabase;
 
 namespace SharedUI.Pages.ExploreDatabase
 {

@@ -40,6 +40,15 @@ namespace SharedUI.Shared.ExploreDatabase
         }
         protected override void OnParametersSet()
         {
+            // Another type starts over: page 1 and no search token of the type before, and the
+            // list refetches even when this page instance is reused for the new type.
+            if (CurrentTypeKey != TypeKey)
+            {
+                CurrentTypeKey = TypeKey;
+                State.NodesCriteria.Page = 1;
+                State.NodesCriteria.SearchToken = "";
+                State.NodesCriteria.NewFilter = true;
+            }
         }
 
         private void SetCriteriaHandler(NodesCriteriaDto criteriaInfo)

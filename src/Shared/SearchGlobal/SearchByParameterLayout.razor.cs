@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using SharedUI.Shared.Common.Utilities;
 using Metis.WebUI.Shared.Nodes;
 using System.Net.Http.Json;
-using Blazor.AdminLte.Component.JsInterop;
 using Microsoft.JSInterop;
 using System;
 

@@ -1,0 +1,5 @@
+namespace Brabenia.WebUI.Shared.ExploreDatabase;
+
+public class ExploreSystemInfoVM
+{
+}
