@@ -42,3 +42,10 @@ document.addEventListener("click", function (e) {
     var dismiss = e.target.closest('[data-bs-dismiss="modal"]');
     if (dismiss) jQuery(dismiss).closest(".modal").modal("hide");
 });
+// Moves the focus to the element with that id (an empty id does nothing).
+window.generics = window.generics || {};
+window.generics.focusHeader = function (id) {
+    if (!id) return;
+    var element = document.getElementById(id);
+    if (element) element.focus();
+};

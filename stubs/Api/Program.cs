@@ -17,6 +17,8 @@ public partial class Program
         app.MapShell();
         app.MapHome();
         app.MapDashboards();
+        app.MapSearch();
+        app.MapExplore();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -30,6 +30,14 @@ public class MPageManager : ComponentBase
         return Task.CompletedTask;
     }
 
+    /// <summary>Explorer > {type}: the explorer's types as the section root; the type's header (MMDynamicPageInfo) adds the type.</summary>
+    protected Task BuildExplorerTypesSimpleBreadcrum()
+    {
+        PageState.Breadcrumb.CurrentNode = new();
+        PageState.Breadcrumb.AddItem("Explorer", "explorer/types", true);
+        return Task.CompletedTask;
+    }
+
     public void Dispose()
     {
     }
