@@ -27,5 +27,6 @@ public class Program
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Brabenia.WebUI.ServerAPI"));
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
+        services.AddScoped<SharedUI.Helpers.MMAppState>();
     }
 }

@@ -36,6 +36,17 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    /// <summary>The signed-in user's profile (replaced by the system info answer).</summary>
+    public UserInfo UserInfo { get; set; } = new();
+
+    /// <summary>The workflow action dialog's result: the target step key, the receiving queue (0 = none) and the step comment.</summary>
+    public string TargetQueueKey { get; set; } = "";
+    public int TargetQueueId { get; set; }
+    public string StepComment { get; set; } = "";
+
+    /// <summary>Whether node pages load the workflow and attribute history.</summary>
+    public bool IsShowHistory { get; set; } = true;
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

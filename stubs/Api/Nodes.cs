@@ -56,4 +56,32 @@ public class NodeStore
             return node;
         }
     }
+
+    /// <summary>The "attributeHistory" section: every value the nodes' attributes have had.</summary>
+    public List<AttributeChange> AttributeHistory => store.Get<List<AttributeChange>>("attributeHistory");
+
+    /// <summary>Sets a node attribute; the change goes into the attribute history.</summary>
+    public void SetAttribute(Node node, string name, string value, string user)
+    {
+        lock (store.Sync)
+        {
+            node.Attributes[name] = value;
+            node.Modified = DateTime.UtcNow;
+            RecordAttributeChanges(node, user, node.Modified);
+        }
+    }
+
+    /// <summary>Adds a history row for each attribute of the node whose value differs from its last recorded value.</summary>
+    public void RecordAttributeChanges(Node node, string user, DateTime when)
+    {
+        lock (store.Sync)
+        {
+            foreach (var (name, value) in node.Attributes)
+            {
+                var last = AttributeHistory.LastOrDefault(a => a.NodeOid == node.Oid && a.Name == name);
+                if (last == null || last.Value != (value ?? ""))
+                    AttributeHistory.Add(new AttributeChange { NodeOid = node.Oid, Name = name, Value = value ?? "", ModifiedBy = user, ModifiedOn = when });
+            }
+        }
+    }
 }

@@ -21,7 +21,7 @@ namespace SharedUI.Shared.MyTasks
         public bool _showInitialAlert = false;
 
         [Inject]
-        IStringLocalizer<Localization.Resources> Localizer { get; set; } = null!;
+        IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null!;
         [Inject] private MMAppState State { get; set; } = null!;
         [Inject] private HttpClient HttpClient { get; set; } = null!;
 

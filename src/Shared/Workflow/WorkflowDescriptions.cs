@@ -81,11 +81,14 @@ namespace SharedUI.Shared.Workflow
         /// <summary>
         /// Only the queue count is refreshed when parameters change. The step and task counts stay
         /// as they were in OnInitialized, so a new Steps or Tasks list from the parent does not
-        /// change which branch renders.
+        /// change which branch renders. A single queue that arrives after a step choice becomes
+        /// the target, as no selector is shown for it.
         /// </summary>
         protected override void OnParametersSet()
         {
             _countQueues = StepQueues?.Count;
+            if (_countQueues == 1)
+                State.TargetQueueId = StepQueues.First().QueueOid;
         }
     
         /// <summary>

@@ -1,6 +1,4 @@
 using Metis.Domain.Common;
-using Metis.Domain.Tasks;
-using Metis.Domain.Workflow.Common;
 using Metis.WebUI.Shared.MyTasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -23,7 +21,7 @@ namespace SharedUI.Shared.Workflow
         [Parameter] public List<StepQueue> StepQueues { get; set; } = new List<StepQueue>();
         [Parameter] public List<TaskDto> Tasks { get; set; } = null;
         [Parameter] public string WorkflowDirection { get; set; }
-        [Inject] private IStringLocalizer<Localization.Resources> Localizer { get; set; } = null!;
+        [Inject] private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null!;
         [Inject] private IJSRuntime js { get; set; } = null!;
 
         /// <summary>
@@ -32,14 +30,18 @@ namespace SharedUI.Shared.Workflow
         public int? ComboBoxValue = 0;
 
         /// <summary>
-        /// When the queue list changes, a value missing from the new list is cleared so the combo
-        /// box never shows a stale queue. A null list leaves the value untouched.
+        /// When the queue list changes, a value missing from the new list is cleared, together with
+        /// the target in shared state, so neither the box nor OK keeps a stale queue. A null list
+        /// leaves the value untouched.
         /// </summary>
         protected override void OnParametersSet()
         {
             // If the Queues is cleaned, also it is needed to clean the current value, because it is not valid anymore.
             if ((StepQueues != null) && (!StepQueues.Any(q => q.QueueOid == ComboBoxValue)))
+            {
                 ComboBoxValue = null;
+                State.TargetQueueId = 0;
+            }
         }
         public string ChangeValue { get; set; } = "";
 

@@ -1,7 +1,4 @@
 using Metis.Domain.Common;
-using Metis.Domain.DTOModel;
-using Metis.Domain.Tasks;
-using Metis.Domain.Workflow.Common;
 using Metis.WebUI.Shared.MyTasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -22,7 +19,7 @@ namespace SharedUI.Shared.Workflow
     public class WorkflowStepsSelector : ComponentBase
     {
         [Inject] public HttpClient Http { get; set; } = null!;
-        [Inject] private IStringLocalizer<Localization.Resources> Localizer { get; set; } = null!;
+        [Inject] private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null!;
         [Inject] private Helpers.MMAppState State { get; set; } = null!;
         [Inject] private IJSRuntime js { get; set; } = null!;
 

@@ -13,7 +13,7 @@ namespace SharedUI.Shared.Workflow.Common
     public class MMWorkflowHATools : ComponentBase
     {
         [Inject] private IJSRuntime JS { get; set; } = null!;
-        [Inject] private IStringLocalizer<Localization.Resources> Localizer { get; set; } = null!;
+        [Inject] private IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null!;
 
 
         /// <summary>
