@@ -45,6 +45,14 @@ public class MMAppState
     /// <summary>The admins' state viewer, so that any component can open it.</summary>
     public SharedUI.Shared.Common.GenericModal? StateModalInfo { get; set; }
 
+    /// <summary>The workflow action dialog's result: the target step key, the receiving queue (0 = none) and the step comment.</summary>
+    public string TargetQueueKey { get; set; } = "";
+    public int TargetQueueId { get; set; }
+    public string StepComment { get; set; } = "";
+
+    /// <summary>Whether node pages load the workflow and attribute history.</summary>
+    public bool IsShowHistory { get; set; } = true;
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

@@ -19,6 +19,7 @@ public partial class Program
         app.MapDashboards();
         app.MapSearch();
         app.MapExplore();
+        app.MapTasks();
         app.MapFallbackToFile("index.html");
         app.Run();
     }
