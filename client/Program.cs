@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using SharedUI.Repositories;
+using Blazored.Toast;
 
 namespace Client;
 
@@ -27,5 +28,7 @@ public class Program
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Brabenia.WebUI.ServerAPI"));
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
+        services.AddScoped<SharedUI.Helpers.MMAppState>();
+        services.AddBlazoredToast();
     }
 }

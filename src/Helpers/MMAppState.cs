@@ -36,6 +36,13 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    /// <summary>Lets the views container render; a component that must hold it still clears it.</summary>
+    public bool RenderViewsContainer { get; set; } = true;
+
+    /// <summary>The process and step of the current node (set with the node's breadcrumb).</summary>
+    public string CurrentProcessName { get; set; } = "";
+    public string CurrentStepName { get; set; } = "";
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using SharedUI.Extensions;
 using SharedUI.Helpers;
 using SharedUI.Localization;
 using SharedUI.Repositories;
@@ -141,8 +140,7 @@ namespace SharedUI.Shared.Views
             if (View != null)
             {
                 await JS.InvokeVoidAsync("generics.copyClipboard", View.XmlConfig);
-                // The toast text says ProcedureKey, but the value copied is the view's XmlConfig.
-                ToastService.ShowInfo("ProcedureKey copied");
+                ToastService.ShowInfo("XML config copied");
             }           
         }
 

@@ -12,4 +12,6 @@ public class MNodeDto
     public string ProcessName { get; set; } = "";
     public string StepName { get; set; } = "";
     public DateTime ModifiedTimeZone { get; set; }
+    /// <summary>The node's place in the database: the XPath context of its views and methods.</summary>
+    public string XPath { get; set; } = "";
 }
