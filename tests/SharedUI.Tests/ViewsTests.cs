@@ -141,7 +141,11 @@ public class ViewsTests : ProgramTest
         State.IsDebugMode = true;
         var cut = OpenNode("/nodeview/113", p => p.Add(c => c.NodeOid, 113));
 
-        cut.WaitForAssertion(() => Assert.Contains("REGISTRATION_SUMMARY", cut.Find(".mm-debug-widget").TextContent), Wait);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("REGISTRATION_SUMMARY", cut.Find(".mm-debug-widget").TextContent);
+            Assert.Equal(2, cut.FindAll(".mm-regulatory-project-roles, .mm-on-node-attributes").Count);
+        }, Wait);
         cut.FindAll(".mm-debug-widget .dropdown-item").Single(a => a.TextContent == "Copy XML config").Click();
 
         var xml = Assert.IsType<string>(JSInterop.VerifyInvoke("generics.copyClipboard").Arguments[0]);
