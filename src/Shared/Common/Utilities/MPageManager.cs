@@ -19,7 +19,7 @@ public class MPageManager : ComponentBase
     private static readonly Dictionary<string, string> NodeSections = new(StringComparer.OrdinalIgnoreCase)
     {
         ["mytasks"] = "My Tasks", ["explorer"] = "Explorer", ["searchresults"] = "Search results",
-        ["myitems"] = "My Items", ["help"] = "Help", ["nodeview"] = "Nodes", ["wizard"] = "New",
+        ["myitems"] = "My Items", ["help"] = "Help",
     };
 
     /// <summary>
@@ -104,10 +104,13 @@ public class MPageManager : ComponentBase
             RegionKey = "BROWSE",
         };
         var nodeUrl = string.Join("/", seg.Take(nodeAt + 1));
-        state.Breadcrumb.AddItem(NodeSections.TryGetValue(section, out var sectionName) ? sectionName : section, section.ToLowerInvariant(), true);
+        // A section with a page of its own starts the trail; otherwise (nodeview) the node does.
+        var hasSection = NodeSections.TryGetValue(section, out var sectionName);
+        if (hasSection)
+            state.Breadcrumb.AddItem(sectionName!, section.ToLowerInvariant(), true);
         foreach (var (name, url, isType) in trail)
             state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, false);
-        state.Breadcrumb.AddItem(node.Name, nodeUrl, false);
+        state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection);
         state.StateChanged();
     }
 
