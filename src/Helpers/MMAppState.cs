@@ -52,6 +52,12 @@ public class MMAppState
 
     /// <summary>Whether node pages load the workflow and attribute history.</summary>
     public bool IsShowHistory { get; set; } = true;
+    /// <summary>Lets the views container render; a component that must hold it still clears it.</summary>
+    public bool RenderViewsContainer { get; set; } = true;
+
+    /// <summary>The process and step of the current node (set with the node's breadcrumb).</summary>
+    public string CurrentProcessName { get; set; } = "";
+    public string CurrentStepName { get; set; } = "";
 
     public void SetCurrentNode(MNodeDto node)
     {

@@ -57,3 +57,20 @@ window.enterSelectFind = function (elementId) {
     var element = document.getElementById(elementId);
     return element ? element.value : "";
 };
+
+
+// Puts the text on the clipboard (the views' and fields' debug "Copy ..." actions).
+window.generics.copyClipboard = function (text) {
+    if (navigator.clipboard && window.isSecureContext) {
+        return navigator.clipboard.writeText(text);
+    }
+    const area = document.createElement("textarea");
+    area.value = text;
+    area.setAttribute("readonly", "");
+    area.style.position = "fixed";
+    area.style.opacity = "0";
+    document.body.appendChild(area);
+    area.select();
+    document.execCommand("copy");
+    document.body.removeChild(area);
+};

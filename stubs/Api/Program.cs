@@ -20,6 +20,7 @@ public partial class Program
         app.MapSearch();
         app.MapExplore();
         app.MapTasks();
+        app.MapViews();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -5,8 +5,10 @@ namespace Api;
 /// <summary>A workflow (process) of the "workflows" seed section.</summary>
 public class WorkflowDef
 {
+    public int Oid { get; set; }
     public string Key { get; set; } = "";
     public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
     public List<WorkflowStepDef> Steps { get; set; } = new();
 
     public WorkflowStepDef? Step(string key) => Steps.FirstOrDefault(s => s.Key == key);
@@ -14,12 +16,23 @@ public class WorkflowDef
 
 public class WorkflowStepDef
 {
+    public int Oid { get; set; }
     public string Key { get; set; } = "";
     public string Name { get; set; } = "";
     public int Sequence { get; set; }
     public List<string> Next { get; set; } = new();
     public List<string> Previous { get; set; } = new();
     public List<WorkflowQueueDef> Queues { get; set; } = new();
+    public List<WorkflowRule> Rules { get; set; } = new();
+}
+
+/// <summary>A rule checked at a workflow step.</summary>
+public class WorkflowRule
+{
+    public int Oid { get; set; }
+    public string Key { get; set; } = "";
+    public string Name { get; set; } = "";
+    public string Description { get; set; } = "";
 }
 
 /// <summary>A user's queue in a step.</summary>
