@@ -36,8 +36,30 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
-    // The method form: the installation settings it reads, the method being shown and the draft key.
+    /// <summary>The signed-in user (api/systeminfo); an empty one until it answers.</summary>
+    public UserInfoDto UserInfo { get; set; } = new();
+
+    /// <summary>The installation's settings (api/systeminfo); empty until it answers.</summary>
     public SystemInfoDto SystemInfo { get; set; } = new();
+
+    /// <summary>The admins' state viewer, so that any component can open it.</summary>
+    public SharedUI.Shared.Common.GenericModal? StateModalInfo { get; set; }
+
+    /// <summary>The workflow action dialog's result: the target step key, the receiving queue (0 = none) and the step comment.</summary>
+    public string TargetQueueKey { get; set; } = "";
+    public int TargetQueueId { get; set; }
+    public string StepComment { get; set; } = "";
+
+    /// <summary>Whether node pages load the workflow and attribute history.</summary>
+    public bool IsShowHistory { get; set; } = true;
+    /// <summary>Lets the views container render; a component that must hold it still clears it.</summary>
+    public bool RenderViewsContainer { get; set; } = true;
+
+    /// <summary>The process and step of the current node (set with the node's breadcrumb).</summary>
+    public string CurrentProcessName { get; set; } = "";
+    public string CurrentStepName { get; set; } = "";
+
+    // The method form: the method being shown and the key of its draft.
     public string AppName { get; set; } = "";
     public bool LoadingMethod { get; set; }
     public bool IsSavingGrid { get; set; }
@@ -62,5 +84,19 @@ public class MMAppState
         var url = navigation.ToBaseRelativePath(navigation.Uri);
         Breadcrumb.AddItem(string.IsNullOrEmpty(page.Title) ? page.Name : page.Title, url, page.ReplaceBreadcrum || page.IsSection);
         StateChanged();
+    }
+
+    /// <summary>Empties the breadcrumb trail when it holds items, so a page can lay its own trail.</summary>
+    public void InitBreadCrumIfApply()
+    {
+        if (Breadcrumb.Items.Count > 0)
+            Breadcrumb.Clean();
+    }
+
+    /// <summary>Empties the breadcrumb: its items and the current node.</summary>
+    public void CleanBreadCrum()
+    {
+        Breadcrumb.CurrentNode = new();
+        Breadcrumb.Clean();
     }
 }

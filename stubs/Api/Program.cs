@@ -15,6 +15,13 @@ public partial class Program
         app.UseStaticFiles();
         app.UseRouting();
         app.MapMethods();
+        app.MapShell();
+        app.MapHome();
+        app.MapDashboards();
+        app.MapSearch();
+        app.MapExplore();
+        app.MapTasks();
+        app.MapViews();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -34,36 +34,36 @@ public class MethodFormTests : ProgramTest
     [Fact]
     public void AMethodOpensReadOnlyWithTheNodesValuesAndEditMakesItsFieldsEditable()
     {
-        var cut = Open(2002, "REG_PROCESS", "readonly");
+        var cut = Open(2090, "REG_PROCESS", "readonly");
 
-        cut.WaitForAssertion(() => Assert.Contains("2026-06-30", cut.Find("#m2002_REVIEW_DUE-m-readonly").TextContent), Wait);
-        Assert.Contains("Yes", cut.Find("#m2002_REVIEW_DONE-m-readonly").TextContent);
-        Assert.Contains("4", cut.Find("#m2002_CYCLE_WEEKS-m-readonly").TextContent);
-        Assert.Contains("25 %", cut.Find("#m2002_PROGRESS-m-readonly").TextContent);
-        Assert.NotNull(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none"));
+        cut.WaitForAssertion(() => Assert.Contains("2026-06-30", cut.Find("#m2090_REVIEW_DUE-m-readonly").TextContent), Wait);
+        Assert.Contains("Yes", cut.Find("#m2090_REVIEW_DONE-m-readonly").TextContent);
+        Assert.Contains("4", cut.Find("#m2090_CYCLE_WEEKS-m-readonly").TextContent);
+        Assert.Contains("25 %", cut.Find("#m2090_PROGRESS-m-readonly").TextContent);
+        Assert.NotNull(cut.Find("#m2090_CYCLE_WEEKS").Closest(".d-none"));
 
         Button(cut, "Edit").Click();
 
-        cut.WaitForAssertion(() => Assert.Contains("d-none", cut.Find("#m2002_CYCLE_WEEKS-m-readonly").ClassName), Wait);
-        Assert.Null(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none"));
-        Assert.Equal("4", cut.Find("#m2002_CYCLE_WEEKS").GetAttribute("value"));
+        cut.WaitForAssertion(() => Assert.Contains("d-none", cut.Find("#m2090_CYCLE_WEEKS-m-readonly").ClassName), Wait);
+        Assert.Null(cut.Find("#m2090_CYCLE_WEEKS").Closest(".d-none"));
+        Assert.Equal("4", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value"));
         Assert.Contains(cut.FindAll("button"), b => b.TextContent.Trim() == "Save");
 
         Button(cut, "Cancel Edit").Click();
-        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none")), Wait);
+        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2090_CYCLE_WEEKS").Closest(".d-none")), Wait);
         Button(cut, "Edit").Click();
-        cut.WaitForAssertion(() => Assert.Null(cut.Find("#m2002_CYCLE_WEEKS").Closest(".d-none")), Wait);
+        cut.WaitForAssertion(() => Assert.Null(cut.Find("#m2090_CYCLE_WEEKS").Closest(".d-none")), Wait);
     }
 
     [Fact]
     public void TheWorkflowRouteOpensTheFormOnTheWorkflowsNodeAndNewOpensItEmpty()
     {
-        var wf = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.MethodOid, 2002));
+        var wf = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.MethodOid, 2090));
         wf.WaitForAssertion(() => Assert.Equal("Review timelines", wf.Find("h1").TextContent), Wait);
-        wf.WaitForAssertion(() => Assert.Equal("2026-06-30", wf.Find("#m2002_REVIEW_DUE").GetAttribute("value")), Wait);
+        wf.WaitForAssertion(() => Assert.Equal("2026-06-30", wf.Find("#m2090_REVIEW_DUE").GetAttribute("value")), Wait);
 
         var created = Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2001));
-        created.WaitForAssertion(() => Assert.Equal("Register a product", created.Find("h1").TextContent), Wait);
+        created.WaitForAssertion(() => Assert.Equal("New product", created.Find("h1").TextContent), Wait);
         Assert.Equal("", created.Find("#m2001_APPROVAL_DATE").GetAttribute("value"));
         Assert.Equal("Shelf life and composition", created.Find("#accordion-button-id-STOCK").TextContent);
     }
@@ -71,12 +71,12 @@ public class MethodFormTests : ProgramTest
     [Fact]
     public void AnEmptyRequiredFieldAndANumberOutOfRangeShowTheirMessagesAndTheSummary()
     {
-        var cut = Open(2002, "REG_PROCESS");
-        cut.WaitForAssertion(() => cut.Find("#m2002_REVIEW_DUE"), Wait);
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => cut.Find("#m2090_REVIEW_DUE"), Wait);
 
-        cut.Find("#m2002_REVIEW_DUE").Change("");
-        cut.Find("#m2002_CYCLE_WEEKS").Input("60");
-        cut.Find("#m2002_CYCLE_WEEKS").Change("60");
+        cut.Find("#m2090_REVIEW_DUE").Change("");
+        cut.Find("#m2090_CYCLE_WEEKS").Input("60");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("60");
 
         cut.WaitForAssertion(() => Assert.Contains("required", cut.Find("[id='Review due date-error']").TextContent), Wait);
         Assert.Contains("between 1 and 52", cut.Find("[id='Review cycle (weeks)-error']").TextContent);
@@ -85,28 +85,28 @@ public class MethodFormTests : ProgramTest
 
         cut.WaitForAssertion(() => Assert.DoesNotContain("d-none", cut.Find(".mm-messagebox-error").ClassName), Wait);
         var summary = cut.FindAll(".mm-summary-error-item:not(.d-none) a");
-        Assert.Equal(new[] { "#m2002_REVIEW_DUE", "#m2002_CYCLE_WEEKS" }, summary.Select(a => a.GetAttribute("href")));
+        Assert.Equal(new[] { "#m2090_REVIEW_DUE", "#m2090_CYCLE_WEEKS" }, summary.Select(a => a.GetAttribute("href")));
         Assert.Contains("Review cycle (weeks): The value must be between 1 and 52.", summary[1].TextContent);
     }
 
     [Fact]
     public void AFieldThatObservesAnotherFollowsItsValue()
     {
-        var cut = Open(2002, "REG_PROCESS");
-        cut.WaitForAssertion(() => Assert.Equal("28", cut.Find("#m2002_CYCLE_DAYS").GetAttribute("value")), Wait);
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("28", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
 
-        cut.Find("#m2002_CYCLE_WEEKS").Input("6");
-        cut.Find("#m2002_CYCLE_WEEKS").Change("6");
+        cut.Find("#m2090_CYCLE_WEEKS").Input("6");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("6");
 
-        cut.WaitForAssertion(() => Assert.Equal("42.00", cut.Find("#m2002_CYCLE_DAYS").GetAttribute("value")), Wait);
+        cut.WaitForAssertion(() => Assert.Equal("42.00", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
     }
 
     [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
-        var cut = Open(2003, "");
+        var cut = Open(2091, "");
 
-        cut.WaitForAssertion(() => Assert.Contains("\"Signature\" is not implemented", cut.Find("#m2003_INSPECTOR_SIGNATURE").TextContent), Wait);
-        Assert.NotNull(cut.Find("#m2003_PASSED"));
+        cut.WaitForAssertion(() => Assert.Contains("\"Signature\" is not implemented", cut.Find("#m2091_INSPECTOR_SIGNATURE").TextContent), Wait);
+        Assert.NotNull(cut.Find("#m2091_PASSED"));
     }
 }

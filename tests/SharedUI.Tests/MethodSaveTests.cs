@@ -78,19 +78,19 @@ public class MethodSaveTests : ProgramTest
     [Fact]
     public void ValuesTypedAndNotSavedAreOfferedAgainRestoredAndClearedBySaving()
     {
-        var cut = Open(2002, "REG_PROCESS");
-        cut.WaitForAssertion(() => Assert.Equal("4", cut.Find("#m2002_CYCLE_WEEKS").GetAttribute("value")), Wait);
-        Type(cut, "#m2002_CYCLE_WEEKS", "8");
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("4", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        Type(cut, "#m2090_CYCLE_WEEKS", "8");
         cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"]), Wait);
         var draft = JSInterop.Invocations["localStorage.setItem"][0];
         var key = (string)draft.Arguments[0]!;
-        Assert.EndsWith("_2002_REG_PROCESS", key);
+        Assert.EndsWith("_2090_REG_PROCESS", key);
 
         JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == key).SetResult((string)draft.Arguments[1]!);
-        var reopened = Open(2002, "REG_PROCESS");
+        var reopened = Open(2090, "REG_PROCESS");
         Click(reopened, "Yes");
 
-        reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2002_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
         Click(reopened, "Save");
         reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.removeItem"], i => (string?)i.Arguments[0] == key), Wait);
     }

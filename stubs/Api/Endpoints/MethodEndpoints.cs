@@ -6,7 +6,7 @@ using System.Text.Json.Nodes;
 
 namespace Api;
 
-/// <summary>A method of the "methods" section: its form and the rules a save must keep.</summary>
+/// <summary>A method of the "methods" section: its menu entry, its form and the rules a save must keep.</summary>
 public class MethodDef
 {
     public int Oid { get; set; }
@@ -15,6 +15,8 @@ public class MethodDef
     public string DisplayKey { get; set; } = "";
     public string ProcedureKey { get; set; } = "";
     public string Group { get; set; } = "";
+    /// <summary>Listed in the New dialog.</summary>
+    public bool Startable { get; set; }
     public string Acid { get; set; } = "";
     public bool Editable { get; set; } = true;
     public string SaveButtonText { get; set; } = "Save";
