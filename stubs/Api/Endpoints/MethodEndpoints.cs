@@ -232,7 +232,8 @@ public static class MethodEndpoints
                 node.Attributes[key] = value;
             node.Modified = DateTime.UtcNow;
             Add(status, created ? $"{node.Name} was created." : $"The values of {node.Name} were saved.");
-            return new { Status = status, Messages = messages, Oid = (int?)node.Oid, node.QueueOid, RefreshContext = true, CanNavigateToAssignedTask = created };
+            // The form then goes to the item's page, which shows the values saved.
+            return new { Status = status, Messages = messages, Oid = (int?)node.Oid, node.QueueOid, RefreshContext = true, CanNavigateToAssignedTask = true };
         }
     }
 }
