@@ -25,8 +25,6 @@ public static class MetisMethodsJSExtensions
 
     public static ValueTask FocusValidationSummary(this IJSRuntime js) => js.InvokeVoidAsync("mmJs.focus", ".mm-errors-summary-title");
 
-    public static ValueTask ElementClick(this IJSRuntime js, string selector) => js.InvokeVoidAsync("mmJs.click", selector);
-
     public static ValueTask SortTabindexDatePicker(this IJSRuntime js, string clientId, bool open, bool monthsViewVisited, bool yearsViewVisited) =>
         js.InvokeVoidAsync("mmJs.sortTabindexDatePicker", clientId, open, monthsViewVisited, yearsViewVisited);
 

@@ -16,6 +16,13 @@ public partial class Program
         app.UseRouting();
         app.MapGrid();
         app.MapMethods();
+        app.MapShell();
+        app.MapHome();
+        app.MapDashboards();
+        app.MapSearch();
+        app.MapExplore();
+        app.MapTasks();
+        app.MapViews();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -14,7 +14,7 @@ public abstract class GridPageTest : ProgramTest
         JSInterop.Setup<int>("mmJs.countControls", _ => true).SetResult(1);
     }
 
-    protected IRenderedComponent<WFMethodView> Open(int method, string waitFor, string context = "PRODUCT-101")
+    protected IRenderedComponent<WFMethodView> Open(int method, string waitFor, string context = "REG_PROCESS")
     {
         DisposeComponentsAsync().GetAwaiter().GetResult();
         page = Render<WFMethodView>(p => p.Add(x => x.WFKey, context).Add(x => x.MethodOid, method));
@@ -76,18 +76,18 @@ public class GridTests(ApiFactory api) : GridPageTest(api)
     public void AGridShowsItsRows()
     {
         var page = OpenGrid();
-        Assert.Equal(new[] { "Blister of 12 capsules", "Bottle of 100 capsules", "Sachet of 5 g powder" }, Descriptions(page));
-        Assert.Contains("Gram", Rows(page)[2].TextContent);
+        Assert.Equal(new[] { "Cover letter", "Product summary", "Quality module" }, Descriptions(page));
+        Assert.Contains("PDF document", Rows(page)[2].TextContent);
     }
 
     [Fact]
     public void AGlobalActionOpensItsMethodInTheModal()
     {
         var page = OpenGrid();
-        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New presentation"));
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New document"));
         // The hidden button stands for the page script's click that shows the modal.
         Click(() => page.Find("button[id^=mm-multiple-control-meditor-modal-button]"));
-        page.WaitForAssertion(() => Assert.Contains("Pack size", page.Find(".modal .modal-body").TextContent), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains("Pages", page.Find(".modal .modal-body").TextContent), TimeSpan.FromSeconds(10));
     }
 
 
@@ -120,8 +120,8 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         Click(page, 0, "Edit");
         page.WaitForAssertion(() => Assert.NotNull(Rows(page)[0].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
         var row = Rows(page)[0];
-        row.QuerySelector("input[type=text]")!.Input("Blister of 10 capsules");
-        Rows(page)[0].QuerySelector("select")!.Change("TABLET");
+        row.QuerySelector("input[type=text]")!.Input("Covering letter");
+        Rows(page)[0].QuerySelector("select")!.Change("XML");
         var marketed = Rows(page)[0].QuerySelector("input[type=checkbox]")!;
         var wasMarketed = marketed.HasAttribute("checked");
         marketed.Change(!wasMarketed);
@@ -129,8 +129,8 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.Null(Rows(page)[0].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
 
         page = OpenGrid();
-        var saved = Rows(page).Single(r => r.TextContent.Contains("Blister of 10 capsules"));
-        Assert.Contains("Tablet", saved.TextContent);
+        var saved = Rows(page).Single(r => r.TextContent.Contains("Covering letter"));
+        Assert.Contains("Structured XML", saved.TextContent);
         Assert.Equal(!wasMarketed, saved.QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
     }
 
@@ -140,7 +140,7 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         var page = OpenGrid();
         var before = Descriptions(page);
         var added = Add(page);
-        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Vial of 10 ml");
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Labelling");
         Click(page, added, "Save");
         page.WaitForAssertion(() => Assert.Contains("Required Field", Rows(page)[added].TextContent), TimeSpan.FromSeconds(10));
 
@@ -152,12 +152,12 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
     {
         var page = OpenGrid();
         var count = Rows(page).Count;
-        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New presentation"));
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New document"));
         Click(() => page.Find("button[id^=mm-multiple-control-meditor-modal-button]"));
-        page.WaitForAssertion(() => Assert.NotNull(page.Find(".modal #m6003_PACK_SIZE")), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.NotNull(page.Find(".modal #m6003_PAGES")), TimeSpan.FromSeconds(10));
         Settle(page);
-        page.Find(".modal #m6003_PACK_SIZE").Input("24");
-        page.Find(".modal #m6003_PACK_SIZE").Change("24");
+        page.Find(".modal #m6003_PAGES").Input("24");
+        page.Find(".modal #m6003_PAGES").Change("24");
         Click(() => page.FindAll(".modal button").First(b => b.TextContent.Trim() == "Save"));
         page.WaitForAssertion(() => Assert.Equal(count + 1, Rows(page).Count), TimeSpan.FromSeconds(20));
         Assert.Contains("24", Rows(page)[count].TextContent);
@@ -169,15 +169,15 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         var page = OpenGrid();
         Click(page, 1, "Edit");
         page.WaitForAssertion(() => Assert.NotNull(Rows(page)[1].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
-        Rows(page)[1].QuerySelector("input[type=text]")!.Input("Bottle of 50 capsules");
-        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[1]!).Contains("Bottle of 50 capsules")), TimeSpan.FromSeconds(10));
-        var draft = JSInterop.Invocations["localStorage.setItem"].Last(i => ((string)i.Arguments[1]!).Contains("Bottle of 50 capsules"));
-        Assert.EndsWith("_6001_PRODUCT-101", (string)draft.Arguments[0]!);
+        Rows(page)[1].QuerySelector("input[type=text]")!.Input("Product summary v2");
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[1]!).Contains("Product summary v2")), TimeSpan.FromSeconds(10));
+        var draft = JSInterop.Invocations["localStorage.setItem"].Last(i => ((string)i.Arguments[1]!).Contains("Product summary v2"));
+        Assert.EndsWith("_6001_REG_PROCESS", (string)draft.Arguments[0]!);
 
         JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
         page = Open(6001, "button");
         Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
-        page.WaitForAssertion(() => Assert.Equal("Bottle of 50 capsules", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Equal("Product summary v2", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -185,21 +185,21 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
     {
         var page = OpenGrid();
         var added = Add(page);
-        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Vial of 5 ml");
-        Rows(page)[added].QuerySelector("select")!.Change("MILLILITRE");
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Stability data");
+        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
         Click(page, added, "Save");
         page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
         page = OpenGrid();
         var rows = Descriptions(page);
-        Assert.Equal("Vial of 5 ml", rows.Last());
+        Assert.Equal("Stability data", rows.Last());
 
         Click(page, rows.Count - 1, "Move Up");
-        page.WaitForAssertion(() => Assert.Equal("Vial of 5 ml", Descriptions(page)[rows.Count - 2]));
+        page.WaitForAssertion(() => Assert.Equal("Stability data", Descriptions(page)[rows.Count - 2]));
         page = OpenGrid();
         Assert.Equal(rows[rows.Count - 2], Descriptions(page).Last());
 
         Click(page, rows.Count - 2, "Delete");
-        page.WaitForAssertion(() => Assert.DoesNotContain("Vial of 5 ml", Descriptions(page)));
-        Assert.Equal(rows.Where(r => r != "Vial of 5 ml"), Descriptions(OpenGrid()));
+        page.WaitForAssertion(() => Assert.DoesNotContain("Stability data", Descriptions(page)));
+        Assert.Equal(rows.Where(r => r != "Stability data"), Descriptions(OpenGrid()));
     }
 }

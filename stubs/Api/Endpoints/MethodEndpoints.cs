@@ -6,7 +6,7 @@ using System.Text.Json.Nodes;
 
 namespace Api;
 
-/// <summary>A method of the "methods" section: its form and the rules a save must keep.</summary>
+/// <summary>A method of the "methods" section: its menu entry, its form and the rules a save must keep.</summary>
 public class MethodDef
 {
     public int Oid { get; set; }
@@ -15,6 +15,8 @@ public class MethodDef
     public string DisplayKey { get; set; } = "";
     public string ProcedureKey { get; set; } = "";
     public string Group { get; set; } = "";
+    /// <summary>Listed in the New dialog.</summary>
+    public bool Startable { get; set; }
     public string Acid { get; set; } = "";
     public bool Editable { get; set; } = true;
     public string SaveButtonText { get; set; } = "Save";
@@ -230,7 +232,8 @@ public static class MethodEndpoints
                 node.Attributes[key] = value;
             node.Modified = DateTime.UtcNow;
             Add(status, created ? $"{node.Name} was created." : $"The values of {node.Name} were saved.");
-            return new { Status = status, Messages = messages, Oid = (int?)node.Oid, node.QueueOid, RefreshContext = true, CanNavigateToAssignedTask = created };
+            // The form then goes to the item's page, which shows the values saved.
+            return new { Status = status, Messages = messages, Oid = (int?)node.Oid, node.QueueOid, RefreshContext = true, CanNavigateToAssignedTask = true };
         }
     }
 }
