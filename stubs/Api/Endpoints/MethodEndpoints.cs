@@ -23,6 +23,8 @@ public class MethodDef
     public string? XmlConfig { get; set; }
     /// <summary>The type of the node a save creates when there is no context node (the New dialog).</summary>
     public string TypeKey { get; set; } = "";
+    /// <summary>The workflow a created node enters, at its first step.</summary>
+    public string ProcessKey { get; set; } = "";
     /// <summary>The fields, sent as they are, with their value for the context added.</summary>
     public List<JsonObject> Controls { get; set; } = new();
     public List<MethodRule> Rules { get; set; } = new();
@@ -75,7 +77,7 @@ public static class MethodEndpoints
 
         app.MapGet("api/systeminfo/getdecimaldigits", (IConfiguration config) => Results.Text(config["System:DecimalDigits"] ?? "2"));
 
-        app.MapPost("api/method/save", async (HttpRequest request, Store store, NodeStore nodes) =>
+        app.MapPost("api/method/save", async (HttpRequest request, Store store, NodeStore nodes, IConfiguration config) =>
         {
             var form = await request.ReadFormAsync();
             var key = form["notificationUniqueKey"].ToString();
@@ -83,7 +85,7 @@ public static class MethodEndpoints
             var def = Methods(store).FirstOrDefault(m => m.Oid == methodOid);
             var result = def == null
                 ? new { Status = "Error", Messages = new[] { new { Description = "The method does not exist.", Status = "Error" } } }
-                : Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString());
+                : Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString(), config["User:Name"] ?? "admin");
             if (key != "")
                 lock (store.Sync)
                     Notifications(store)[key] = new Notification { Key = key, Title = def?.Name ?? "", Metadata = JsonSerializer.Serialize(result), Created = DateTime.UtcNow };
@@ -157,7 +159,7 @@ public static class MethodEndpoints
         decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number);
 
     /// <summary>Checks the values against the method's fields and rules, then stores them on the node.</summary>
-    private static object Save(MethodDef def, IFormCollection form, Store store, NodeStore nodes, string xpath, string identity)
+    private static object Save(MethodDef def, IFormCollection form, Store store, NodeStore nodes, string xpath, string identity, string user)
     {
         var messages = new List<object>();
         var values = new Dictionary<string, string>();
@@ -221,11 +223,16 @@ public static class MethodEndpoints
             if (node == null)
             {
                 var type = nodes.Types.FirstOrDefault(t => t.Key == def.TypeKey);
+                var process = store.Get<List<WorkflowDef>>("workflows").FirstOrDefault(w => w.Key == def.ProcessKey);
+                var step = process?.Steps.OrderBy(st => st.Sequence).FirstOrDefault();
+                var queue = step?.Queues.FirstOrDefault(q => q.UserName == user) ?? step?.Queues.FirstOrDefault();
                 node = nodes.Add(new Node
                 {
                     Identity = xpath == "SYSTEM_ROOT" ? "" : identity,
                     TypeKey = def.TypeKey, TypeName = type?.Name ?? def.TypeKey,
-                    Name = $"{def.Name} {DateTime.UtcNow:yyyy-MM-dd HH:mm}", Description = def.Description
+                    Name = $"{def.Name} {DateTime.UtcNow:yyyy-MM-dd HH:mm}", Description = def.Description,
+                    ProcessKey = process?.Key ?? "", ProcessName = process?.Name ?? "", StepKey = step?.Key ?? "", StepName = step?.Name ?? "",
+                    QueueOid = queue?.Oid ?? 0, Owner = queue?.UserName ?? "", Sender = user
                 });
             }
             foreach (var (key, value) in values)
