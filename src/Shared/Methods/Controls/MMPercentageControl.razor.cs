@@ -139,7 +139,7 @@ namespace SharedUI.Shared.Methods.Controls
             // Incoming values are fractions, so they are scaled to percent for the numeric box.
             Value = System.Convert.ToDouble(e.Value) * 100;
 
-            // While data is being recovered, the raw incoming value is also applied through SetVal
+            // While data is being recovered, the value (in percent) is also applied through SetVal
             // and the flag is cleared, so this happens only once per recovery.
             if (Control.IsRecoveringData)
             {
