@@ -95,8 +95,9 @@ public class MethodFormTests : ProgramTest
         var cut = Open(2090, "REG_PROCESS");
         cut.WaitForAssertion(() => Assert.Equal("28", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
 
-        cut.Find("#m2090_CYCLE_WEEKS").Input("6");
-        cut.Find("#m2090_CYCLE_WEEKS").Change("6");
+        // Typed in its formatted form, as the field shows it.
+        cut.Find("#m2090_CYCLE_WEEKS").Input("6.00");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("6.00");
 
         cut.WaitForAssertion(() => Assert.Equal("42.00", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
     }
