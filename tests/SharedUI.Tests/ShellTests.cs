@@ -1,0 +1,101 @@
+using Bunit;
+using Bunit.TestDoubles;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using SharedUI.Shared;
+using SharedUI.Shared.LeftSideMenu;
+using SharedUI.Shared.Localization;
+using System.Globalization;
+
+namespace SharedUI.Tests;
+
+/// <summary>The frame (MainLayout) with the program's sign-in, session worker and the API stand-in.</summary>
+public class ShellTests : ProgramTest
+{
+    public ShellTests(ApiFactory api) : base(api)
+    {
+        // The program's own authorization over the sign-in stand-in, in place of bUnit's placeholder.
+        Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
+        // The New button is the home page's job, with its own tests.
+        ComponentFactories.AddStub<NewActions>();
+    }
+
+    private IRenderedComponent<CascadingAuthenticationState> RenderFrame() =>
+        Render<CascadingAuthenticationState>(p => p.AddChildContent<MainLayout>(l => l
+            .Add(x => x.Body, (RenderFragment)(b => b.AddMarkupContent(0, "<p id=\"page\">The page</p>")))));
+
+    [Fact]
+    public void TheFrameShowsTheSignedInUserAndTheSystemAlias()
+    {
+        var cut = RenderFrame();
+
+        cut.WaitForAssertion(() => Assert.Contains("Regulatory Records (stand-in)", cut.Find(".main-footer").TextContent), TimeSpan.FromSeconds(10));
+        Assert.Equal("Ada Admin", cut.Find(".mm-user-name").TextContent.Trim());
+        Assert.NotNull(cut.Find(".main-header input.mm-navbar-search"));
+        Assert.Contains(cut.FindAll(".main-sidebar .nav-sidebar a"), a => a.GetAttribute("href") == "admin/cache");
+        Assert.NotNull(cut.Find(".content-wrapper #page"));
+    }
+
+    [Fact]
+    public void AVisitorNotSignedInGetsTheBareBody()
+    {
+        JSInterop.Setup<bool>("standIns.signedOut").SetResult(true);
+
+        var cut = RenderFrame();
+
+        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#page")));
+        Assert.Empty(cut.FindAll(".main-header"));
+        Assert.Empty(cut.FindAll(".main-sidebar"));
+        Assert.Empty(cut.FindAll(".main-footer"));
+    }
+
+    [Fact]
+    public void TheIdleWarningOpensAndExtendSessionClosesIt()
+    {
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Session:IdleWarningSeconds"] = "3",
+            ["Session:IdleEndSeconds"] = "120",
+        }).Build());
+
+        var cut = RenderFrame();
+
+        cut.WaitForAssertion(() => Assert.Contains("Extend or close your session", cut.Markup), TimeSpan.FromSeconds(10));
+        Assert.NotNull(cut.Find("#mm-expired-modal-open"));
+        // The countdown shows the time left, from its first tick.
+        cut.WaitForAssertion(() => Assert.Matches(@"0[01]:\d\d Minutes to close the session", cut.Find("#mm-expired-modal .modal-body").TextContent), TimeSpan.FromSeconds(5));
+
+        cut.FindAll("#mm-expired-modal button").Single(b => b.TextContent == "Extend session").Click();
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Extend or close your session", cut.Markup), TimeSpan.FromSeconds(2));
+    }
+
+    [Fact]
+    public void ChoosingALanguageKeepsItAndReloadsUnlessItIsTheCurrentOne()
+    {
+        var before = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = new CultureInfo("en-CA");
+        try
+        {
+            var kept = JSInterop.SetupVoid("cultura.set", _ => true);
+            kept.SetVoidResult();
+            var navigation = Services.GetRequiredService<BunitNavigationManager>();
+            var cut = Render<SelectCulture>();
+
+            cut.FindAll(".dropdown-menu button")[0].Click();
+            Assert.Empty(kept.Invocations);
+            Assert.Empty(navigation.History);
+
+            cut.FindAll(".dropdown-menu button")[1].Click();
+            Assert.Equal("es-MX", kept.Invocations.Single().Arguments[0]);
+            Assert.True(navigation.History.Single().Options.ForceLoad);
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = before;
+        }
+    }
+}
