@@ -52,14 +52,17 @@ public class ShellTests : ProgramTest
         Assert.Empty(cut.FindAll(".main-footer"));
     }
 
+    private void SessionTimes(string warning, string end) =>
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["Session:IdleWarningSeconds"] = warning,
+            ["Session:IdleEndSeconds"] = end,
+        }).Build());
+
     [Fact]
     public void TheIdleWarningOpensAndExtendSessionClosesIt()
     {
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["Session:IdleWarningSeconds"] = "3",
-            ["Session:IdleEndSeconds"] = "120",
-        }).Build());
+        SessionTimes("3", "120");
 
         var cut = RenderFrame();
 
@@ -97,5 +100,32 @@ public class ShellTests : ProgramTest
         {
             CultureInfo.CurrentUICulture = before;
         }
+    }
+
+    [Fact]
+    public void AtTheEndOfAnIdleSessionTheUserIsSignedOutComingBackToThePage()
+    {
+        SessionTimes("1", "2");
+        var navigation = Services.GetRequiredService<BunitNavigationManager>();
+        navigation.NavigateTo("explorer/types");
+
+        var cut = RenderFrame();
+
+        cut.WaitForState(() => navigation.History.Any(h => h.Uri == "authentication/logout"), TimeSpan.FromSeconds(10));
+        var state = navigation.History.First(h => h.Uri == "authentication/logout").Options.HistoryEntryState;
+        Assert.Contains("\"returnUrl\":\"/explorer/types\"", state);
+    }
+
+    [Fact]
+    public void TheAdminsDebugCheckboxTurnsDebugModeOnAndOff()
+    {
+        var cut = RenderFrame();
+        var state = Services.GetRequiredService<SharedUI.Helpers.MMAppState>();
+
+        cut.WaitForAssertion(() => cut.Find(".main-footer input[type=checkbox]"), TimeSpan.FromSeconds(10));
+        cut.Find(".main-footer input[type=checkbox]").Click();
+        Assert.True(state.IsDebugMode);
+        cut.Find(".main-footer input[type=checkbox]").Click();
+        Assert.False(state.IsDebugMode);
     }
 }
