@@ -47,6 +47,7 @@ public class TasksMoveTests(ApiFactory api) : ProgramTest(api)
         var page = Render<MyTasksPage>();
         page.WaitForAssertion(() => Assert.NotEmpty(TasksTests.Titles(page)), TasksTests.Wait);
         page.Find("#mytasks-order").Change("NAME|ASC"); // by title: the tasks used here are on the first page
+        page.WaitForAssertion(() => Assert.Equal(TasksTests.Titles(page).OrderBy(t => t), TasksTests.Titles(page)), TasksTests.Wait);
         foreach (var title in titles)
             page.WaitForAssertion(() => page.Find($"input[aria-label='{title}']").Change(true), TasksTests.Wait);
         page.Find(direction switch { "Done" => "#mytasks-done", "Send Back" => "#mytasks-sendback", _ => "#mytasks-reassign" }).Click();
@@ -123,7 +124,7 @@ public class TasksMoveTests(ApiFactory api) : ProgramTest(api)
         page.Find(".modal-body select").Change("0"); // Review again: its users' box starts empty
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".modal-body select").Count), TasksTests.Wait);
         Ok(page);
-        Assert.Equal("Select the user", page.Find("#workflow-action-error").TextContent);
+        page.WaitForAssertion(() => Assert.Equal("Select the user", page.Find("#workflow-action-error").TextContent), TasksTests.Wait);
         page.FindAll(".modal-body select")[0].Change("1"); // Draft
         page.WaitForAssertion(() => Assert.Single(page.FindAll(".modal-body select")), TasksTests.Wait);
         page.Find(".modal-body textarea").Change("Start again");
@@ -145,11 +146,11 @@ public class TasksMoveTests(ApiFactory api) : ProgramTest(api)
         history.WaitForAssertion(() => Assert.Equal(3, Cards().Count), TasksTests.Wait); // the System row is hidden
 
         history.Find("#mm-tab-workflow-history-search-button").Click();
-        Assert.Equal(2, Cards().Count); // jsmith owned Review and routed to Approval
+        history.WaitForAssertion(() => Assert.Equal(2, Cards().Count), TasksTests.Wait); // jsmith owned Review and routed to Approval
 
         JSInterop.Setup<string>("enterSelectFind", "mm-tab-workflow-history-search").SetResult("");
         history.Find("#mm-tab-workflow-history input[type=checkbox]").Click();
-        Assert.Equal(4, Cards().Count);
+        history.WaitForAssertion(() => Assert.Equal(4, Cards().Count), TasksTests.Wait);
         Assert.Contains("System", Cards().Last().TextContent);
     }
 
