@@ -1,6 +1,10 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Blazored.LocalStorage;
+using Blazored.Toast;
+using SharedUI.Helpers;
 using SharedUI.Repositories;
+using SharedUI.Shared;
 
 namespace Client;
 
@@ -30,5 +34,10 @@ public class Program
         services.AddScoped<SharedUI.Helpers.MMAppState>();
         services.AddScoped<Blazor.AdminLte.NavBarLeftInjectableMenu>();
         services.AddScoped<Blazor.AdminLte.ILayoutManager, Blazor.AdminLte.LayoutManager>();
+        // The method form: app state, toasts, and the local draft of unsaved values.
+        services.AddScoped<MMAppState>();
+        services.AddBlazoredToast();
+        services.AddBlazoredLocalStorage();
+        services.AddScoped<MLocalStorage>();
     }
 }

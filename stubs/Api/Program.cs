@@ -16,6 +16,7 @@ public partial class Program
         app.UseRouting();
         app.MapHome();
         app.MapDashboards();
+        app.MapMethods();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

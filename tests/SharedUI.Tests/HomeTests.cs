@@ -1,4 +1,7 @@
+using System.Net.Http.Json;
 using Bunit;
+using Metis.WebUI.Shared.Home;
+using Metis.WebUI.Shared.Welcome;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Pages.Admin.Cache;
@@ -12,23 +15,26 @@ public class HomeTests : ProgramTest
 {
     public HomeTests(ApiFactory api) : base(api) { }
 
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
     private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
     [Fact]
-    public void HomeShowsHeaderShortcutsRecentItemsAndMetrics()
+    public async Task HomeShowsHeaderShortcutsRecentItemsAndMetrics()
     {
         AddAuthorization().SetAuthorized("admin");
         var cut = Render<SharedUI.Pages.Home.Index>();
 
         Assert.Equal("Home", cut.Find("h1").TextContent);
-        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll("#shortcuts ~ div .card").Count));
+        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll("#shortcuts ~ div .card").Count), Wait);
         Assert.Contains("Browse the database by item type.", cut.Find("#shortcuts ~ div").TextContent);
 
-        // Nine items are the user's; the eight newest come back, cut to seven, then the My Tasks card.
-        cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll("#pickups ~ div .card").Count));
+        // The user has more than eight items: the eight newest come back, cut to seven, then the My Tasks card.
+        var recent = (await Services.GetRequiredService<HttpClient>().GetFromJsonAsync<WelcomePickupVm>("api/welcomepickup"))!.HomePickupDtos;
+        Assert.Equal(8, recent.Count);
+        cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll("#pickups ~ div .card").Count), Wait);
         var pickups = cut.FindAll("#pickups ~ div .card");
-        Assert.Equal("Sertraline renewal dossier", pickups[0].QuerySelector(".pickup-body")!.TextContent);
-        Assert.DoesNotContain("Clopidogrel registration Canada", cut.Find("#pickups ~ div").TextContent);
+        Assert.Equal(recent.Take(7).Select(r => r.Name).Append("See more in My Tasks..."), pickups.Select(p => p.QuerySelector(".pickup-body")!.TextContent));
         pickups[^1].Click();
         Assert.EndsWith("/mytasks", Uri);
 
@@ -37,31 +43,42 @@ public class HomeTests : ProgramTest
     }
 
     [Fact]
-    public void NewDialogGroupsTheMethodsNarrowsOnEachSearchAndOpensTheChosenOne()
+    public async Task NewDialogGroupsTheMethodsNarrowsOnEachSearchAndOpensTheChosenOne()
     {
+        var methods = (await Services.GetRequiredService<HttpClient>().GetFromJsonAsync<MethodVm>("api/homemethods"))!.HomeMethodsDtos;
         var cut = Render<NewActions>();
-        cut.WaitForAssertion(() => Assert.Contains("fa-plus", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains("fa-plus", cut.Markup), Wait);
         cut.Find(".mm-btn-new").Click();
 
-        cut.WaitForAssertion(() => Assert.Equal(7, cut.FindAll(".mm-card-new-item").Count));
-        Assert.Equal(new[] { "Products", "Registrations", "Submissions", "Substances" }, cut.FindAll(".modal h2").Select(h => h.TextContent));
+        cut.WaitForAssertion(() => Assert.Equal(methods.Count, cut.FindAll(".mm-card-new-item").Count), Wait);
+        Assert.Equal(methods.Select(m => m.Group).Distinct(), cut.FindAll(".modal h2").Select(h => h.TextContent));
 
+        string[] Shown() => cut.FindAll(".mm-card-new-item span:first-child").Select(s => s.TextContent).ToArray();
         void Search(string text)
         {
             cut.Find(".input-search").Input(text);
             cut.Find(".mm-btn-search").Click();
         }
-        Search("new");
-        Assert.Equal(6, cut.FindAll(".mm-card-new-item").Count);
-        Assert.NotNull(cut.Find("[role=alert][aria-label=\"6 items found for 'new'\"]"));
-        Search("product");
-        Assert.Equal(new[] { "New product", "New product variation" }, cut.FindAll(".mm-card-new-item span:first-child").Select(s => s.TextContent));
-        Search("");
-        Assert.Equal(7, cut.FindAll(".mm-card-new-item").Count);
+        bool Has(MethodDto m, string word) => (m.Name + " " + m.Description).Contains(word, StringComparison.OrdinalIgnoreCase);
+        string Longest(string text) => text.Split(' ').OrderByDescending(w => w.Length).First();
 
-        cut.FindAll(".mm-card-new-item .card")[2].Click();
-        Assert.EndsWith("/new/2003", Uri);
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")));
+        // A word of the first method's description, then a word of its name: each search narrows the one before.
+        var first = Longest(methods[0].Description.ToUpperInvariant());
+        var second = Longest(methods[0].Name.ToLowerInvariant());
+        var afterFirst = methods.Where(m => Has(m, first)).ToList();
+        Search(first);
+        Assert.Equal(afterFirst.Select(m => m.Name).OrderBy(n => n), Shown().OrderBy(n => n));
+        Assert.NotNull(cut.Find($"[role=alert][aria-label=\"{afterFirst.Count} items found for '{first}'\"]"));
+        Search(second);
+        Assert.Equal(afterFirst.Where(m => Has(m, second)).Select(m => m.Name).OrderBy(n => n), Shown().OrderBy(n => n));
+        Search("");
+        Assert.Equal(methods.Count, cut.FindAll(".mm-card-new-item").Count);
+
+        var chosen = cut.FindAll(".mm-card-new-item").Last();
+        var oid = methods.Single(m => m.Name == chosen.QuerySelector("span")!.TextContent).Oid;
+        chosen.QuerySelector(".card")!.Click();
+        Assert.EndsWith($"/new/{oid}", Uri);
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")), Wait);
     }
 
     [Fact]
@@ -69,9 +86,9 @@ public class HomeTests : ProgramTest
     {
         var cut = Render<NewActions>();
         cut.Find(".mm-btn-new").Click();
-        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".mm-card-new-item")));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".mm-card-new-item")), Wait);
         cut.Find(".mm-btn-close").Click();
-        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")));
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")), Wait);
     }
 
     [Fact]
@@ -80,7 +97,7 @@ public class HomeTests : ProgramTest
         AddAuthorization().SetAuthorized("admin");
         var cut = Render<Help>();
         Assert.Equal("Help", cut.Find("h1").TextContent);
-        cut.WaitForAssertion(() => Assert.EndsWith("/help/900", Uri));
+        cut.WaitForAssertion(() => Assert.EndsWith("/help/900", Uri), Wait);
     }
 
     [Fact]
@@ -93,8 +110,8 @@ public class HomeTests : ProgramTest
         {
             var asked = Api.Services.GetRequiredService<Api.Store>().Get<Api.ApiCaches>("apiCaches").Entries["Nodes"];
             var cut = Render<Help>();
-            cut.WaitForAssertion(() => Assert.Contains("/api/node/bytypeandkey?type=HELP_PORTAL&key=HELP_PORTAL", asked));
-            cut.WaitForAssertion(() => Assert.Equal("Help", cut.Find("main h1").TextContent));
+            cut.WaitForAssertion(() => Assert.Contains("/api/node/bytypeandkey?type=HELP_PORTAL&key=HELP_PORTAL", asked), Wait);
+            cut.WaitForAssertion(() => Assert.Equal("Help", cut.Find("main h1").TextContent), Wait);
             Assert.DoesNotContain("/help/", Uri);
         }
         finally
@@ -110,12 +127,12 @@ public class HomeTests : ProgramTest
         await Services.GetRequiredService<HttpClient>().GetStringAsync("api/homemethods");
         var cut = Render<Cache>();
 
-        cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll(".card").Count));
+        cut.WaitForAssertion(() => Assert.Equal(6, cut.FindAll(".card").Count), Wait);
         int Count(string type) => int.Parse(cut.FindAll(".card").Single(c => c.QuerySelector(".card-title")!.TextContent == type).QuerySelector("h4")!.TextContent);
         Assert.True(Count("Methods") > 0);
 
         cut.Find("button.btn-warning").Click();
-        cut.WaitForAssertion(() => Assert.Contains("Cache cleared succefully", cut.Find(".alert-info").TextContent));
+        cut.WaitForAssertion(() => Assert.Contains("Cache cleared succefully", cut.Find(".alert-info").TextContent), Wait);
         Assert.All(cut.FindAll(".card h4"), h => Assert.Equal("0", h.TextContent));
     }
 

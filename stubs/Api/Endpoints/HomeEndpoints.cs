@@ -12,17 +12,6 @@ public class Shortcut
     public bool AdminOnly { get; set; }
 }
 
-/// <summary>A method of the "methods" section; Startable ones are offered in the New dialog.</summary>
-public class MethodDef
-{
-    public int Oid { get; set; }
-    public string DisplayKey { get; set; } = "";
-    public string Name { get; set; } = "";
-    public string Description { get; set; } = "";
-    public string Group { get; set; } = "";
-    public bool Startable { get; set; }
-}
-
 /// <summary>The API's caches: the distinct requests answered per kind of data since the last clear.</summary>
 public class ApiCaches
 {
@@ -94,7 +83,8 @@ public static class HomeEndpoints
 
         app.MapGet("/api/homemethods", (Store store) => new
         {
-            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => m.Startable)
+            // The methods with a Group are the ones a user may start.
+            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => !string.IsNullOrEmpty(m.Group))
                 .Select(m => new { m.Oid, m.Name, m.Description, m.Group }).ToList(),
         });
 

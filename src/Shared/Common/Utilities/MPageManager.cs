@@ -7,7 +7,8 @@ namespace SharedUI.Shared.Common.Utilities;
 /// <summary>Base of the routed pages: builds the breadcrumb and the page context.</summary>
 public class MPageManager : ComponentBase
 {
-    [Inject] private MMAppState PageState { get; set; } = null!;
+    [Inject]
+    protected MMAppState PageState { get; set; } = null!;
 
     [Inject] private NavigationManager PageNavigation { get; set; } = null!;
 
@@ -28,6 +29,19 @@ public class MPageManager : ComponentBase
         PageState.CurrentContext = new PageContextInfo { SectionKey = segments[0].ToUpperInvariant(), XPath = "SYSTEM_ROOT" };
         PageState.StateChanged();
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Makes the workflow (or its step or rule) the current context: the section is the workflow
+    /// key, the trail starts at the workflow's page.
+    /// </summary>
+    protected async Task BuildWFBreadcrum(string wfKey, string wfStepKey, string wfRuleKey)
+    {
+        await Task.Yield();
+        var path = string.Join("/", new[] { wfKey, wfStepKey, wfRuleKey }.Where(k => !string.IsNullOrEmpty(k)));
+        PageState.Breadcrumb.AddItem(wfKey, "wfview/" + path, true);
+        PageState.CurrentContext = new PageContextInfo { SectionKey = wfKey, XPath = "WORKFLOW/" + path, Identity = wfKey, RegionKey = "ITEMMENU" };
+        PageState.StateChanged();
     }
 
     public void Dispose()
