@@ -1,8 +1,15 @@
-using Microsoft.AspNetCore.Components.Web;
-using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using System.Globalization;
+using Blazor.AdminLte;
 using Blazored.LocalStorage;
 using Blazored.Toast;
+using Metis.WebUI.Shared.Authorization;
+using Metis.WebUI.Shared.Workers;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using Packages.SignIn;
 using SharedUI.Helpers;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using SharedUI.Repositories;
 using SharedUI.Shared;
 
@@ -17,6 +24,13 @@ public class Program
         builder.RootComponents.Add<HeadOutlet>("head::after");
         ConfigureServices(builder.Services, builder.HostEnvironment.BaseAddress);
         var host = builder.Build();
+        // The culture chosen in SelectCulture (kept by cultura.set) applies from the start.
+        var culture = await host.Services.GetRequiredService<IJSRuntime>().InvokeAsync<string?>("cultura.get");
+        if (!string.IsNullOrEmpty(culture))
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(culture);
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(culture);
+        }
         await host.RunAsync();
     }
 
@@ -31,13 +45,16 @@ public class Program
         services.AddScoped(sp => sp.GetRequiredService<IHttpClientFactory>().CreateClient("Brabenia.WebUI.ServerAPI"));
         services.AddScoped<IHttpWrapper, HttpWrapper>();
         services.AddLocalization();
-        services.AddScoped<SharedUI.Helpers.MMAppState>();
-        services.AddScoped<Blazor.AdminLte.NavBarLeftInjectableMenu>();
-        services.AddScoped<Blazor.AdminLte.ILayoutManager, Blazor.AdminLte.LayoutManager>();
-        // The method form: app state, toasts, and the local draft of unsaved values.
         services.AddScoped<MMAppState>();
-        services.AddBlazoredToast();
+        services.AddScoped<ISessionWorker, SessionWorker>();
         services.AddBlazoredLocalStorage();
+        services.AddBlazoredToast();
+        services.AddAdminLte();
+        // Supers: users with the role Super.
+        services.AddAuthorizationCore(options => options.AddPolicy("OnlySupersAllowed", policy => policy.RequireRole("Super")));
+        services.AddSingleton<IAuthorizationPolicyProvider, PermissionsPolicyProvider>();
+        services.AddStandInSignIn();
+        // The method form: the local draft of unsaved values.
         services.AddScoped<MLocalStorage>();
     }
 }

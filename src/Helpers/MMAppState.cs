@@ -36,8 +36,7 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
-    // The method form: the installation settings it reads, the method being shown and the draft key.
-    public SystemInfoDto SystemInfo { get; set; } = new();
+    // The method form: the method being shown and the draft key.
     public string AppName { get; set; } = "";
     public bool LoadingMethod { get; set; }
     public bool IsSavingGrid { get; set; }
@@ -48,6 +47,15 @@ public class MMAppState
     {
         CurrentMethodOid = oid;
     }
+
+    /// <summary>The signed-in user (api/systeminfo); an empty one until it answers.</summary>
+    public UserInfoDto UserInfo { get; set; } = new();
+
+    /// <summary>The installation's settings (api/systeminfo); empty until it answers.</summary>
+    public SystemInfoDto SystemInfo { get; set; } = new();
+
+    /// <summary>The admins' state viewer, so that any component can open it.</summary>
+    public SharedUI.Shared.Common.GenericModal? StateModalInfo { get; set; }
 
     public void SetCurrentNode(MNodeDto node)
     {

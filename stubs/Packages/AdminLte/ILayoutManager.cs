@@ -1,4 +1,4 @@
-// Stand-in for Blazor.AdminLte's ILayoutManager: which parts of the AdminLTE frame stay fixed.
+// Stand-in for Blazor.AdminLte's ILayoutManager: the fixed parts of AdminLTE's layout, as body classes.
 namespace Blazor.AdminLte;
 
 public interface ILayoutManager

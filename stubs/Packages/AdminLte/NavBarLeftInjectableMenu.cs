@@ -1,4 +1,4 @@
-// Stand-in for Blazor.AdminLte's NavBarLeftInjectableMenu: the content a page injects into the left of the top bar.
+// Stand-in for Blazor.AdminLte's NavBarLeftInjectableMenu: content a page puts into the left part of the top bar.
 using Microsoft.AspNetCore.Components;
 
 namespace Blazor.AdminLte;
