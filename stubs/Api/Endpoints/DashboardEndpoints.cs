@@ -66,6 +66,7 @@ public static class DashboardEndpoints
     {
         var config = app.Configuration;
         int userOid = config.GetValue("User:Oid", 1);
+        // The web-report service: an absolute address, or a path on this API (then the address is the request's origin plus the path).
         var baseUrl = config["Fenix:BaseUrl"] ?? "/fenix";
         var absolute = Uri.TryCreate(baseUrl, UriKind.Absolute, out var parsed) && parsed.Scheme.StartsWith("http") ? parsed : null;
         var fenixPath = absolute != null ? absolute.AbsolutePath.TrimEnd('/') : "/" + baseUrl.Trim('/');
