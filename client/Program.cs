@@ -11,6 +11,7 @@ using Packages.SignIn;
 using SharedUI.Helpers;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using SharedUI.Repositories;
+using SharedUI.Shared;
 
 namespace Client;
 
@@ -53,5 +54,7 @@ public class Program
         services.AddAuthorizationCore(options => options.AddPolicy("OnlySupersAllowed", policy => policy.RequireRole("Super")));
         services.AddSingleton<IAuthorizationPolicyProvider, PermissionsPolicyProvider>();
         services.AddStandInSignIn();
+        // The method form: the local draft of unsaved values.
+        services.AddScoped<MLocalStorage>();
     }
 }

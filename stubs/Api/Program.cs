@@ -21,6 +21,7 @@ public partial class Program
         app.MapExplore();
         app.MapTasks();
         app.MapViews();
+        app.MapMethods();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

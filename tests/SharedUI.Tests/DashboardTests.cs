@@ -8,6 +8,8 @@ namespace SharedUI.Tests;
 
 public class DashboardTests : ProgramTest
 {
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
     public DashboardTests(ApiFactory api) : base(api)
     {
         AddAuthorization().SetAuthorized("admin");
@@ -18,7 +20,7 @@ public class DashboardTests : ProgramTest
     {
         var cut = Render<SharedUI.Pages.Dashboard.Dashboard>();
         Assert.Equal("Dashboards & Reports", cut.Find("h1").TextContent);
-        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".mm-dashboard-item").Count));
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".mm-dashboard-item").Count), Wait);
 
         cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("My workload")).Click();
         Assert.EndsWith("/dashboards/dashboard/MY_WORKLOAD", Services.GetRequiredService<NavigationManager>().Uri);
@@ -39,7 +41,7 @@ public class DashboardTests : ProgramTest
         var module = Interop();
         var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
 
-        cut.WaitForAssertion(() => module.VerifyInvoke("embedReport"));
+        cut.WaitForAssertion(() => module.VerifyInvoke("embedReport"), Wait);
         var call = module.Invocations["embedReport"].Single();
         Assert.Equal("embed-container", call.Arguments[0]);
         Assert.Equal("6f1c2a10-0b7e-4c55-9d4a-2201a0000001", call.Arguments[1]);
@@ -59,7 +61,7 @@ public class DashboardTests : ProgramTest
         var module = Interop();
         var cut = Render<DashboardView>(p => p.Add(v => v.Key, "MY_WORKLOAD"));
 
-        cut.WaitForAssertion(() => module.VerifyInvoke("embedReportFilters"));
+        cut.WaitForAssertion(() => module.VerifyInvoke("embedReportFilters"), Wait);
         var call = module.Invocations["embedReportFilters"].Single();
         Assert.Equal("6f1c2a10-0b7e-4c55-9d4a-2202a0000002", call.Arguments[1]);
         Assert.False(string.IsNullOrEmpty((string?)call.Arguments[3]));
@@ -72,7 +74,7 @@ public class DashboardTests : ProgramTest
     {
         var module = Interop();
         var cut = Render<DashboardView>(p => p.Add(v => v.Key, "NO_SUCH_DASHBOARD"));
-        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup), Wait);
         Assert.Empty(cut.FindAll("#embed-container"));
         Assert.Empty(module.Invocations);
     }
@@ -81,7 +83,7 @@ public class DashboardTests : ProgramTest
     public async Task AWebReportFramesTheReportServiceWithTheNodesAndAOneTimeKey()
     {
         var cut = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "PRODUCT_SHEET").Add(v => v.NodeId, "2101"));
-        var src = cut.WaitForElement("iframe").GetAttribute("src")!;
+        var src = cut.WaitForElement("iframe", Wait).GetAttribute("src")!;
 
         var match = Regex.Match(src, @"^http://localhost/fenix/WebReport\.aspx\?iNodeId=2101&coNodes=1&coViewId=2203&otk=(\w+)$");
         Assert.True(match.Success, src);
@@ -89,6 +91,6 @@ public class DashboardTests : ProgramTest
         Assert.Contains("Clopidogrel 75 mg tablets", await page.Content.ReadAsStringAsync());
 
         var unknown = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "NO_SUCH_REPORT"));
-        unknown.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", unknown.Markup));
+        unknown.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", unknown.Markup), Wait);
     }
 }

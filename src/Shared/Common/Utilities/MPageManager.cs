@@ -9,7 +9,8 @@ namespace SharedUI.Shared.Common.Utilities;
 /// <summary>Base of the routed pages: builds the breadcrumb and the page context.</summary>
 public class MPageManager : ComponentBase
 {
-    [Inject] private MMAppState PageState { get; set; } = null!;
+    [Inject]
+    protected MMAppState PageState { get; set; } = null!;
 
     [Inject] private NavigationManager PageNavigation { get; set; } = null!;
 

@@ -1,11 +1,6 @@
 using Blazored.LocalStorage;
-using Metis.Domain;
 using Metis.Domain.Common.Extensions;
-using Metis.WebUI.Shared.Services;
-using Metis.Domain.Common.Auth;
 using Metis.Domain.Common.Controls;
-using Metis.Domain.Common.DTO;
-using Metis.Domain.Common.Enums;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -14,10 +9,6 @@ using Microsoft.JSInterop;
 using SharedUI.Helpers;
 using SharedUI.Localization;
 using SharedUI.Shared.Common;
-using SharedUI.Services;
-using SharedUI.Services.Storage;
-using Metis.Domain.Common.Entities;
-using Metis.WebUI.Shared.Providers;
 using System;
 using AnyClone;
 
@@ -75,7 +66,7 @@ namespace SharedUI.Shared.Methods.Controls
                     {
                         if (double.TryParse(Control?.ControlValue.item.value, out double val))
                         {
-                            Value = val;
+                            Value = val * 100;
                             Control.ValueString = ToPercentageValueString(val);
                         }
                     }
@@ -88,7 +79,7 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double defaultValue))
                     {
-                        Value = defaultValue;
+                        Value = defaultValue * 100;
                         Control.ValueString = ToPercentageValueString(defaultValue);
                     }
                 }
@@ -138,7 +129,7 @@ namespace SharedUI.Shared.Methods.Controls
             if (!IsReadOnly())
             {
                 PercentageControl cloned = (PercentageControl)Cloner.Clone(Control);
-                cloned.ValueString = System.Convert.ToString(System.Convert.ToDouble(cloned.ValueString) / 100);
+                cloned.ValueString = double.TryParse(cloned.ValueString, out double percent) ? System.Convert.ToString(percent / 100) : "";
                 MethodStorage?.AutoSaveHandler(State.AutoSavedMethodOid, Parameters?.MethodContext?.Identity, cloned);
             }
         }
@@ -152,7 +143,7 @@ namespace SharedUI.Shared.Methods.Controls
             // and the flag is cleared, so this happens only once per recovery.
             if (Control.IsRecoveringData)
             {
-                SetVal(e.Value);
+                SetVal(Value);
                 Control.IsRecoveringData = false;
             }
 

@@ -4,6 +4,6 @@ namespace Metis.WebUI.Shared.Common;
 public class SystemInfoDto
 {
     public string Alias { get; set; } = "";
-    public bool AutoSaveEnabled { get; set; }
-    public int DecimalDigits { get; set; }
+    public bool AutoSaveEnabled { get; set; } = true;
+    public int DecimalDigits { get; set; } = 2;
 }
