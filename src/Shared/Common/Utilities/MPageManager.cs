@@ -13,19 +13,15 @@ public class MPageManager : ComponentBase
     [Inject] private NavigationManager PageNavigation { get; set; } = null!;
 
     /// <summary>
-    /// Starts the breadcrumb at the section of the current address (its first segment; "/" is HOME), one
-    /// item per further segment, and makes the section root the current context.
+    /// Starts the breadcrumb at the section page of the current address ("/" is HOME; "admin/cache" is
+    /// "Admin › Cache") and makes the section root the current context.
     /// </summary>
     protected Task BuildSectionBreadcrum()
     {
         var path = PageNavigation.ToBaseRelativePath(PageNavigation.Uri).Split('?', '#')[0].Trim('/');
-        var segments = path.Length == 0 ? new[] { "home" } : path.Split('/');
+        var segments = (path.Length == 0 ? "home" : path).Split('/').Select(Uri.UnescapeDataString).ToArray();
         PageState.Breadcrumb.CurrentNode = new();
-        for (int i = 0; i < segments.Length; i++)
-        {
-            var name = Uri.UnescapeDataString(segments[i]);
-            PageState.Breadcrumb.AddItem(char.ToUpperInvariant(name[0]) + name[1..], string.Join("/", segments.Take(i + 1)), i == 0);
-        }
+        PageState.Breadcrumb.AddItem(string.Join(" › ", segments.Select(s => char.ToUpperInvariant(s[0]) + s[1..])), string.Join("/", segments), true);
         PageState.CurrentContext = new PageContextInfo { SectionKey = segments[0].ToUpperInvariant(), XPath = "SYSTEM_ROOT" };
         PageState.StateChanged();
         return Task.CompletedTask;
