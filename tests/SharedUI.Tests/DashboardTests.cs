@@ -20,7 +20,7 @@ public class DashboardTests : ProgramTest
     {
         var cut = Render<SharedUI.Pages.Dashboard.Dashboard>();
         Assert.Equal("Dashboards & Reports", cut.Find("h1").TextContent);
-        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".mm-dashboard-item").Count), Wait);
+        cut.WaitForAssertion(() => Assert.Equal(5, cut.FindAll(".mm-dashboard-item").Count), Wait);
 
         cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("My workload")).Click();
         Assert.EndsWith("/dashboards/dashboard/MY_WORKLOAD", Services.GetRequiredService<NavigationManager>().Uri);
@@ -76,6 +76,16 @@ public class DashboardTests : ProgramTest
         var cut = Render<DashboardView>(p => p.Add(v => v.Key, "NO_SUCH_DASHBOARD"));
         cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup), Wait);
         Assert.Empty(cut.FindAll("#embed-container"));
+        Assert.Empty(module.Invocations);
+    }
+
+    [Fact]
+    public void ADashboardWhoseReportTheBiServiceRefusesShowsTheMessage()
+    {
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "LEGACY_KPI"));
+        cut.WaitForAssertion(() => Assert.Contains("The dashboard selected does not exist", cut.Markup), Wait);
+        Assert.Empty(cut.FindAll(".mm-loader-generic"));
         Assert.Empty(module.Invocations);
     }
 
