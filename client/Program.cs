@@ -11,7 +11,6 @@ using Packages.SignIn;
 using SharedUI.Helpers;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
 using SharedUI.Repositories;
-using SharedUI.Shared;
 
 namespace Client;
 
@@ -49,12 +48,13 @@ public class Program
         services.AddScoped<ISessionWorker, SessionWorker>();
         services.AddBlazoredLocalStorage();
         services.AddBlazoredToast();
+        // The method form's local draft of unsaved values.
+        services.AddScoped<SharedUI.Shared.MLocalStorage>();
         services.AddAdminLte();
         // Supers: users with the role Super.
         services.AddAuthorizationCore(options => options.AddPolicy("OnlySupersAllowed", policy => policy.RequireRole("Super")));
         services.AddSingleton<IAuthorizationPolicyProvider, PermissionsPolicyProvider>();
         services.AddStandInSignIn();
         // The method form: the local draft of unsaved values.
-        services.AddScoped<MLocalStorage>();
     }
 }

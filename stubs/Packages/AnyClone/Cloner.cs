@@ -1,4 +1,4 @@
-// Stand-in for the AnyClone package: Clone(), a deep copy through Newtonsoft.Json.
+// Stand-in for the AnyClone package: Clone() (also written Cloner.Clone(x)), a deep copy as its own type, through Newtonsoft.Json.
 using Newtonsoft.Json;
 
 namespace AnyClone;
