@@ -14,7 +14,6 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
-        app.MapMethods();
         app.MapShell();
         app.MapHome();
         app.MapDashboards();
@@ -22,6 +21,7 @@ public partial class Program
         app.MapExplore();
         app.MapTasks();
         app.MapViews();
+        app.MapMethods();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -1,4 +1,4 @@
-// Stand-in for the AnyClone package: Cloner.Clone(x), a deep copy of x as its own type, through Newtonsoft.Json.
+// Stand-in for the AnyClone package: Clone() (also written Cloner.Clone(x)), a deep copy as its own type, through Newtonsoft.Json.
 using Newtonsoft.Json;
 
 namespace AnyClone;
@@ -6,7 +6,7 @@ namespace AnyClone;
 public static class Cloner
 {
     /// <summary>A deep copy of the public state of the object, of the same type.</summary>
-    public static T Clone<T>(T source)
+    public static T Clone<T>(this T source)
     {
         if (source == null)
             return default!;
