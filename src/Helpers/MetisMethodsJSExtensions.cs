@@ -2,9 +2,12 @@ using Microsoft.JSInterop;
 
 namespace SharedUI.Helpers;
 
-/// <summary>The method form's calls into sharedui.js (mmJs): field references, custom scripts, focus.</summary>
+/// <summary>IJSRuntime extensions over the global functions of sharedui.js (mmJs: the method form's field references, custom scripts, focus).</summary>
 public static class MetisMethodsJSExtensions
 {
+    /// <summary>Clicks the first element that matches the CSS selector, if there is one.</summary>
+    public static ValueTask ElementClick(this IJSRuntime js, string cssSelector) => js.InvokeVoidAsync("elementClick", cssSelector);
+
     public static ValueTask DotNetHelperAddControl<T>(this IJSRuntime js, DotNetObjectReference<T> reference, string clientId, string prefix) where T : class =>
         js.InvokeVoidAsync("mmJs.addControl", reference, clientId, prefix);
 
