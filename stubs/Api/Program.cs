@@ -14,6 +14,8 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
+        app.MapGrid();
+        app.MapMethods();
         app.MapShell();
         app.MapHome();
         app.MapDashboards();
@@ -21,7 +23,6 @@ public partial class Program
         app.MapExplore();
         app.MapTasks();
         app.MapViews();
-        app.MapMethods();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

@@ -68,6 +68,14 @@ namespace SharedUI.Shared.Methods.Controls
             await base.OnInitializedAsync();
             Control = (MultipleControl)BControl;
             await LoadContextValue();
+            // Without a value in the form, the rows come from the grid call; the field keeps an
+            // item for a recovered draft.
+            if (MetisGrid is null)
+            {
+                Control.ControlValue ??= new();
+                Control.ControlValue.item ??= new();
+                await LoadDataAsync();
+            }
 
             // GlobalActions is taken only from the grid that exists when the control initializes;
             // later reloads do not refresh it.
@@ -92,7 +100,7 @@ namespace SharedUI.Shared.Methods.Controls
 
         protected override Task LoadContextValue()
         {
-            if (Control?.ControlValue?.item.value is null)
+            if (Control?.ControlValue?.item?.value is null)
                 return Task.CompletedTask;
 
             MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(Control?.ControlValue.item.value);

@@ -11,7 +11,7 @@ using SharedUI.Shared.Common;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TreeNode = Brabenia.WebUI.Shared.Method.Tree.TreeNode;
-using Brabenia.Domain.Enums;
+using Metis.Domain.Enums;
 
 namespace SharedUI.Shared.Methods.Controls.Common.Tree
 {
@@ -86,9 +86,9 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             builder.OpenElement(9, "div");
             builder.AddAttribute(10, "style", "display: flex; align-items: center;");
 
-            // Expand / collapse toggle
+            // Expand / collapse toggle: a click shows or hides the child list as Enter does.
             builder.OpenElement(11, "span");
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnOpen(TreeNode)));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { SelectedKey = !SelectedKey; return OnOpen(TreeNode); }));
             builder.AddAttribute(13, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => OnOpenTreeNodes(e, TreeNode)));
             builder.AddAttribute(14, "tabindex", "0");
             builder.AddAttribute(15, "role", "button");

@@ -1,0 +1,205 @@
+using AngleSharp.Dom;
+using Bunit;
+using SharedUI.Pages.Methods;
+
+namespace SharedUI.Tests;
+
+/// <summary>Opens methods of the seed on the method page, with the API in-process.</summary>
+public abstract class GridPageTest : ProgramTest
+{
+    protected GridPageTest(ApiFactory api) : base(api)
+    {
+        AddAuthorization().SetAuthorized("admin");
+        // The page script's registry: each opened method has one field, registered once.
+        JSInterop.Setup<int>("mmJs.countControls", _ => true).SetResult(1);
+    }
+
+    protected IRenderedComponent<WFMethodView> Open(int method, string waitFor, string context = "REG_PROCESS")
+    {
+        DisposeComponentsAsync().GetAwaiter().GetResult();
+        page = Render<WFMethodView>(p => p.Add(x => x.WFKey, context).Add(x => x.MethodOid, method));
+        // The form is ready when its mode button is there.
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(waitFor)), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Cancel Edit"), TimeSpan.FromSeconds(10));
+        Settle(page);
+        return page;
+    }
+
+    /// <summary>The rows of the grid the user sees (the editable one; the read-only copy is hidden).</summary>
+    protected static List<IElement> Rows(IRenderedComponent<WFMethodView> page) =>
+        page.FindAll("table.mm-grid-table").First(t => t.Closest(".d-none") == null)
+            .QuerySelectorAll("tbody tr:not(.mm-grid-row-messages)").Where(r => r.QuerySelector("td[colspan]") == null).ToList();
+
+    protected static List<string> Descriptions(IRenderedComponent<WFMethodView> page) =>
+        Rows(page).Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToList();
+
+    protected void Click(IRenderedComponent<WFMethodView> page, int row, string action) =>
+        Click(() => Rows(page)[row].QuerySelectorAll("a[role=button]").First(a => a.GetAttribute("aria-label")!.StartsWith(action)));
+
+    /// <summary>Waits until the form stops rendering (its loading steps run one after another).</summary>
+    protected static void Settle(IRenderedComponent<WFMethodView> page)
+    {
+        var markup = page.Markup;
+        for (int i = 0; i < 30; i++)
+        {
+            Thread.Sleep(150);
+            var now = page.Markup;
+            if (now == markup)
+                return;
+            markup = now;
+        }
+    }
+
+    protected void Click(Func<IElement> find)
+    {
+        Settle((IRenderedComponent<WFMethodView>)page!);
+        find().Click();
+    }
+
+    private IRenderedComponent<WFMethodView>? page;
+
+    /// <summary>Adds a row with the grid's Add action; the index of the new row, in edit mode.</summary>
+    protected int Add(IRenderedComponent<WFMethodView> page)
+    {
+        var count = Rows(page).Count;
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "Add"));
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[count].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        return count;
+    }
+
+    protected IRenderedComponent<WFMethodView> OpenGrid() => Open(6001, "table.mm-grid-table tbody tr td");
+}
+
+public class GridTests(ApiFactory api) : GridPageTest(api)
+{
+    [Fact]
+    public void AGridShowsItsRows()
+    {
+        var page = OpenGrid();
+        Assert.Equal(new[] { "Cover letter", "Product summary", "Quality module" }, Descriptions(page));
+        Assert.Contains("PDF document", Rows(page)[2].TextContent);
+    }
+
+    [Fact]
+    public void AGlobalActionOpensItsMethodInTheModal()
+    {
+        var page = OpenGrid();
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New document"));
+        // The hidden button stands for the page script's click that shows the modal.
+        Click(() => page.Find("button[id^=mm-multiple-control-meditor-modal-button]"));
+        page.WaitForAssertion(() => Assert.Contains("Pages", page.Find(".modal .modal-body").TextContent), TimeSpan.FromSeconds(10));
+    }
+
+
+    [Fact]
+    public void ATreeExpandsANodeIntoItsChildren()
+    {
+        var page = Open(6002, "ul[role=tree] li[role=treeitem]");
+        var anti = page.FindAll("li[role=treeitem]").First(li => li.TextContent.Contains("Anti-infectives"));
+        Assert.DoesNotContain("Antibacterials", anti.TextContent);
+        Click(() => page.FindAll("li[role=treeitem]").First(li => li.TextContent.Contains("Anti-infectives")).QuerySelector("span[role=button]")!);
+        page.WaitForAssertion(() =>
+        {
+            var list = page.Find("ul#\\32 0-items");
+            Assert.Contains("show", list.ClassName);
+            Assert.Equal(new[] { "Antibacterials for systemic use", "Antimycotics for systemic use" },
+                list.Children.Where(c => c.GetAttribute("role") == "treeitem").Select(c => c.QuerySelector("span > span")!.TextContent));
+        }, TimeSpan.FromSeconds(10));
+        Click(() => page.Find("li#\\32 0 > div span[role=button]"));
+        Assert.DoesNotContain("show", page.Find("ul#\\32 0-items").ClassName);
+    }
+}
+
+/// <summary>Changes to the rows, each checked on a freshly opened form (what the API stored).</summary>
+public class GridRowTests(ApiFactory api) : GridPageTest(api)
+{
+    [Fact]
+    public void EditingATextADropDownAndABooleanCellAndSavingTheRowStoresThem()
+    {
+        var page = OpenGrid();
+        Click(page, 0, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[0].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        var row = Rows(page)[0];
+        row.QuerySelector("input[type=text]")!.Input("Covering letter");
+        Rows(page)[0].QuerySelector("select")!.Change("XML");
+        var marketed = Rows(page)[0].QuerySelector("input[type=checkbox]")!;
+        var wasMarketed = marketed.HasAttribute("checked");
+        marketed.Change(!wasMarketed);
+        Click(page, 0, "Save");
+        page.WaitForAssertion(() => Assert.Null(Rows(page)[0].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+
+        page = OpenGrid();
+        var saved = Rows(page).Single(r => r.TextContent.Contains("Covering letter"));
+        Assert.Contains("Structured XML", saved.TextContent);
+        Assert.Equal(!wasMarketed, saved.QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
+    }
+
+    [Fact]
+    public void ARequiredCellLeftEmptyBlocksTheRowSaveWithItsMessage()
+    {
+        var page = OpenGrid();
+        var before = Descriptions(page);
+        var added = Add(page);
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Labelling");
+        Click(page, added, "Save");
+        page.WaitForAssertion(() => Assert.Contains("Required Field", Rows(page)[added].TextContent), TimeSpan.FromSeconds(10));
+
+        Assert.Equal(before, Descriptions(OpenGrid()));
+    }
+
+    [Fact]
+    public void AGlobalActionsMethodSavedInTheModalAddsItsRowToTheGrid()
+    {
+        var page = OpenGrid();
+        var count = Rows(page).Count;
+        Click(() => page.FindAll(".mm-grid-global-actions button").First(b => b.TextContent == "New document"));
+        Click(() => page.Find("button[id^=mm-multiple-control-meditor-modal-button]"));
+        page.WaitForAssertion(() => Assert.NotNull(page.Find(".modal #m6003_PAGES")), TimeSpan.FromSeconds(10));
+        Settle(page);
+        page.Find(".modal #m6003_PAGES").Input("24");
+        page.Find(".modal #m6003_PAGES").Change("24");
+        Click(() => page.FindAll(".modal button").First(b => b.TextContent.Trim() == "Save"));
+        page.WaitForAssertion(() => Assert.Equal(count + 1, Rows(page).Count), TimeSpan.FromSeconds(20));
+        Assert.Contains("24", Rows(page)[count].TextContent);
+    }
+
+    [Fact]
+    public void UnsavedCellEditsAreKeptInTheDraftAndRestored()
+    {
+        var page = OpenGrid();
+        Click(page, 1, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[1].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Rows(page)[1].QuerySelector("input[type=text]")!.Input("Product summary v2");
+        page.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[1]!).Contains("Product summary v2")), TimeSpan.FromSeconds(10));
+        var draft = JSInterop.Invocations["localStorage.setItem"].Last(i => ((string)i.Arguments[1]!).Contains("Product summary v2"));
+        Assert.EndsWith("_6001_REG_PROCESS", (string)draft.Arguments[0]!);
+
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        page = Open(6001, "button");
+        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        page.WaitForAssertion(() => Assert.Equal("Product summary v2", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void AddDeleteAndMoveChangeTheStoredRows()
+    {
+        var page = OpenGrid();
+        var added = Add(page);
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Stability data");
+        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
+        Click(page, added, "Save");
+        page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        page = OpenGrid();
+        var rows = Descriptions(page);
+        Assert.Equal("Stability data", rows.Last());
+
+        Click(page, rows.Count - 1, "Move Up");
+        page.WaitForAssertion(() => Assert.Equal("Stability data", Descriptions(page)[rows.Count - 2]));
+        page = OpenGrid();
+        Assert.Equal(rows[rows.Count - 2], Descriptions(page).Last());
+
+        Click(page, rows.Count - 2, "Delete");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Stability data", Descriptions(page)));
+        Assert.Equal(rows.Where(r => r != "Stability data"), Descriptions(OpenGrid()));
+    }
+}
