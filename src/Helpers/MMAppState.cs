@@ -36,6 +36,9 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
+    public bool WizardStepsCollapsed { get; set; }
+
     public void SetCurrentNode(MNodeDto node)
     {
         Breadcrumb.CurrentNode = node;

@@ -14,6 +14,7 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
+        app.MapWizard();
         app.MapFallbackToFile("index.html");
         app.Run();
     }
