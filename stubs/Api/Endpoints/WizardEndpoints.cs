@@ -33,7 +33,16 @@ public static class WizardEndpoints
                     var node = context.RequestServices.GetRequiredService<NodeStore>().FindByIdentity(form["contextIdentity"].ToString());
                     // The client escapes the XML once more before the form encoding.
                     var xml = Uri.UnescapeDataString(state);
-                    DisplayInfoManager.LoadXml(xml).Wizard.CheckXpathSyntax();
+                    try
+                    {
+                        DisplayInfoManager.LoadXml(xml).Wizard.CheckXpathSyntax();
+                    }
+                    catch (InvalidOperationException e)
+                    {
+                        context.Response.StatusCode = StatusCodes.Status400BadRequest;
+                        await context.Response.WriteAsync(e.Message);
+                        return;
+                    }
                     lock (store.Sync)
                         States(store)[StateKey(user, node?.Oid ?? 0, displayKey)] = xml;
                 }
