@@ -38,6 +38,18 @@ public class MMAppState
 
     /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
     public bool WizardStepsCollapsed { get; set; }
+    // The method form: the installation settings it reads, the method being shown and the draft key.
+    public SystemInfoDto SystemInfo { get; set; } = new();
+    public string AppName { get; set; } = "";
+    public bool LoadingMethod { get; set; }
+    public bool IsSavingGrid { get; set; }
+    public string AutoSavedMethodOid { get; set; } = "";
+    public int CurrentMethodOid { get; private set; }
+
+    public void SetCurrentMethodOid(int oid)
+    {
+        CurrentMethodOid = oid;
+    }
 
     public void SetCurrentNode(MNodeDto node)
     {

@@ -6,4 +6,9 @@ public class Condition
     public string Name { get; set; }
     public string Operator { get; set; }
     public string Value { get; set; }
+public class Condition
+{
+    public string Name { get; set; } = "";
+    public string Operator { get; set; } = "";
+    public string Value { get; set; } = "";
 }
