@@ -6,9 +6,4 @@ public class Condition
     public string Name { get; set; }
     public string Operator { get; set; }
     public string Value { get; set; }
-public class Condition
-{
-    public string Name { get; set; } = "";
-    public string Operator { get; set; } = "";
-    public string Value { get; set; } = "";
 }

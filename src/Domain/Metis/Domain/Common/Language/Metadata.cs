@@ -1,7 +1,6 @@
 namespace Metis.Domain.Common.Language;
 
 /// <summary>The values a wizard or a step keeps between saves, one control per key.</summary>
-/// <summary>The values kept for a wizard or a step.</summary>
 public class Metadata
 {
     public List<Parameter> Controls { get; set; } = new();
@@ -10,9 +9,6 @@ public class Metadata
     public Parameter GetOrAddControl(string key)
     {
         var control = Controls.Find(c => string.Equals(c.Key, key, StringComparison.OrdinalIgnoreCase));
-    public Parameter GetOrAddControl(string key)
-    {
-        var control = Controls.FirstOrDefault(c => c.Key == key);
         if (control == null)
         {
             control = new Parameter { Key = key };

@@ -38,12 +38,4 @@ public class Parameter
         Metadata ??= new Metadata();
         Metadata.GetOrAddControl(key).Value = Convert.ToString(value, CultureInfo.InvariantCulture);
     }
-namespace Metis.Domain.Common.Language;
-
-/// <summary>A named value of the display definition.</summary>
-public class Parameter
-{
-    public string Key { get; set; } = "";
-    public string Value { get; set; }
-    public string XmlConfig { get; set; }
 }
