@@ -50,6 +50,12 @@ public class MMAppState
     {
         CurrentMethodOid = oid;
     }
+    /// <summary>Lets the views container render; a component that must hold it still clears it.</summary>
+    public bool RenderViewsContainer { get; set; } = true;
+
+    /// <summary>The process and step of the current node (set with the node's breadcrumb).</summary>
+    public string CurrentProcessName { get; set; } = "";
+    public string CurrentStepName { get; set; } = "";
 
     public void SetCurrentNode(MNodeDto node)
     {

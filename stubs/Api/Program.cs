@@ -16,6 +16,7 @@ public partial class Program
         app.UseRouting();
         app.MapWizard();
         app.MapMethods();
+        app.MapViews();
         app.MapFallbackToFile("index.html");
         app.Run();
     }
