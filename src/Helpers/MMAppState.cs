@@ -38,6 +38,16 @@ public class MMAppState
 
     /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
     public bool WizardStepsCollapsed { get; set; }
+
+    /// <summary>The signed-in user's profile.</summary>
+    public UserInfoDto UserInfo { get; set; } = new();
+
+    /// <summary>Empties the breadcrumb and forgets the current node.</summary>
+    public void CleanBreadCrum()
+    {
+        Breadcrumb.CurrentNode = new MNodeDto();
+        Breadcrumb.Clean();
+    }
     // The method form: the installation settings it reads, the method being shown and the draft key.
     public SystemInfoDto SystemInfo { get; set; } = new();
     public string AppName { get; set; } = "";

@@ -180,6 +180,7 @@ namespace SharedUI.Shared.Wizard
 
                     if (savedIndexValue == null)
                     {
+                        currentIndex = 0;
                         currentKey = steps[0].Key;
                     }
                     else
@@ -209,6 +210,7 @@ namespace SharedUI.Shared.Wizard
                 }
                 else
                 {
+                    currentIndex = 0;
                     currentKey = steps[0].Key;
                 }
             }
@@ -217,6 +219,7 @@ namespace SharedUI.Shared.Wizard
                 // Any failure while restoring, a failed request or a missing Metadata included,
                 // falls back to the first step. That still throws if the config has no visible
                 // steps.
+                currentIndex = 0;
                 currentKey = steps[0].Key;
                 Console.WriteLine(ex.Message);
             }
@@ -271,8 +274,7 @@ namespace SharedUI.Shared.Wizard
             _datosQuery ??= new Dictionary<string, string>();
 
             _datosQuery["methodOid"] = MethodOid.ToString();
-            // nodeId is filled from MethodOid, not from NodeOid.
-            _datosQuery["nodeId"] = MethodOid.ToString();
+            _datosQuery["nodeId"] = NodeOid.ToString();
             _datosQuery["contextXpath"] = State.CurrentContext.XPath;
             _datosQuery["contextIdentity"] = State.CurrentContext.Identity;
 
