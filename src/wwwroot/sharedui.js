@@ -15,6 +15,7 @@ window.generics.copyClipboard = function (text) {
     area.select();
     document.execCommand("copy");
     document.body.removeChild(area);
+};
 // Global functions that the SharedUI components call through IJSRuntime (loaded by index.html).
 
 // The method form's saving overlay and the body's modal state.
