@@ -317,12 +317,12 @@ namespace SharedUI.Shared.Wizard
         private void OnStepSave(MethodVM modelo, bool toNext, bool isWizardEndStep)
         {
 
-            // The metadata is preloaded before any value is written into it. Steps and
-            // currentIndex index the full step list here, while the navigation below works on the
-            // visible list.
+            // The metadata is preloaded before any value is written into it. currentIndex counts
+            // the visible steps, so the step is found in the full step list by its key.
             Wizard?.PreloadMetadata();
+            int stepIndex = Wizard.Steps.FindIndex(s => ((Parameter)s).Key == currentKey);
 
-			Step? currentStep = Wizard?.Steps[currentIndex];
+			Step? currentStep = Wizard?.Steps[stepIndex];
 
             // Save Key to wizard current step in the Metadata
             Wizard?.SetMetadataValue("stepKey", ((Parameter)(currentStep))?.Key);
@@ -330,7 +330,7 @@ namespace SharedUI.Shared.Wizard
             Wizard?.SetMetadataValue("CurrentIndex", currentIndex);
 
             // Save values to the current step metadata
-            var controlsToSave = Wizard?.Steps[currentIndex].Metadata.Controls;
+            var controlsToSave = Wizard?.Steps[stepIndex].Metadata.Controls;
             if (controlsToSave is not null) {
                 for (int i = 0; i < controlsToSave.Count; i++) {
 
@@ -348,11 +348,11 @@ namespace SharedUI.Shared.Wizard
                     }
                 }
             }
-			Wizard?.Steps[currentIndex].SetMetadataValue("SavedStep", "true");
+			Wizard?.Steps[stepIndex].SetMetadataValue("SavedStep", "true");
 
             // This runs after the current step is marked saved, so a step listed in its own
             // MandatoryAfterSave attribute ends up as not saved.
-            FindMandatorySteps(Wizard, currentIndex);
+            FindMandatorySteps(Wizard, stepIndex);
 
 			// The XML manager is reset before the visible steps are rebuilt, so visibility is
 			// worked out again from the values just saved.

@@ -1437,12 +1437,14 @@ namespace SharedUI.Shared.Methods.Controls
         private void VirtualWizardState()
         {
             WizardState?.PreloadMetadata();
-            var step = WizardState?.Steps[CurrentIndexWizard];
+            // CurrentIndexWizard counts the visible steps; the step is found in the full list by its key.
+            int stepIndex = WizardState?.Steps.FindIndex(s => s.Key == Key) ?? -1;
+            var step = WizardState?.Steps[stepIndex];
 
             WizardState?.SetMetadataValue("stepKey", Key);
             WizardState?.SetMetadataValue("CurrentIndex", CurrentIndexWizard);
 
-            var controlsToSave = WizardState?.Steps[CurrentIndexWizard].Metadata.Controls!;
+            var controlsToSave = WizardState?.Steps[stepIndex].Metadata.Controls!;
             if (controlsToSave is not null)
             {
                 for (int i = 0; i < controlsToSave!.Count; i++)
@@ -1460,11 +1462,11 @@ namespace SharedUI.Shared.Methods.Controls
                 }
             }
 
-            WizardState?.Steps[CurrentIndexWizard]?.SetMetadataValue("SavedStep", "true");
+            WizardState?.Steps[stepIndex]?.SetMetadataValue("SavedStep", "true");
 
             // Must run after the current step is marked as saved. The listed dependent steps are
             // reset to unsaved, and the user is warned for each one that had already been saved.
-            FindMandatorySteps(WizardState!, CurrentIndexWizard);
+            FindMandatorySteps(WizardState!, stepIndex);
 
             WizardState.ResetXmlManager();
         }
