@@ -14,9 +14,15 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
-        app.MapWizard();
         app.MapMethods();
+        app.MapShell();
+        app.MapHome();
+        app.MapDashboards();
+        app.MapSearch();
+        app.MapExplore();
+        app.MapTasks();
         app.MapViews();
+        app.MapWizard();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

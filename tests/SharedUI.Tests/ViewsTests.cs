@@ -102,7 +102,7 @@ public class ViewsTests : ProgramTest
     {
         var cut = OpenNode("/nodeview/125", p => p.Add(c => c.NodeOid, 125));
 
-        cut.WaitForAssertion(() => Assert.Contains("No information to display", cut.Find("main .alert-info").TextContent), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("There is no information to display", cut.Find("main .alert-info").TextContent), Wait);
         Assert.Empty(cut.FindAll(".mm-view, .mm-browse-view"));
     }
 
@@ -125,7 +125,7 @@ public class ViewsTests : ProgramTest
         cut.WaitForAssertion(() =>
         {
             var detail = cut.Find(".mm-workflow-step-detail").TextContent;
-            Assert.Contains("Senior reviewers: kchen", detail);
+            Assert.Contains("jsmith", detail);
             Assert.Contains("Dossier complete", detail);
         }, Wait);
         Assert.Equal("wfview/REG_PROCESS/DRAFT", cut.Find("a[href$=DRAFT]").GetAttribute("href"));
@@ -141,7 +141,11 @@ public class ViewsTests : ProgramTest
         State.IsDebugMode = true;
         var cut = OpenNode("/nodeview/113", p => p.Add(c => c.NodeOid, 113));
 
-        cut.WaitForAssertion(() => Assert.Contains("REGISTRATION_SUMMARY", cut.Find(".mm-debug-widget").TextContent), Wait);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("REGISTRATION_SUMMARY", cut.Find(".mm-debug-widget").TextContent);
+            Assert.Equal(2, cut.FindAll(".mm-regulatory-project-roles, .mm-on-node-attributes").Count);
+        }, Wait);
         cut.FindAll(".mm-debug-widget .dropdown-item").Single(a => a.TextContent == "Copy XML config").Click();
 
         var xml = Assert.IsType<string>(JSInterop.VerifyInvoke("generics.copyClipboard").Arguments[0]);

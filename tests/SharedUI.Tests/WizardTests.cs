@@ -37,12 +37,15 @@ public class WizardTests : ProgramTest
     private static IElement Button(IRenderedComponent<MethodWizard> cut, string text) =>
         cut.FindAll("#containerMethodControlsManager button").First(b => b.TextContent.Trim() == text);
 
-    /// <summary>Saves the step with Next (or Finish) and confirms the saving dialog.</summary>
-    private static void SaveAndGo(IRenderedComponent<MethodWizard> cut, string button = "Next")
+    /// <summary>Saves the step with Next (or Finish), confirms the saving dialog, and waits for the step it leads to.</summary>
+    private static void SaveAndGo(IRenderedComponent<MethodWizard> cut, Action arrived, string button = "Next")
     {
         Button(cut, button).Click();
-        cut.WaitForAssertion(() => Button(cut, "Ok"), Wait);
-        Button(cut, "Ok").Click();
+        cut.WaitForAssertion(() =>
+        {
+            cut.FindAll("#mm-method-loading-modal button").FirstOrDefault(b => b.TextContent.Trim().StartsWith("Ok"))?.Click();
+            arrived();
+        }, Wait);
     }
 
     private static void Fill(IRenderedComponent<MethodWizard> cut, string id, string value)
@@ -56,7 +59,7 @@ public class WizardTests : ProgramTest
         if (device)
             cut.Find("#m7002_IS_DEVICE").Input(true);
         Fill(cut, "#m7002_PACK_SIZE", "12");
-        SaveAndGo(cut);
+        SaveAndGo(cut, () => cut.Find(device ? "#m7004_APPROVAL_DATE" : "#m7003_ACTIVE_PCT"));
     }
 
     [Fact]
@@ -152,13 +155,10 @@ public class WizardTests : ProgramTest
         ProductType(cut, device: true);
         cut.WaitForAssertion(() => cut.Find("#m7004_APPROVAL_DATE"), Wait);
         cut.Find("#m7004_APPROVAL_DATE").Change("2025-01-15");
-        SaveAndGo(cut);
-        cut.WaitForAssertion(() => cut.Find("#m7005_SHELF_LIFE_YEARS"), Wait);
+        SaveAndGo(cut, () => cut.Find("#m7005_SHELF_LIFE_YEARS"));
         Fill(cut, "#m7005_SHELF_LIFE_YEARS", "5");
 
-        SaveAndGo(cut, "Finish Wizard");
-
         var navigation = Services.GetRequiredService<NavigationManager>();
-        cut.WaitForAssertion(() => Assert.DoesNotContain("/wizard", navigation.Uri), Wait);
+        SaveAndGo(cut, () => Assert.DoesNotContain("/wizard", navigation.Uri), "Finish Wizard");
     }
 }

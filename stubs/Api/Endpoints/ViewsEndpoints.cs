@@ -90,7 +90,7 @@ public static class ViewsEndpoints
         app.MapGet("api/workflows/{key}", (string key, Store store) =>
         {
             lock (store.Sync)
-                return OkOrNull(store.Get<List<Workflow>>("workflows").FirstOrDefault(w => w.Key.Equals(key, StringComparison.OrdinalIgnoreCase)));
+                return OkOrNull(store.Get<List<WorkflowDef>>("workflows").FirstOrDefault(w => w.Key.Equals(key, StringComparison.OrdinalIgnoreCase)));
         });
 
         // The path from a workflow down to its step and the step's rule, as nodes (empty when the workflow is unknown).
@@ -99,7 +99,7 @@ public static class ViewsEndpoints
             var path = new List<object>();
             lock (store.Sync)
             {
-                var w = store.Get<List<Workflow>>("workflows").FirstOrDefault(x => x.Key.Equals(wf, StringComparison.OrdinalIgnoreCase));
+                var w = store.Get<List<WorkflowDef>>("workflows").FirstOrDefault(x => x.Key.Equals(wf, StringComparison.OrdinalIgnoreCase));
                 if (w == null)
                     return Results.Ok(path);
                 path.Add(WorkflowDto(w.Oid, w.Key, w.Name, w.Description, "WORKFLOW", "Workflow", w.Name, ""));

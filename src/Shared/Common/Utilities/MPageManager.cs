@@ -1,6 +1,6 @@
-using Microsoft.AspNetCore.Components;
 using Metis.WebUI.Shared.Common.Models;
 using Metis.WebUI.Shared.Nodes;
+using Microsoft.AspNetCore.Components;
 using SharedUI.Helpers;
 using SharedUI.Repositories;
 
@@ -9,17 +9,44 @@ namespace SharedUI.Shared.Common.Utilities;
 /// <summary>Base of the routed pages: builds the breadcrumb and the page context.</summary>
 public class MPageManager : ComponentBase
 {
-    // Node pages and workflow pages: their own injections, under names no page uses, since
-    // the pages override the lifecycle methods and declare services of their own.
-    [Inject] private NavigationManager NodeNavigation { get; set; } = null!;
-    [Inject] private MMAppState NodeState { get; set; } = null!;
+    [Inject] private MMAppState PageState { get; set; } = null!;
+
+    [Inject] private NavigationManager PageNavigation { get; set; } = null!;
+
+    /// <summary>
+    /// Starts the breadcrumb at the section of the current address (its first segment; "/" is HOME), one
+    /// item per further segment, and makes the section root the current context.
+    /// </summary>
+    protected Task BuildSectionBreadcrum()
+    {
+        var path = PageNavigation.ToBaseRelativePath(PageNavigation.Uri).Split('?', '#')[0].Trim('/');
+        var segments = path.Length == 0 ? new[] { "home" } : path.Split('/');
+        PageState.Breadcrumb.CurrentNode = new();
+        for (int i = 0; i < segments.Length; i++)
+        {
+            var name = Uri.UnescapeDataString(segments[i]);
+            PageState.Breadcrumb.AddItem(char.ToUpperInvariant(name[0]) + name[1..], string.Join("/", segments.Take(i + 1)), i == 0);
+        }
+        PageState.CurrentContext = new PageContextInfo { SectionKey = segments[0].ToUpperInvariant(), XPath = "SYSTEM_ROOT" };
+        PageState.StateChanged();
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Explorer > {type}: the explorer's types as the section root; the type's header (MMDynamicPageInfo) adds the type.</summary>
+    protected Task BuildExplorerTypesSimpleBreadcrum()
+    {
+        PageState.Breadcrumb.CurrentNode = new();
+        PageState.Breadcrumb.AddItem("Explorer", "explorer/types", true);
+        return Task.CompletedTask;
+    }
+
     [Inject] private IHttpWrapper NodeRepository { get; set; } = null!;
 
     /// <summary>The sections of the node pages (first URL segment), with their breadcrumb names.</summary>
     private static readonly Dictionary<string, string> NodeSections = new(StringComparer.OrdinalIgnoreCase)
     {
         ["mytasks"] = "My Tasks", ["explorer"] = "Explorer", ["searchresults"] = "Search results",
-        ["myitems"] = "My Items", ["help"] = "Help", ["nodeview"] = "Nodes", ["wizard"] = "New",
+        ["myitems"] = "My Items", ["help"] = "Help",
     };
 
     /// <summary>
@@ -28,7 +55,7 @@ public class MPageManager : ComponentBase
     /// </summary>
     protected async Task BuildConcreteBreadcrum()
     {
-        var path = NodeNavigation.ToBaseRelativePath(NodeNavigation.Uri).Split('?', '#')[0];
+        var path = PageNavigation.ToBaseRelativePath(PageNavigation.Uri).Split('?', '#')[0];
         var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
         var section = seg.FirstOrDefault() ?? "";
         // The pages between the section and the node; a type key shows as the node's type name.
@@ -83,7 +110,7 @@ public class MPageManager : ComponentBase
             await Task.Yield();
         }
 
-        var state = NodeState;
+        var state = PageState;
         state.Breadcrumb.CurrentNode = node ?? new MNodeDto();
         state.CurrentProcessName = node?.ProcessName ?? "";
         state.CurrentStepName = node?.StepName ?? "";
@@ -104,10 +131,13 @@ public class MPageManager : ComponentBase
             RegionKey = "BROWSE",
         };
         var nodeUrl = string.Join("/", seg.Take(nodeAt + 1));
-        state.Breadcrumb.AddItem(NodeSections.TryGetValue(section, out var sectionName) ? sectionName : section, section.ToLowerInvariant(), true);
+        // A section with a page of its own starts the trail; otherwise (nodeview) the node does.
+        var hasSection = NodeSections.TryGetValue(section, out var sectionName);
+        if (hasSection)
+            state.Breadcrumb.AddItem(sectionName!, section.ToLowerInvariant(), true);
         foreach (var (name, url, isType) in trail)
             state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, false);
-        state.Breadcrumb.AddItem(node.Name, nodeUrl, false);
+        state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection);
         state.StateChanged();
     }
 
@@ -123,7 +153,7 @@ public class MPageManager : ComponentBase
         var path = result.Error || result.Response == null ? new List<MNodeDto>() : result.Response;
         var node = path.LastOrDefault() ?? new MNodeDto();
 
-        var state = NodeState;
+        var state = PageState;
         state.Breadcrumb.CurrentNode = node;
         state.CurrentProcessName = path.FirstOrDefault()?.Name ?? "";
         state.CurrentStepName = path.Count > 1 ? path[1].Name : "";

@@ -8,7 +8,7 @@ public class WorkflowStepVm
     public string Name { get; set; } = "";
     public int Sequence { get; set; }
     public List<WorkflowQueueVm> Queues { get; set; } = new();
-    public string Next { get; set; } = "";
-    public string Previous { get; set; } = "";
+    public List<string> Next { get; set; } = new();
+    public List<string> Previous { get; set; } = new();
     public List<WorkflowRuleVm> Rules { get; set; } = new();
 }
