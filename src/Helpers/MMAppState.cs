@@ -38,6 +38,17 @@ public class MMAppState
 
     /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
     public bool WizardStepsCollapsed { get; set; }
+    // The method form: the method being shown and the draft key.
+    public string AppName { get; set; } = "";
+    public bool LoadingMethod { get; set; }
+    public bool IsSavingGrid { get; set; }
+    public string AutoSavedMethodOid { get; set; } = "";
+    public int CurrentMethodOid { get; private set; }
+
+    public void SetCurrentMethodOid(int oid)
+    {
+        CurrentMethodOid = oid;
+    }
 
     /// <summary>The signed-in user (api/systeminfo); an empty one until it answers.</summary>
     public UserInfoDto UserInfo { get; set; } = new();
@@ -61,18 +72,6 @@ public class MMAppState
     /// <summary>The process and step of the current node (set with the node's breadcrumb).</summary>
     public string CurrentProcessName { get; set; } = "";
     public string CurrentStepName { get; set; } = "";
-
-    // The method form: the method being shown and the key of its draft.
-    public string AppName { get; set; } = "";
-    public bool LoadingMethod { get; set; }
-    public bool IsSavingGrid { get; set; }
-    public string AutoSavedMethodOid { get; set; } = "";
-    public int CurrentMethodOid { get; private set; }
-
-    public void SetCurrentMethodOid(int oid)
-    {
-        CurrentMethodOid = oid;
-    }
 
     public void SetCurrentNode(MNodeDto node)
     {

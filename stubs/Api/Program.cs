@@ -14,7 +14,6 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
-        app.MapMethods();
         app.MapShell();
         app.MapHome();
         app.MapDashboards();
@@ -23,6 +22,7 @@ public partial class Program
         app.MapTasks();
         app.MapViews();
         app.MapWizard();
+        app.MapMethods();
         app.MapFallbackToFile("index.html");
         app.Run();
     }

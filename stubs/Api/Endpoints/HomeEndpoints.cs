@@ -83,7 +83,8 @@ public static class HomeEndpoints
 
         app.MapGet("/api/homemethods", (Store store) => new
         {
-            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => m.Startable)
+            // The methods with a Group are the ones a user may start.
+            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => !string.IsNullOrEmpty(m.Group))
                 .Select(m => new { m.Oid, m.Name, m.Description, m.Group }).ToList(),
         });
 
