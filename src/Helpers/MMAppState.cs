@@ -36,6 +36,8 @@ public class MMAppState
 
     public bool WorkflowChange { get; set; }
 
+    /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
+    public bool WizardStepsCollapsed { get; set; }
     // The method form: the method being shown and the draft key.
     public string AppName { get; set; } = "";
     public bool LoadingMethod { get; set; }

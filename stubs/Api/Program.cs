@@ -23,6 +23,7 @@ public partial class Program
         app.MapExplore();
         app.MapTasks();
         app.MapViews();
+        app.MapWizard();
         app.MapFallbackToFile("index.html");
         app.Run();
     }
