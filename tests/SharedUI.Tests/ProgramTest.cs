@@ -2,6 +2,9 @@ using Bunit;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 
+// The pages share process-wide state (the current culture, static caches): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SharedUI.Tests;
 
 /// <summary>The back-end stand-in, run in-process.</summary>
