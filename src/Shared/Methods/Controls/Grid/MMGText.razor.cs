@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Syncfusion.Blazor.Inputs;
 using Metis.Domain.Grid;
-using RichTextEditor = Syncfusion.Blazor.RichTextEditor;
 using SharedUI.Localization;
 using SharedUI.Shared.Methods.Controls.Common;
 
