@@ -40,6 +40,9 @@ public static class HomeEndpoints
 
     public static bool UserIsAdmin(this IConfiguration config) => config.GetValue("User:IsAdmin", true);
 
+    /// <summary>Supers: the user has the role Super (the client's policy OnlySupersAllowed).</summary>
+    public static bool UserIsSuper(this IConfiguration config) => config.GetSection("User:Roles").Get<string[]>()?.Contains("Super") == true;
+
     public static object? NodeDto(Node? n) => n == null ? null : new
     {
         n.Oid, n.Identity, n.Name, n.Description, n.TypeKey, n.TypeName, n.ProcessName, n.StepName, ModifiedTimeZone = n.Modified,
@@ -94,8 +97,8 @@ public static class HomeEndpoints
 
         app.MapGet("/api/admin/cache", (Store store) =>
         {
-            if (!config.UserIsAdmin())
-                return Results.StatusCode(403);
+            if (!config.UserIsSuper())
+                return Results.Json(Array.Empty<object>());
             var caches = store.Get<ApiCaches>("apiCaches");
             lock (store.Sync)
                 return Results.Json(ApiCaches.Types.Select(t => new { KeyType = t, caches.Entries[t].Count }).ToList(), Store.Json);
@@ -103,8 +106,8 @@ public static class HomeEndpoints
 
         app.MapGet("/api/admin/cache/clear", (Store store) =>
         {
-            if (!config.UserIsAdmin())
-                return Results.StatusCode(403);
+            if (!config.UserIsSuper())
+                return Results.Text("false");
             var caches = store.Get<ApiCaches>("apiCaches");
             lock (store.Sync)
                 foreach (var entries in caches.Entries.Values)
