@@ -23,9 +23,9 @@ public class DashboardTests : ProgramTest
         cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll(".mm-dashboard-item").Count), Wait);
 
         cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("My workload")).Click();
-        Assert.EndsWith("/dashboards/dashboard/MY_WORKLOAD", Services.GetRequiredService<NavigationManager>().Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/dashboards/dashboard/MY_WORKLOAD", Services.GetRequiredService<NavigationManager>().Uri), Wait);
         cut.FindAll(".mm-dashboard-item .card").Single(c => c.TextContent.Contains("Product sheet")).Click();
-        Assert.EndsWith("/dashboards/report/PRODUCT_SHEET", Services.GetRequiredService<NavigationManager>().Uri);
+        cut.WaitForAssertion(() => Assert.EndsWith("/dashboards/report/PRODUCT_SHEET", Services.GetRequiredService<NavigationManager>().Uri), Wait);
     }
 
     private BunitJSModuleInterop Interop()

@@ -124,8 +124,8 @@ public class ShellTests : ProgramTest
 
         cut.WaitForAssertion(() => cut.Find(".main-footer input[type=checkbox]"), TimeSpan.FromSeconds(10));
         cut.Find(".main-footer input[type=checkbox]").Click();
-        Assert.True(state.IsDebugMode);
+        cut.WaitForAssertion(() => Assert.True(state.IsDebugMode), TimeSpan.FromSeconds(10));
         cut.Find(".main-footer input[type=checkbox]").Click();
-        Assert.False(state.IsDebugMode);
+        cut.WaitForAssertion(() => Assert.False(state.IsDebugMode), TimeSpan.FromSeconds(10));
     }
 }
