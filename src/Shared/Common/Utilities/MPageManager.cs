@@ -57,7 +57,8 @@ public class MPageManager : ComponentBase
     protected async Task BuildConcreteBreadcrum()
     {
         var path = PageNavigation.ToBaseRelativePath(PageNavigation.Uri).Split('?', '#')[0];
-        var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+        // Decoded as the search pages encode (HttpUtility.UrlEncode: a space is '+').
+        var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(System.Web.HttpUtility.UrlDecode).ToArray();
         var section = seg.FirstOrDefault() ?? "";
         // The pages between the section and the node; a type key shows as the node's type name.
         var trail = new List<(string Name, string Url, bool IsType)>();
@@ -135,7 +136,7 @@ public class MPageManager : ComponentBase
         // A section with a page of its own starts the trail; otherwise (nodeview) the node does.
         var hasSection = NodeSections.TryGetValue(section, out var sectionName);
         if (hasSection)
-            state.Breadcrumb.AddItem(sectionName!, section.ToLowerInvariant(), true);
+            state.Breadcrumb.AddItem(sectionName!, section.Equals("explorer", StringComparison.OrdinalIgnoreCase) ? "explorer/types" : section.ToLowerInvariant(), true);
         foreach (var (name, url, isType) in trail)
             state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, false);
         state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection);
