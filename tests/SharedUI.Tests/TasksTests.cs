@@ -37,6 +37,13 @@ public class TasksTests(ApiFactory api) : ProgramTest(api)
         page.Find("button[aria-label='Page 2']").Click();
         page.WaitForAssertion(() => Assert.Equal(4, Titles(page).Count), Wait);
     }
+
+    [Fact]
+    public void ATasksHistoryShowsItsCurrentStepWithTheUserWithoutTheSystemSteps()
+    {
+        var history = Render<WorkflowHistoryAttributes>(p => p.Add(c => c.NodeId, 105).Add(c => c.ApplyWfHistory, true));
+        history.WaitForAssertion(() => Assert.Contains("Review", history.Find("#mm-tab-workflow-history .card-body.mm-history-active-no-admin").TextContent), Wait);
+    }
 }
 
 /// <summary>Done, Send Back and Reassign on the tasks of an API of its own, and the history they leave.</summary>

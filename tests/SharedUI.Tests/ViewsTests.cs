@@ -38,7 +38,7 @@ public class ViewsTests : ProgramTest
             Assert.Equal(3, cut.FindAll(".mm-regulatory-project-roles tbody tr").Count);
         }, Wait);
         Assert.Equal(new[] { "Explorer", "Product", "Amoxicillin 500 mg capsules" }, State.Breadcrumb.Items.Select(i => i.Name));
-        Assert.Equal("explorer/types/PRODUCT/101", State.Breadcrumb.Items.Last().Url);
+        Assert.Equal(new[] { "explorer/types", "explorer/types/PRODUCT", "explorer/types/PRODUCT/101" }, State.Breadcrumb.Items.Select(i => i.Url));
         Assert.Equal(("EXPLORER", "PRODUCT-101"), (State.CurrentContext!.SectionKey, State.CurrentContext.Identity));
         Assert.Equal("Regulatory process", State.CurrentProcessName);
     }
@@ -75,6 +75,17 @@ public class ViewsTests : ProgramTest
         // An unknown key falls back to the default view, which the API sends last.
         cut.WaitForAssertion(() => Assert.Equal("PRODUCT_SUMMARY", cut.Find(".mm-view").GetAttribute("data-view")), Wait);
         Assert.Single(State.Breadcrumb.Items.Where(i => i.Name == "Amoxicillin 500 mg capsules"));
+    }
+
+    [Fact]
+    public void ASearchHitsBreadcrumbKeepsTheWordsOfThePhraseAndLinksTheSearches()
+    {
+        var cut = OpenNode("/searchresults/category/ALL/terms/mg+tablets/types/PRODUCT/105",
+            p => p.Add(c => c.Category, "ALL").Add(c => c.Phrase, "mg+tablets").Add(c => c.TypeKey, "PRODUCT").Add(c => c.NodeOid, 105));
+
+        cut.WaitForState(() => State.Breadcrumb.Items.Count == 4, Wait);
+        Assert.Equal(new[] { "Search results", "\"mg tablets\"", "Product", "Atorvastatin 20 mg tablets" }, State.Breadcrumb.Items.Select(i => i.Name));
+        Assert.Equal("searchresults/category/PRODUCT/terms/mg tablets", State.Breadcrumb.Items[2].Url);
     }
 
     [Fact]
@@ -146,9 +157,13 @@ public class ViewsTests : ProgramTest
             Assert.Contains("REGISTRATION_SUMMARY", cut.Find(".mm-debug-widget").TextContent);
             Assert.Equal(2, cut.FindAll(".mm-regulatory-project-roles, .mm-on-node-attributes").Count);
         }, Wait);
-        cut.FindAll(".mm-debug-widget .dropdown-item").Single(a => a.TextContent == "Copy XML config").Click();
-
-        var xml = Assert.IsType<string>(JSInterop.VerifyInvoke("generics.copyClipboard").Arguments[0]);
+        // The view's parts may still re-render the panel: click until the copy is made.
+        cut.WaitForAssertion(() =>
+        {
+            cut.FindAll(".mm-debug-widget .dropdown-item").Single(a => a.TextContent == "Copy XML config").Click();
+            Assert.NotEmpty(JSInterop.Invocations["generics.copyClipboard"]);
+        }, Wait);
+        var xml = Assert.IsType<string>(JSInterop.Invocations["generics.copyClipboard"][0].Arguments[0]);
         Assert.StartsWith("<View Key=\"REGISTRATION_SUMMARY\">", xml);
         Assert.Equal("XML config copied", Render(toast!).Markup);
 

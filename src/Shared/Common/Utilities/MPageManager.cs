@@ -85,7 +85,7 @@ public class MPageManager : ComponentBase
                     nodeAt = 5;
                     if (seg.Length > 7 && seg[5].Equals("types", StringComparison.OrdinalIgnoreCase))
                     {
-                        trail.Add((seg[6], $"{search}/types/{seg[6]}", true));
+                        trail.Add((seg[6], $"searchresults/category/{seg[6]}/terms/{seg[4]}", true));
                         nodeAt = 7;
                     }
                 }
