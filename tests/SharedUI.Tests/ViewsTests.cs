@@ -91,9 +91,9 @@ public class ViewsTests : ProgramTest
     [Fact]
     public void ANodeWithNoViewShowsBrowseViewWithItsAttributes()
     {
-        var cut = OpenNode("/searchresults/SUBMISSION-120", p => p.Add(c => c.ContextIdentity, "SUBMISSION-120"));
+        var cut = OpenNode("/searchresults/SUBSTANCE-2104", p => p.Add(c => c.ContextIdentity, "SUBSTANCE-2104"));
 
-        cut.WaitForAssertion(() => Assert.Contains("Amoxicillin renewal dossier", cut.Find(".mm-browse-view").TextContent), Wait);
+        cut.WaitForAssertion(() => Assert.Contains("Clopidogrel bisulfate", cut.Find(".mm-browse-view").TextContent), Wait);
         Assert.Empty(cut.FindAll(".mm-view"));
     }
 
