@@ -89,6 +89,16 @@ public class ViewsTests : ProgramTest
     }
 
     [Fact]
+    public void TheSearchAndMyTasksPagesStartTheirOwnBreadcrumbAfterANodePage()
+    {
+        State.Breadcrumb.AddItem("Explorer", "explorer/types", true);
+        Render<SharedUI.Pages.SearchGlobal.SearchResults>(p => p.Add(x => x.Category, "ALL").Add(x => x.Phrase, "mg+tablets"));
+        Assert.Equal(new[] { "Search results" }, State.Breadcrumb.Items.Select(i => i.Name));
+        Render<SharedUI.Pages.MyTasks.MyTasksPage>();
+        Assert.Equal(new[] { "My Tasks" }, State.Breadcrumb.Items.Select(i => i.Name));
+    }
+
+    [Fact]
     public void ANodeWithNoViewShowsBrowseViewWithItsAttributes()
     {
         var cut = OpenNode("/searchresults/SUBSTANCE-2104", p => p.Add(c => c.ContextIdentity, "SUBSTANCE-2104"));

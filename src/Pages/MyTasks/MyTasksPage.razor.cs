@@ -19,6 +19,8 @@ public partial class MyTasksPage
     {
         _searchText = State.TasksCriteria.SearchToken;
         State.ChangeState += OnStateChanged;
+        // The section root of the breadcrumb (a node page's trail would stay otherwise).
+        State.Breadcrumb.AddItem("My Tasks", "mytasks", true);
     }
 
     private void OnStateChanged() => InvokeAsync(StateHasChanged);
