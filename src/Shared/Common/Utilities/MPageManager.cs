@@ -53,7 +53,8 @@ public class MPageManager : ComponentBase
     protected async Task BuildConcreteBreadcrum()
     {
         var path = PageNavigation.ToBaseRelativePath(PageNavigation.Uri).Split('?', '#')[0];
-        var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
+        // Decoded as the search pages encode (HttpUtility.UrlEncode: a space is '+').
+        var seg = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(System.Web.HttpUtility.UrlDecode).ToArray();
         var section = seg.FirstOrDefault() ?? "";
         // The pages between the section and the node; a type key shows as the node's type name.
         var trail = new List<(string Name, string Url, bool IsType)>();
@@ -80,7 +81,7 @@ public class MPageManager : ComponentBase
                     nodeAt = 5;
                     if (seg.Length > 7 && seg[5].Equals("types", StringComparison.OrdinalIgnoreCase))
                     {
-                        trail.Add((seg[6], $"{search}/types/{seg[6]}", true));
+                        trail.Add((seg[6], $"searchresults/category/{seg[6]}/terms/{seg[4]}", true));
                         nodeAt = 7;
                     }
                 }
@@ -131,7 +132,7 @@ public class MPageManager : ComponentBase
         // A section with a page of its own starts the trail; otherwise (nodeview) the node does.
         var hasSection = NodeSections.TryGetValue(section, out var sectionName);
         if (hasSection)
-            state.Breadcrumb.AddItem(sectionName!, section.ToLowerInvariant(), true);
+            state.Breadcrumb.AddItem(sectionName!, section.Equals("explorer", StringComparison.OrdinalIgnoreCase) ? "explorer/types" : section.ToLowerInvariant(), true);
         foreach (var (name, url, isType) in trail)
             state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, false);
         state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection);
