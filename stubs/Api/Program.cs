@@ -14,8 +14,6 @@ public partial class Program
         app.UseBlazorFrameworkFiles();
         app.UseStaticFiles();
         app.UseRouting();
-        app.MapGrid();
-        app.MapMethods();
         app.MapShell();
         app.MapHome();
         app.MapDashboards();
@@ -24,6 +22,7 @@ public partial class Program
         app.MapTasks();
         app.MapViews();
         app.MapMethods();
+        app.MapGrid();
         app.MapFallbackToFile("index.html");
         app.Run();
     }
