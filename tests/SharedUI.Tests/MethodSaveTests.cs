@@ -79,12 +79,13 @@ public class MethodSaveTests : ProgramTest
     public void ValuesTypedAndNotSavedAreOfferedAgainRestoredAndClearedBySaving()
     {
         var cut = Open(2090, "REG_PROCESS");
-        cut.WaitForAssertion(() => Assert.Equal("4", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        // The fields show (and drafts start) once no earlier draft was found.
+        cut.WaitForAssertion(() => Assert.DoesNotContain("display:none", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+        Assert.Equal("4", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value"));
         Type(cut, "#m2090_CYCLE_WEEKS", "8");
-        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"]), Wait);
-        var draft = JSInterop.Invocations["localStorage.setItem"][0];
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS")), Wait);
+        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
         var key = (string)draft.Arguments[0]!;
-        Assert.EndsWith("_2090_REG_PROCESS", key);
 
         JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == key).SetResult((string)draft.Arguments[1]!);
         var reopened = Open(2090, "REG_PROCESS");
