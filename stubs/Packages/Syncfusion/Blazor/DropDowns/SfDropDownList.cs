@@ -53,19 +53,20 @@ public class SfDropDownList<TValue, TItem> : ComponentBase, IDropDownFields
             builder.AddAttribute(7, "type", "search");
             builder.AddAttribute(8, "class", "e-ddl-filter");
             builder.AddAttribute(9, "aria-label", "Filter");
-            builder.AddAttribute(10, "value", filter);
-            builder.AddAttribute(11, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => filter = e.Value?.ToString() ?? ""));
+            builder.AddAttribute(10, "placeholder", "Filter");
+            builder.AddAttribute(11, "value", filter);
+            builder.AddAttribute(12, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => filter = e.Value?.ToString() ?? ""));
             builder.CloseElement();
         }
-        builder.OpenElement(12, "select");
-        builder.AddMultipleAttributes(13, HtmlAttributes);
+        builder.OpenElement(13, "select");
+        builder.AddMultipleAttributes(14, HtmlAttributes);
         if (!Enabled)
-            builder.AddAttribute(14, "disabled", true);
-        builder.AddAttribute(15, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnPick));
+            builder.AddAttribute(15, "disabled", true);
+        builder.AddAttribute(16, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnPick));
         var current = Convert.ToString(Value, CultureInfo.InvariantCulture) ?? "";
-        builder.OpenElement(16, "option");
-        builder.AddAttribute(17, "value", "");
-        builder.AddContent(18, Placeholder);
+        builder.OpenElement(17, "option");
+        builder.AddAttribute(18, "value", "");
+        builder.AddContent(19, Placeholder);
         builder.CloseElement();
         foreach (var item in DataSource ?? Enumerable.Empty<TItem>())
         {
@@ -74,10 +75,10 @@ public class SfDropDownList<TValue, TItem> : ComponentBase, IDropDownFields
             var selected = string.Equals(value, current, StringComparison.OrdinalIgnoreCase);
             if (!selected && filter != "" && (FilterType != FilterType.Contains || !text.Contains(filter, StringComparison.OrdinalIgnoreCase)))
                 continue;
-            builder.OpenElement(19, "option");
-            builder.AddAttribute(20, "value", value);
-            builder.AddAttribute(21, "selected", selected);
-            builder.AddContent(22, text);
+            builder.OpenElement(20, "option");
+            builder.AddAttribute(21, "value", value);
+            builder.AddAttribute(22, "selected", selected);
+            builder.AddContent(23, text);
             builder.CloseElement();
         }
         builder.CloseElement();
