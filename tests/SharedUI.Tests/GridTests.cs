@@ -92,6 +92,20 @@ public class GridTests(ApiFactory api) : GridPageTest(api)
 
 
     [Fact]
+    public void AGridOfKindMethodShowsEachRowThroughItsMethod()
+    {
+        var page = Open(6004, ".mm-method-editor-row");
+        page.WaitForAssertion(() =>
+        {
+            var cards = page.FindAll(".mm-method-editor-row").Where(c => c.Closest(".d-none") == null).ToList();
+            Assert.Equal(2, cards.Count);
+            Assert.Contains("48", cards[0].QuerySelector("#m6003_PAGES-m-readonly")!.TextContent);
+            Assert.Contains("Yes", cards[0].QuerySelector("#m6003_SIGNED-m-readonly")!.TextContent);
+            Assert.Contains("6", cards[1].QuerySelector("#m6003_PAGES-m-readonly")!.TextContent);
+        }, TimeSpan.FromSeconds(15));
+    }
+
+    [Fact]
     public void ATreeExpandsANodeIntoItsChildren()
     {
         var page = Open(6002, "ul[role=tree] li[role=treeitem]");

@@ -15,6 +15,8 @@ public class GridDefinition
     public int ControlOid { get; set; }
     public string RowType { get; set; } = "";
     public bool IsOnlineEdit { get; set; }
+    /// <summary>The method that shows each row (a grid of kind "Method").</summary>
+    public string? RowDisplayKey { get; set; }
     public List<GridColumnDefinition> Columns { get; set; } = new();
     public List<ActionButton> GlobalActions { get; set; } = new();
     public List<ActionButton> RowActions { get; set; } = new();
@@ -201,6 +203,7 @@ public static class GridEndpoints
             {
                 Oid = n.Oid,
                 Identity = n.Identity,
+                DisplayKey = grid.RowDisplayKey,
                 Attributes = grid.Columns.Select(c => new CeldValue { Key = c.Key, Value = n.Attributes.GetValueOrDefault(c.Key) }).ToList()
             }).ToList(),
             // A global action opens its method for a new row node of this context node.

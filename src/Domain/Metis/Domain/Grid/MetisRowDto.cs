@@ -5,6 +5,8 @@ public class MetisRowDto
 {
     public int Oid { get; set; }
     public string Identity { get; set; }
+    /// <summary>The method that shows the row (grids of kind "Method").</summary>
+    public string DisplayKey { get; set; }
     public List<CeldValue> Attributes { get; set; } = new();
     public List<string> Messages { get; set; } = new();
     public bool AddedAsNew { get; set; }
