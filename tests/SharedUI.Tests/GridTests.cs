@@ -149,6 +149,18 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
     }
 
     [Fact]
+    public void SavingTheMethodSavesTheGridsChangedRows()
+    {
+        var page = OpenGrid();
+        Click(page, 2, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[2].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Rows(page)[2].QuerySelector("input[type=text]")!.Input("Quality module (rev. 2)");
+        Click(() => page.FindAll(".mm-method-buttons button").First(b => b.TextContent.Trim() == "Save"));
+        page.WaitForAssertion(() => Assert.Contains("were saved", page.Find("#mm-method-loading-modal").TextContent), TimeSpan.FromSeconds(20));
+        Assert.Contains("Quality module (rev. 2)", Descriptions(OpenGrid()));
+    }
+
+    [Fact]
     public void ARequiredCellLeftEmptyBlocksTheRowSaveWithItsMessage()
     {
         var page = OpenGrid();

@@ -100,7 +100,7 @@ namespace SharedUI.Shared.Methods.Controls
 
         protected override Task LoadContextValue()
         {
-            if (Control?.ControlValue?.item?.value is null)
+            if (string.IsNullOrEmpty(Control?.ControlValue?.item?.value))
                 return Task.CompletedTask;
 
             MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(Control?.ControlValue.item.value);
