@@ -92,6 +92,20 @@ public class GridTests(ApiFactory api) : GridPageTest(api)
 
 
     [Fact]
+    public void AGridOfKindMethodShowsEachRowThroughItsMethod()
+    {
+        var page = Open(6004, ".mm-method-editor-row");
+        page.WaitForAssertion(() =>
+        {
+            var cards = page.FindAll(".mm-method-editor-row").Where(c => c.Closest(".d-none") == null).ToList();
+            Assert.Equal(2, cards.Count);
+            Assert.Contains("48", cards[0].QuerySelector("#m6003_PAGES-m-readonly")!.TextContent);
+            Assert.Contains("Yes", cards[0].QuerySelector("#m6003_SIGNED-m-readonly")!.TextContent);
+            Assert.Contains("6", cards[1].QuerySelector("#m6003_PAGES-m-readonly")!.TextContent);
+        }, TimeSpan.FromSeconds(15));
+    }
+
+    [Fact]
     public void ATreeExpandsANodeIntoItsChildren()
     {
         var page = Open(6002, "ul[role=tree] li[role=treeitem]");
@@ -132,6 +146,18 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         var saved = Rows(page).Single(r => r.TextContent.Contains("Covering letter"));
         Assert.Contains("Structured XML", saved.TextContent);
         Assert.Equal(!wasMarketed, saved.QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
+    }
+
+    [Fact]
+    public void SavingTheMethodSavesTheGridsChangedRows()
+    {
+        var page = OpenGrid();
+        Click(page, 2, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[2].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Rows(page)[2].QuerySelector("input[type=text]")!.Input("Quality module (rev. 2)");
+        Click(() => page.FindAll(".mm-method-buttons button").First(b => b.TextContent.Trim() == "Save"));
+        page.WaitForAssertion(() => Assert.Contains("were saved", page.Find("#mm-method-loading-modal").TextContent), TimeSpan.FromSeconds(20));
+        Assert.Contains("Quality module (rev. 2)", Descriptions(OpenGrid()));
     }
 
     [Fact]
