@@ -21,6 +21,8 @@ public abstract class GridPageTest : ProgramTest
         // The form is ready when its mode button is there.
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(waitFor)), TimeSpan.FromSeconds(10));
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Cancel Edit"), TimeSpan.FromSeconds(10));
+        // The form shows itself (and turns autosave on), or offers a draft, only once its autosave lookup is done.
+        page.WaitForAssertion(() => Assert.True(page.FindAll(".mm-unsaved-changes").Any() || page.Find(".mm-method-fields").GetAttribute("style") == ""), TimeSpan.FromSeconds(10));
         Settle(page);
         return page;
     }

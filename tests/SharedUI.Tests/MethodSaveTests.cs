@@ -21,6 +21,8 @@ public class MethodSaveTests : ProgramTest
         Services.GetRequiredService<MMAppState>().CurrentContext = new PageContextInfo { SectionKey = "MYTASKS", Identity = identity, XPath = "PRODUCTS/" + identity };
         var cut = Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, oid).Add(m => m.ContextIdentity, identity).Add(m => m.ContextXpath, "PRODUCTS/" + identity));
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("input")), Wait);
+        // The form shows itself (and turns autosave on), or offers a draft, only once its autosave lookup is done.
+        cut.WaitForAssertion(() => Assert.True(cut.FindAll(".mm-unsaved-changes").Any() || cut.Find(".mm-method-fields").GetAttribute("style") == ""), Wait);
         return cut;
     }
 

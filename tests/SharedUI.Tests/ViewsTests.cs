@@ -147,6 +147,8 @@ public class ViewsTests : ProgramTest
             Assert.Equal(2, cut.FindAll(".mm-regulatory-project-roles, .mm-on-node-attributes").Count);
         }, Wait);
         cut.FindAll(".mm-debug-widget .dropdown-item").Single(a => a.TextContent == "Copy XML config").Click();
+        // The click waits its turn while the page is still rendering; the toast comes after the copy.
+        cut.WaitForAssertion(() => Assert.NotNull(toast), Wait);
 
         var xml = Assert.IsType<string>(JSInterop.VerifyInvoke("generics.copyClipboard").Arguments[0]);
         Assert.StartsWith("<View Key=\"REGISTRATION_SUMMARY\">", xml);
