@@ -174,6 +174,8 @@ public class ViewsTests : ProgramTest
             Assert.NotEmpty(JSInterop.Invocations["generics.copyClipboard"]);
         }, Wait);
         var xml = Assert.IsType<string>(JSInterop.Invocations["generics.copyClipboard"][0].Arguments[0]);
+        // The toast comes after the copy.
+        cut.WaitForAssertion(() => Assert.NotNull(toast), Wait);
         Assert.StartsWith("<View Key=\"REGISTRATION_SUMMARY\">", xml);
         Assert.Equal("XML config copied", Render(toast!).Markup);
 
