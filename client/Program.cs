@@ -55,6 +55,5 @@ public class Program
         services.AddAuthorizationCore(options => options.AddPolicy("OnlySupersAllowed", policy => policy.RequireRole("Super")));
         services.AddSingleton<IAuthorizationPolicyProvider, PermissionsPolicyProvider>();
         services.AddStandInSignIn();
-        // The method form: the local draft of unsaved values.
     }
 }

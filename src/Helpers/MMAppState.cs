@@ -38,6 +38,7 @@ public class MMAppState
 
     /// <summary>Whether the method wizard shows its step list narrow (numbers only).</summary>
     public bool WizardStepsCollapsed { get; set; }
+
     // The method form: the method being shown and the draft key.
     public string AppName { get; set; } = "";
     public bool LoadingMethod { get; set; }

@@ -105,21 +105,6 @@ window.focusCloseModal = function (modalId) {
     if (close) close.focus();
 };
 
-window.generics = window.generics || {};
-generics.focusHeader = generics.focusHeader || function (id) {
-    const el = document.getElementById(id);
-    if (el) el.focus();
-};
-generics.copyClipboard = generics.copyClipboard || function (text) {
-    if (navigator.clipboard && window.isSecureContext) return navigator.clipboard.writeText(text || '');
-    const area = document.createElement('textarea');
-    area.value = text || '';
-    document.body.appendChild(area);
-    area.select();
-    document.execCommand('copy');
-    area.remove();
-};
-
 // The method form's fields: one .NET reference per field and method prefix, found by client id
 // or by "{methodOid}_{key}"; the method's custom script; focus and click helpers.
 window.mmJs = window.mmJs || {};

@@ -43,11 +43,6 @@ public static class HomeEndpoints
     /// <summary>Supers: the user has the role Super (the client's policy OnlySupersAllowed).</summary>
     public static bool UserIsSuper(this IConfiguration config) => config.GetSection("User:Roles").Get<string[]>()?.Contains("Super") == true;
 
-    public static object? NodeDto(Node? n) => n == null ? null : new
-    {
-        n.Oid, n.Identity, n.Name, n.Description, n.TypeKey, n.TypeName, n.ProcessName, n.StepName, ModifiedTimeZone = n.Modified,
-    };
-
     /// <summary>The value as JSON, and a "nothing" answer as 200 with the body null.</summary>
     public static IResult JsonOrNull(object? value) => value == null ? Results.Content("null", "application/json") : Results.Json(value, Store.Json);
 
@@ -92,8 +87,11 @@ public static class HomeEndpoints
         });
 
         app.MapGet("/api/node/bytypeandkey", (string? type, string? key, NodeStore nodes) =>
-            JsonOrNull(NodeDto(nodes.Nodes.FirstOrDefault(n =>
-                string.Equals(n.TypeKey, type, StringComparison.OrdinalIgnoreCase) && string.Equals(n.Key, key, StringComparison.OrdinalIgnoreCase)))));
+        {
+            var node = nodes.Nodes.FirstOrDefault(n =>
+                string.Equals(n.TypeKey, type, StringComparison.OrdinalIgnoreCase) && string.Equals(n.Key, key, StringComparison.OrdinalIgnoreCase));
+            return JsonOrNull(node == null ? null : ViewsEndpoints.NodeDto(node, nodes));
+        });
 
         app.MapGet("/api/admin/cache", (Store store) =>
         {

@@ -85,7 +85,7 @@ public static class MethodEndpoints
             var def = Methods(store).FirstOrDefault(m => m.Oid == methodOid);
             var result = def == null
                 ? new { Status = "Error", Messages = new[] { new { Description = "The method does not exist.", Status = "Error" } } }
-                : Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString(), config["User:Name"] ?? "admin");
+                : Save(def, form, store, nodes, form["contextXpath"].ToString(), form["contextIdentity"].ToString(), config.UserName());
             if (key != "")
                 lock (store.Sync)
                     Notifications(store)[key] = new Notification { Key = key, Title = def?.Name ?? "", Metadata = JsonSerializer.Serialize(result), Created = DateTime.UtcNow };

@@ -16,7 +16,7 @@ public class NodeListCriteria
     {
         if (string.IsNullOrWhiteSpace(json))
             return new NodeListCriteria();
-        return JsonSerializer.Deserialize<NodeListCriteria>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new NodeListCriteria();
+        return JsonSerializer.Deserialize<NodeListCriteria>(json, Store.Json) ?? new NodeListCriteria();
     }
 }
 

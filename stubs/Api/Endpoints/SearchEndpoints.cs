@@ -18,7 +18,7 @@ public static class SearchEndpoints
 
     public static void MapSearch(this WebApplication app)
     {
-        string User() => app.Configuration["User:Name"] ?? "admin";
+        string User() => app.Configuration.UserName();
 
         app.MapGet("api/searchglobal/getsearchresults", (string? phrase, string? category, string? criteria, Store store, NodeStore nodes) =>
         {

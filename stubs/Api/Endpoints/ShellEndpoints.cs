@@ -19,7 +19,7 @@ public static class ShellEndpoints
             },
             user = new
             {
-                name = config["User:Name"] ?? "admin",
+                name = config.UserName(),
                 fullName = config["User:FullName"] ?? "",
                 isAdmin = config.GetValue("User:IsAdmin", false),
             },
@@ -31,7 +31,7 @@ public static class ShellEndpoints
         // What the sign-in stand-in signs in: the same user, with the roles.
         app.MapGet("signin/userinfo", () => new
         {
-            name = config["User:Name"] ?? "admin",
+            name = config.UserName(),
             fullName = config["User:FullName"] ?? "",
             roles = config.GetSection("User:Roles").Get<string[]>() ?? [],
             isAdmin = config.GetValue("User:IsAdmin", false),

@@ -1,26 +1,9 @@
 // Stand-in for the back end's task and workflow services: the signed-in user's tasks, the steps and queues a task
 // can move to (from the workflow's definition), the move itself, and a node's workflow and attribute history.
-using System.Text.Json;
-
 namespace Api;
 
 public static class TasksEndpoints
 {
-    private class Criteria
-    {
-        public int Page { get; set; } = 1;
-        public int PageSize { get; set; } = 6;
-        public string? SearchToken { get; set; }
-        public string? FilterBy { get; set; }
-        public Order? OrderBy { get; set; }
-    }
-
-    private class Order
-    {
-        public string? Column { get; set; }
-        public string? Direction { get; set; }
-    }
-
     private record TaskRow(int Oid, int QueueOid, string TypeName, string ProcessName, string Title, string StepName,
         string SentBy, DateTime SentAt, bool IsSelected, string TypeKey);
 
@@ -37,7 +20,7 @@ public static class TasksEndpoints
     {
         var store = app.Services.GetRequiredService<Store>();
         var nodes = app.Services.GetRequiredService<NodeStore>();
-        string user = app.Configuration["User:Name"] ?? "admin";
+        string user = app.Configuration.UserName();
         List<WorkflowDef> Workflows() => store.Get<List<WorkflowDef>>("workflows");
         List<QueueEntry> History() => store.Get<List<QueueEntry>>("workflowHistory");
         WorkflowDef? WorkflowOf(Node node) => Workflows().FirstOrDefault(w => w.Key == node.ProcessKey);
@@ -62,7 +45,7 @@ public static class TasksEndpoints
 
         app.MapGet("api/mytasks", (string? criteria) =>
         {
-            var c = string.IsNullOrEmpty(criteria) ? new Criteria() : JsonSerializer.Deserialize<Criteria>(criteria, Store.Json) ?? new Criteria();
+            var c = NodeListCriteria.Parse(criteria);
             lock (store.Sync)
             {
                 var tasks = nodes.Nodes

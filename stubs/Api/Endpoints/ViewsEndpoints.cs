@@ -42,18 +42,15 @@ public static class ViewsEndpoints
         ProcessName = process, StepName = step, XPath = $"SYSTEM_ROOT/WORKFLOWS/{typeKey}",
     };
 
-    /// <summary>200 with the value, or with null when there is none.</summary>
-    private static IResult OkOrNull(object? value) => value == null ? Results.Text("null", "application/json") : Results.Ok(value);
-
     public static void MapViews(this WebApplication app)
     {
         app.MapGet("api/node/byoid", (int oid, NodeStore nodes, Store store) =>
         {
-            lock (store.Sync) { var n = nodes.Find(oid); return OkOrNull(n == null ? null : NodeDto(n, nodes)); }
+            lock (store.Sync) { var n = nodes.Find(oid); return HomeEndpoints.JsonOrNull(n == null ? null : NodeDto(n, nodes)); }
         });
         app.MapGet("api/node/byidentity", (string identity, NodeStore nodes, Store store) =>
         {
-            lock (store.Sync) { var n = nodes.FindByIdentity(identity); return OkOrNull(n == null ? null : NodeDto(n, nodes)); }
+            lock (store.Sync) { var n = nodes.FindByIdentity(identity); return HomeEndpoints.JsonOrNull(n == null ? null : NodeDto(n, nodes)); }
         });
         app.MapGet("api/node/bytype", (string type, NodeStore nodes, Store store) =>
         {
@@ -90,7 +87,7 @@ public static class ViewsEndpoints
         app.MapGet("api/workflows/{key}", (string key, Store store) =>
         {
             lock (store.Sync)
-                return OkOrNull(store.Get<List<WorkflowDef>>("workflows").FirstOrDefault(w => w.Key.Equals(key, StringComparison.OrdinalIgnoreCase)));
+                return HomeEndpoints.JsonOrNull(store.Get<List<WorkflowDef>>("workflows").FirstOrDefault(w => w.Key.Equals(key, StringComparison.OrdinalIgnoreCase)));
         });
 
         // The path from a workflow down to its step and the step's rule, as nodes (empty when the workflow is unknown).

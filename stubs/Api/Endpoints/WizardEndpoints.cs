@@ -14,7 +14,7 @@ public static class WizardEndpoints
 
     public static void MapWizard(this WebApplication app)
     {
-        var user = app.Configuration["User:Name"] ?? "admin";
+        var user = app.Configuration.UserName();
 
         // Every method save passes through here first: a wizard step's save carries the state,
         // which is stored for the node the save is made on (0 when it has none).

@@ -167,6 +167,7 @@ public class MPageManager : ComponentBase
         state.StateChanged();
     }
 
+    /// <summary>The base holds nothing to release; pages that list IDisposable without a Dispose of their own use this one.</summary>
     public void Dispose()
     {
     }
