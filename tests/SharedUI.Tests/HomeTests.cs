@@ -52,6 +52,8 @@ public class HomeTests : ProgramTest
 
         cut.WaitForAssertion(() => Assert.Equal(methods.Count, cut.FindAll(".mm-card-new-item").Count), Wait);
         Assert.Equal(methods.Select(m => m.Group).Distinct(), cut.FindAll(".modal h2").Select(h => h.TextContent));
+        // A method that only a wizard runs is not listed.
+        Assert.DoesNotContain("New product wizard", Shown());
 
         string[] Shown() => cut.FindAll(".mm-card-new-item span:first-child").Select(s => s.TextContent).ToArray();
         void Search(string text)

@@ -1,7 +1,9 @@
 using System.Net;
+using System.Net.Http.Json;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Metis.WebUI.Shared.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Shared.Wizard;
 
@@ -20,10 +22,11 @@ public class WizardTests : ProgramTest
         AddAuthorization().SetAuthorized("admin");
     }
 
-    private IRenderedComponent<MethodWizard> Open(string firstField)
+    /// <summary>Opens the wizard at the root, or on the item of this identity (the identity route).</summary>
+    private IRenderedComponent<MethodWizard> Open(string firstField, string? identity = null)
     {
-        Services.GetRequiredService<NavigationManager>().NavigateTo("wizard/7001");
-        var cut = Render<MethodWizard>(p => p.Add(w => w.MethodOid, 7001));
+        Services.GetRequiredService<NavigationManager>().NavigateTo(identity == null ? "wizard/7001" : $"mytasks/{identity}/wizard/7001");
+        var cut = Render<MethodWizard>(p => p.Add(w => w.MethodOid, 7001).Add(w => w.ContextIdentity, identity));
         cut.WaitForAssertion(() => cut.Find(firstField), Wait);
         return cut;
     }
@@ -122,7 +125,7 @@ public class WizardTests : ProgramTest
 
         Button(cut, "Previous").Click();
 
-        cut.WaitForAssertion(() => cut.Find("#m7002_PACK_SIZE"), Wait);
+        cut.WaitForAssertion(() => Assert.Equal("12", cut.Find("#m7002_PACK_SIZE").GetAttribute("value")), Wait);
         Assert.Equal("WIZ_PRODUCT_TYPE", Current(cut));
         Assert.Empty(cut.FindAll("#wizardSteps li[data-key='WIZ_PRODUCT_SUBSTANCE'] button"));
 
@@ -149,8 +152,24 @@ public class WizardTests : ProgramTest
     }
 
     [Fact]
-    public void FinishOnTheLastStepLeavesTheWizard()
+    public void TheIdentityRouteResumesTheStateOfItsOwnItem()
     {
+        var first = Open("#m7002_PACK_SIZE", "PRODUCT-101");
+        ProductType(first, device: false);
+        first.WaitForAssertion(() => Assert.Equal("WIZ_PRODUCT_SUBSTANCE", Current(first)), Wait);
+
+        var again = Open("#m7003_ACTIVE_PCT", "PRODUCT-101");
+
+        Assert.Equal("WIZ_PRODUCT_SUBSTANCE", Current(again));
+        Button(again, "Previous").Click();
+        again.WaitForAssertion(() => Assert.Equal("12", again.Find("#m7002_PACK_SIZE").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public async Task FinishLeavesTheWizardWithOneItemHoldingEveryStepAndTheNextVisitStartsAnew()
+    {
+        var api = Api.CreateClient();
+        var before = await api.GetFromJsonAsync<List<MNodeDto>>("api/node/bytype?type=PRODUCT");
         var cut = Open("#m7002_PACK_SIZE");
         ProductType(cut, device: true);
         cut.WaitForAssertion(() => cut.Find("#m7004_APPROVAL_DATE"), Wait);
@@ -160,5 +179,16 @@ public class WizardTests : ProgramTest
 
         var navigation = Services.GetRequiredService<NavigationManager>();
         SaveAndGo(cut, () => Assert.DoesNotContain("/wizard", navigation.Uri), "Finish Wizard");
+
+        var after = await api.GetFromJsonAsync<List<MNodeDto>>("api/node/bytype?type=PRODUCT");
+        var item = Assert.Single(after!, n => before!.All(b => b.Oid != n.Oid));
+        Assert.Equal("Regulatory process", item.ProcessName);
+        var values = await api.GetStringAsync($"api/node/attributes?oid={item.Oid}");
+        Assert.Contains("{\"key\":\"PACK_SIZE\",\"value\":\"12\"}", values);
+        Assert.Contains("\"key\":\"APPROVAL_DATE\"", values);
+        Assert.Contains("{\"key\":\"SHELF_LIFE_YEARS\",\"value\":\"5\"}", values);
+        var next = Open("#m7002_PACK_SIZE");
+        Assert.Equal("WIZ_PRODUCT_TYPE", Current(next));
+        Assert.Equal("", next.Find("#m7002_PACK_SIZE").GetAttribute("value") ?? "");
     }
 }

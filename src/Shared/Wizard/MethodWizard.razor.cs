@@ -169,8 +169,9 @@ namespace SharedUI.Shared.Wizard
         {
             try
             {
-                // Restore the saved wizard state so that every step keeps its values
-                string url = $"api/method/wizardstate?nodeID={NodeOid.ToString()}&dKey={Model.DisplayKey}";
+                // Restore the saved wizard state so that every step keeps its values; the node is the
+                // one the route names (by oid or by identity), 0 at the root.
+                string url = $"api/method/wizardstate?nodeID={State.Breadcrumb.CurrentNode.Oid}&dKey={Model.DisplayKey}";
                 var response = await Repository.Get<Metis.Domain.Common.Language.Wizard>(url);
                 if (response.Error == false)
                 {

@@ -81,8 +81,8 @@ public static class HomeEndpoints
 
         app.MapGet("/api/homemethods", (Store store) => new
         {
-            // The methods with a Group are the ones a user may start.
-            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => !string.IsNullOrEmpty(m.Group))
+            // The methods a user may start.
+            HomeMethodsDtos = store.Get<List<MethodDef>>("methods").Where(m => m.Startable)
                 .Select(m => new { m.Oid, m.Name, m.Description, m.Group }).ToList(),
         });
 

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Metis.Domain.Common.Language;
 
 namespace Api;
 
@@ -60,10 +61,11 @@ public static class MethodEndpoints
             return def == null ? Results.NotFound() : Results.Json(Form(def, ContextNode(nodes, nodeId, contextIdentity), store), Store.Json);
         });
 
-        app.MapGet("api/methodkey", (string? key, int? nodeId, string? contextXpath, string? contextIdentity, Store store, NodeStore nodes) =>
+        app.MapGet("api/methodkey", (string? key, int? nodeId, string? contextXpath, string? contextIdentity, Store store, NodeStore nodes, IConfiguration config) =>
         {
             var def = Methods(store).FirstOrDefault(m => string.Equals(m.DisplayKey, key, StringComparison.OrdinalIgnoreCase));
-            return def == null ? Results.NotFound() : Results.Json(Form(def, ContextNode(nodes, nodeId, contextIdentity), store), Store.Json);
+            return def == null ? Results.NotFound()
+                : Results.Json(Form(def, ContextNode(nodes, nodeId, contextIdentity) ?? RunNode(store, nodes, config.UserName(), def.DisplayKey), store), Store.Json);
         });
 
         app.MapGet("api/controlvalue", (int methodOid, int controlOid, string? filter, string? contextXpath, string? contextIdentity, Store store, NodeStore nodes) =>
@@ -105,6 +107,12 @@ public static class MethodEndpoints
 
     private static Node? ContextNode(NodeStore nodes, int? nodeId, string? identity) =>
         !string.IsNullOrEmpty(identity) ? nodes.FindByIdentity(identity) : nodeId > 0 ? nodes.Find(nodeId.Value) : null;
+
+    /// <summary>The item of the user's run at the root of the wizard that has this step, while that run goes on.</summary>
+    private static Node? RunNode(Store store, NodeStore nodes, string user, string stepKey) =>
+        Methods(store).Where(m => m.XmlConfig?.Contains("<Wizard") == true && DisplayInfoManager.LoadXml(m.XmlConfig).Wizard.Steps.Any(s => s.Key == stepKey))
+            .Select(m => WizardEndpoints.Runs(store).TryGetValue(WizardEndpoints.RunKey(user, m.DisplayKey), out var oid) ? nodes.Find(oid) : null)
+            .FirstOrDefault(n => n != null);
 
     private static string Key(JsonObject control) => (string?)control["key"] ?? "";
 
@@ -218,7 +226,8 @@ public static class MethodEndpoints
 
         lock (store.Sync)
         {
-            var node = ContextNode(nodes, null, identity);
+            // A wizard's step at the root writes to the item of the wizard's run.
+            var node = ContextNode(nodes, null, identity) ?? RunNode(store, nodes, user, def.DisplayKey);
             var created = node == null;
             if (node == null)
             {
@@ -234,6 +243,8 @@ public static class MethodEndpoints
                     ProcessKey = process?.Key ?? "", ProcessName = process?.Name ?? "", StepKey = step?.Key ?? "", StepName = step?.Name ?? "",
                     QueueOid = queue?.Oid ?? 0, Owner = queue?.UserName ?? "", Sender = user
                 });
+                if (form.ContainsKey("wizardDisplayKey"))
+                    WizardEndpoints.Runs(store)[WizardEndpoints.RunKey(user, form["wizardDisplayKey"].ToString())] = node.Oid;
             }
             foreach (var (key, value) in values)
                 node.Attributes[key] = value;

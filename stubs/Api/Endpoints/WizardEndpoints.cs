@@ -1,6 +1,6 @@
 // Stand-in for the back end's wizard state store: the state each save of a wizard step posts
 // (wizardState, wizardDisplayKey), kept per user, node and wizard display key, and handed back
-// to the wizard when it reopens.
+// to the wizard when it reopens; and the item that a run of a wizard at the root (no node) fills.
 using Metis.Domain.Common.Language;
 
 namespace Api;
@@ -12,14 +12,21 @@ public static class WizardEndpoints
 
     private static string StateKey(string user, int nodeId, string displayKey) => $"{user}|{nodeId}|{displayKey}".ToUpperInvariant();
 
+    /// <summary>User|wizard key → the item that the user's run of the wizard at the root writes to, until the run ends.</summary>
+    public static Dictionary<string, int> Runs(Store store) => store.Get<Dictionary<string, int>>("wizardRuns");
+
+    public static string RunKey(string user, string displayKey) => $"{user}|{displayKey}".ToUpperInvariant();
+
     public static void MapWizard(this WebApplication app)
     {
         var user = app.Configuration.UserName();
 
         // Every method save passes through here first: a wizard step's save carries the state,
-        // which is stored for the node the save is made on (0 when it has none).
+        // which is stored for the node the save is made on (0 when it has none). A run at the root
+        // ends with the save of its last step: its state and item are let go, so the next visit starts anew.
         app.Use(async (context, next) =>
         {
+            string? finishedRun = null;
             if (HttpMethods.IsPost(context.Request.Method) && context.Request.Path.Equals("/api/method/save", StringComparison.OrdinalIgnoreCase)
                 && context.Request.HasFormContentType)
             {
@@ -35,7 +42,10 @@ public static class WizardEndpoints
                     var xml = Uri.UnescapeDataString(state);
                     try
                     {
-                        DisplayInfoManager.LoadXml(xml).Wizard.CheckXpathSyntax();
+                        var wizard = DisplayInfoManager.LoadXml(xml).Wizard;
+                        wizard.CheckXpathSyntax();
+                        if (node == null && wizard.Metadata?.GetOrAddControl("CurrentIndex").Value == (wizard.GetVisibleSteps().Count() - 1).ToString())
+                            finishedRun = displayKey;
                     }
                     catch (InvalidOperationException e)
                     {
@@ -48,6 +58,15 @@ public static class WizardEndpoints
                 }
             }
             await next(context);
+            if (finishedRun != null)
+            {
+                var store = context.RequestServices.GetRequiredService<Store>();
+                lock (store.Sync)
+                {
+                    States(store).Remove(StateKey(user, 0, finishedRun));
+                    Runs(store).Remove(RunKey(user, finishedRun));
+                }
+            }
         });
 
         // The state last saved for this node and wizard, read back into the wizard model; 404 when there is none.
