@@ -23,10 +23,10 @@ public class ApiCaches
         var segment = path.Split('/', StringSplitOptions.RemoveEmptyEntries).Skip(1).FirstOrDefault()?.ToLowerInvariant() ?? "";
         return segment switch
         {
-            "node" or "nodes" or "explorer" or "search" or "welcomepickup" => "Nodes",
-            "method" or "methodkey" or "homemethods" or "notifications" or "grid" or "tree" => "Methods",
+            "node" or "nodes" or "exploredatabase" or "searchglobal" or "types" or "welcomepickup" => "Nodes",
+            "method" or "methodkey" or "homemethods" or "notifications" or "grid" or "treenodes" or "controlvalue" => "Methods",
             "views" => "Views",
-            "mytasks" or "workflow" => "Workflow",
+            "mytasks" or "workflow" or "workflows" => "Workflow",
             "dashboards" or "dashboard" or "powerbi" or "fenix" => "Dashboards",
             "systeminfo" or "welcomeshortcuts" or "users" => "Users",
             _ => null,
