@@ -83,9 +83,21 @@ public class ViewsTests : ProgramTest
         var cut = OpenNode("/searchresults/category/ALL/terms/mg+tablets/types/PRODUCT/105",
             p => p.Add(c => c.Category, "ALL").Add(c => c.Phrase, "mg+tablets").Add(c => c.TypeKey, "PRODUCT").Add(c => c.NodeOid, 105));
 
-        cut.WaitForState(() => State.Breadcrumb.Items.Count == 4, Wait);
-        Assert.Equal(new[] { "Search results", "\"mg tablets\"", "Product", "Atorvastatin 20 mg tablets" }, State.Breadcrumb.Items.Select(i => i.Name));
-        Assert.Equal("searchresults/category/PRODUCT/terms/mg tablets", State.Breadcrumb.Items[2].Url);
+        cut.WaitForState(() => State.Breadcrumb.Items.Count == 3, Wait);
+        Assert.Equal(new[] { "\"mg tablets\"", "Product", "Atorvastatin 20 mg tablets" }, State.Breadcrumb.Items.Select(i => i.Name));
+        Assert.Equal("searchresults/category/PRODUCT/terms/mg tablets", State.Breadcrumb.Items[1].Url);
+    }
+
+    [Fact]
+    public void NoCrumbLeadsToTheSearchOrMyItemsSectionsWhichHaveNoPage()
+    {
+        var cut = OpenNode("/myitems/101", p => p.Add(c => c.NodeOid, 101));
+        cut.WaitForState(() => State.Breadcrumb.Items.Any(), Wait);
+        Assert.Equal(new[] { "myitems/101" }, State.Breadcrumb.Items.Select(i => i.Url));
+
+        var hit = OpenNode("/searchresults/category/ALL/terms/mg+tablets/105", p => p.Add(c => c.Category, "ALL").Add(c => c.Phrase, "mg+tablets").Add(c => c.NodeOid, 105));
+        hit.WaitForState(() => State.Breadcrumb.Items.Any(i => i.Url.EndsWith("105")), Wait);
+        Assert.Equal(new[] { "searchresults/category/ALL/terms/mg tablets", "searchresults/category/ALL/terms/mg tablets/105" }, State.Breadcrumb.Items.Select(i => i.Url));
     }
 
     [Fact]

@@ -39,11 +39,10 @@ public class MPageManager : ComponentBase
 
     [Inject] private IHttpWrapper NodeRepository { get; set; } = null!;
 
-    /// <summary>The sections of the node pages (first URL segment), with their breadcrumb names.</summary>
+    /// <summary>The sections of the node pages (first URL segment) that have a page of their own, with their breadcrumb names.</summary>
     private static readonly Dictionary<string, string> NodeSections = new(StringComparer.OrdinalIgnoreCase)
     {
-        ["mytasks"] = "My Tasks", ["explorer"] = "Explorer", ["searchresults"] = "Search results",
-        ["myitems"] = "My Items", ["help"] = "Help",
+        ["mytasks"] = "My Tasks", ["explorer"] = "Explorer", ["help"] = "Help",
     };
 
     /// <summary>
@@ -129,13 +128,13 @@ public class MPageManager : ComponentBase
             RegionKey = "BROWSE",
         };
         var nodeUrl = string.Join("/", seg.Take(nodeAt + 1));
-        // A section with a page of its own starts the trail; otherwise (nodeview) the node does.
+        // A section with a page of its own starts the trail; otherwise (nodeview, myitems, searchresults) the trail's first page, or else the node, does.
         var hasSection = NodeSections.TryGetValue(section, out var sectionName);
         if (hasSection)
             state.Breadcrumb.AddItem(sectionName!, section.Equals("explorer", StringComparison.OrdinalIgnoreCase) ? "explorer/types" : section.ToLowerInvariant(), true);
         foreach (var (name, url, isType) in trail)
-            state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, false);
-        state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection);
+            state.Breadcrumb.AddItem(isType && name.Equals(node.TypeKey, StringComparison.OrdinalIgnoreCase) ? node.TypeName : name, url, !hasSection && url == trail[0].Url);
+        state.Breadcrumb.AddItem(node.Name, nodeUrl, !hasSection && trail.Count == 0);
         state.StateChanged();
     }
 
