@@ -1,10 +1,14 @@
 using Api;
 using AngleSharp.Dom;
 using Bunit;
+using Metis.WebUI.Shared.Common.Models;
 using Metis.WebUI.Shared.Nodes;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Helpers;
+using SharedUI.Pages.Methods;
 using SharedUI.Pages.MyTasks;
+using SharedUI.Shared.Methods.Controls;
 using SharedUI.Shared.Views.Nodes;
 using SharedUI.Shared.Workflow;
 
@@ -69,6 +73,45 @@ public class TasksMoveTests(ApiFactory api) : ProgramTest(api)
 
     private static string ActiveStep(IRenderedComponent<WorkflowHistoryAttributes> history) =>
         history.Find("#mm-tab-workflow-history .card-body.mm-history-active-no-admin").TextContent;
+
+    /// <summary>Types the values into the shown form (a date picker is only changed) and saves; the address the form goes to next.</summary>
+    private string Save<T>(IRenderedComponent<T> form, params (string Id, string Value)[] values) where T : IComponent
+    {
+        form.WaitForAssertion(() => Assert.Equal("", form.Find(".mm-method-fields").GetAttribute("style")), TasksTests.Wait);
+        foreach (var (id, value) in values)
+        {
+            if (!form.Find(id).ClassList.Contains("e-datepicker"))
+                form.Find(id).Input(value);
+            form.Find(id).Change(value);
+        }
+        form.WaitForAssertion(() => form.FindAll("button").First(b => b.TextContent.Trim() == "Save").Click(), TasksTests.Wait);
+        form.WaitForAssertion(() => form.FindAll("button").First(b => b.TextContent.Trim().StartsWith("Ok")).Click(), TasksTests.Wait);
+        return Services.GetRequiredService<NavigationManager>().Uri;
+    }
+
+    [Fact]
+    public void ANewItemsHistoryShowsItsEntryIntoItsFirstStep()
+    {
+        AddAuthorization().SetAuthorized("ada");
+        var uri = Save(Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2003)), ("#m2003_SUBMISSION_DATE", "2027-01-15"), ("#m2003_COUNTRIES", "2"));
+        var history = History(int.Parse(uri.Split('/').Last()));
+        history.WaitForAssertion(() => Assert.Contains("Draft", ActiveStep(history)), TasksTests.Wait);
+        Assert.Contains("mgarcia", ActiveStep(history));
+    }
+
+    [Fact]
+    public void TwoSavesOfAFieldBothStayInItsAttributeHistory()
+    {
+        AddAuthorization().SetAuthorized("ada");
+        Services.GetRequiredService<MMAppState>().CurrentContext = new PageContextInfo { SectionKey = "MYTASKS", Identity = "PRODUCT-5002", XPath = "PRODUCTS/PRODUCT-5002" };
+        IRenderedComponent<MMMethodControlsManager> Form() => Render<MMMethodControlsManager>(p => p.Add(m => m.Oid, 2001).Add(m => m.ContextIdentity, "PRODUCT-5002").Add(m => m.ContextXpath, "PRODUCTS/PRODUCT-5002"));
+        Save(Form(), ("#m2001_SHELF_LIFE_YEARS", "4"));
+        Save(Form(), ("#m2001_SHELF_LIFE_YEARS", "5"));
+
+        var history = History(5002);
+        history.WaitForAssertion(() => Assert.Equal(new[] { "active value: 5", "inactive value: 4" }, history.FindAll("[aria-label^='Attribute: SHELF_LIFE_YEARS,']")
+            .Select(c => c.GetAttribute("aria-label")!.Split(", ")[1])), TasksTests.Wait);
+    }
 
     [Fact]
     public void DoneMovesTheTicked_TasksToTheNextStep()

@@ -234,10 +234,13 @@ public static class MethodEndpoints
                     ProcessKey = process?.Key ?? "", ProcessName = process?.Name ?? "", StepKey = step?.Key ?? "", StepName = step?.Name ?? "",
                     QueueOid = queue?.Oid ?? 0, Owner = queue?.UserName ?? "", Sender = user
                 });
+                if (step != null)
+                    store.Get<List<QueueEntry>>("workflowHistory").Add(new QueueEntry { NodeOid = node.Oid, StepKey = step.Key, QueueOid = node.QueueOid, Owner = node.Owner, Router = user, Datetime = node.Modified, Active = true });
             }
             foreach (var (key, value) in values)
                 node.Attributes[key] = value;
             node.Modified = DateTime.UtcNow;
+            nodes.RecordAttributeChanges(node, user, node.Modified);
             Add(status, created ? $"{node.Name} was created." : $"The values of {node.Name} were saved.");
             // The form then goes to the item's page, which shows the values saved.
             return new { Status = status, Messages = messages, Oid = (int?)node.Oid, node.QueueOid, RefreshContext = true, CanNavigateToAssignedTask = true };
