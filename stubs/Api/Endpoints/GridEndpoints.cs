@@ -103,6 +103,7 @@ public static class GridEndpoints
                 }
                 node.Name = node.Attributes.GetValueOrDefault(grid.Columns.FirstOrDefault()?.Key ?? "") ?? "";
                 node.Modified = DateTime.UtcNow;
+                nodes.RecordAttributeChanges(node, app.Configuration.UserName(), node.Modified);
             }
             return Results.Ok(messages);
         });

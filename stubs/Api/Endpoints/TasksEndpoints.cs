@@ -197,9 +197,6 @@ public static class TasksEndpoints
         {
             lock (store.Sync)
             {
-                var node = nodes.Find(nodeId);
-                if (node != null)
-                    nodes.RecordAttributeChanges(node, user, node.Modified);
                 var rows = nodes.AttributeHistory.Where(a => a.NodeOid == nodeId)
                     .Select((a, index) => (a, index))
                     .GroupBy(x => x.a.Name)
