@@ -51,9 +51,9 @@ public partial class MMBoolean
 
         if (IsRecovered)
         {
-            // Recovered rows start from the unsaved edit instead of the stored value; a null in
-            // either is treated as unchecked.
-            Valor = Convert.ToBoolean(Celda.EditedValue ?? false);
+            // Recovered rows start from the unsaved edit, or from the stored value where the cell
+            // was not edited; a null in both is treated as unchecked.
+            Valor = Convert.ToBoolean(Celda.EditedValue ?? Celda.Value ?? false);
         }
         else
         {
