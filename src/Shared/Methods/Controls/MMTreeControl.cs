@@ -19,15 +19,17 @@ namespace SharedUI.Shared.Methods.Controls
     {
         private TreeControl Control { get; set; }
         private List<TreeNode> RootItems { get; set; }
+        /// <summary>The ticked keys of the field's value, loaded items or not.</summary>
+        private List<string> Ticked { get; set; }
         public DotNetObjectReference<MMTreeControl> RefControl;
 
         protected override async Task OnInitializedAsync()
         {
             await base.OnInitializedAsync();
             Control = (TreeControl)BControl;
-            var ticked = (Control.ValueString ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            Ticked = (Control.ValueString ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).ToList();
             MTreeNodes roots = await new TreeNodeValueManager(Repository).GetTreeNodes(Control.MethodOid, Control.Key, "1", State.CurrentContext?.XPath, State.CurrentContext?.Identity, "0");
-            RootItems = (roots?.TreeNodes ?? new()).Select(n => new TreeNode { Key = n.Id, Description = n.Text, IsSelected = ticked.Contains(n.Id), Nodes = new(), Level = 1 }).ToList();
+            RootItems = (roots?.TreeNodes ?? new()).Select(n => new TreeNode { Key = n.Id, Description = n.Text, IsSelected = Ticked.Contains(n.Id), Nodes = new(), Level = 1 }).ToList();
             Control.Loaded = true;
         }
 
@@ -41,21 +43,24 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
-        /// <summary>A tick anywhere in the tree: the value becomes the keys of every ticked item.</summary>
+        /// <summary>A tick anywhere in the tree: the value becomes the keys of every ticked item, and the ticked keys of items not loaded.</summary>
         private void TreeChanged()
         {
             var keys = new List<string>();
+            var loaded = new List<string>();
             void Collect(IEnumerable<TreeNode> nodes)
             {
                 foreach (var node in nodes ?? Enumerable.Empty<TreeNode>())
                 {
+                    loaded.Add(node.Key);
                     if (node.IsSelected)
                         keys.Add(node.Key);
                     Collect(node.Nodes);
                 }
             }
             Collect(RootItems);
-            Control.ValueString = string.Join(",", keys);
+            Ticked = keys.Concat(Ticked.Except(loaded)).ToList();
+            Control.ValueString = string.Join(",", Ticked);
             ControlChange();
         }
 
@@ -90,6 +95,7 @@ namespace SharedUI.Shared.Methods.Controls
                     b.AddAttribute(15, "ControlKey", Control.Key);
                     b.AddAttribute(16, "ViewMode", (MethodViewMode?)Control.ViewMode);
                     b.AddAttribute(17, "OnChange", EventCallback.Factory.Create(this, TreeChanged));
+                    b.AddAttribute(18, "Ticked", Ticked);
                     b.CloseComponent();
                 }
                 b.CloseElement();

@@ -70,6 +70,10 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
         [Parameter]
         public MethodViewMode? ViewMode { get; set; }
 
+        /// <summary>The ticked keys of the field: a loaded child shows its own tick.</summary>
+        [Parameter]
+        public List<string> Ticked { get; set; }
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "li");
@@ -178,6 +182,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
                         // The child's OnChange wraps this instance's OnChange, so a tick deep in
                         // the tree reaches the top-level handler.
                         builder.AddAttribute(50, "OnChange", EventCallback.Factory.Create(this, OnChange));
+                        builder.AddAttribute(51, "Ticked", Ticked);
                         builder.CloseComponent();
                     }
                 }
@@ -212,18 +217,17 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
         /// </summary>
         private async void OnSelected()
         {
-            // The parent's tick is pushed down recursively before any children load, so only nodes
-            // already present receive it.
-            SelectAll(TreeNode);
-
-            // Ticking a closed node also opens it; freshly loaded children copy the parent's
-            // IsSelected in OnLoadTreeItems.
+            // Ticking a closed node also opens it; freshly loaded children show their own tick
+            // until the parent's tick is pushed down to them below.
             if (TreeNode.IsSelected && !Selected)
             {
                 SelectedKey = false;
 
                 await OnOpen(TreeNode);
             }
+
+            // The parent's tick is pushed down recursively once its children are loaded.
+            SelectAll(TreeNode);
 
             OnChange.InvokeAsync();
         }
@@ -298,7 +302,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
                 treeParent.Nodes = new List<TreeNode>();
             }
 
-            // Children are rebuilt on every open, which drops any ticks set on them before.
+            // Children are rebuilt on every open, each with its tick in the field's ticked keys.
             treeParent?.Nodes?.Clear();
 
             MTreeNodes treeNodes = new();
@@ -330,7 +334,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
                 {
                     Description = treeNode.Text,
                     Key = treeNode.Id,
-                    IsSelected = treeParent.IsSelected,
+                    IsSelected = Ticked.Contains(treeNode.Id),
                     Nodes = new(),
                     Level = treeParent.Level + 1
                 });
