@@ -231,3 +231,93 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         Assert.Equal(rows.Where(r => r != "Stability data"), Descriptions(OpenGrid()));
     }
 }
+
+/// <summary>The local draft of a grid, and the ticks of a tree, each checked on a reopened form.</summary>
+public class GridDraftAndTreeTests(ApiFactory api) : GridPageTest(api)
+{
+    private IReadOnlyList<JSRuntimeInvocation> Storage(string call) => JSInterop.Invocations[$"localStorage.{call}"];
+
+    /// <summary>Edits the text of a row; the index of the row, once the draft holds the text.</summary>
+    private int EditRow(IRenderedComponent<WFMethodView> page, string description, string text)
+    {
+        var row = Descriptions(page).IndexOf(description);
+        Click(page, row, "Edit");
+        page.WaitForAssertion(() => Assert.NotNull(Rows(page)[row].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Rows(page)[row].QuerySelector("input[type=text]")!.Input(text);
+        page.WaitForAssertion(() => Assert.Contains(Storage("setItem"), i => ((string)i.Arguments[1]!).Contains(text)), TimeSpan.FromSeconds(10));
+        return row;
+    }
+
+    [Fact]
+    public void ARestoredRowShowsItsUntouchedCheckboxAsStored()
+    {
+        var row = EditRow(OpenGrid(), "Quality module", "Quality module v2");
+        var draft = Storage("setItem").Last();
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        var page = Open(6001, "button");
+        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        page.WaitForAssertion(() => Assert.Equal("Quality module v2", Rows(page)[row].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
+        Assert.True(Rows(page)[row].QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
+    }
+
+    [Fact]
+    public void SavingTheEditedRowDropsItsDraft()
+    {
+        var page = OpenGrid();
+        var row = EditRow(page, "Cover letter", "Cover letter v2");
+        var (writes, removals) = (Storage("setItem").Count, Storage("removeItem").Count);
+        Click(page, row, "Save");
+        // The draft is removed after its last write: a reopened form offers none.
+        page.WaitForAssertion(() => Assert.Equal(removals + 1, Storage("removeItem").Count), TimeSpan.FromSeconds(10));
+        Settle(page);
+        Assert.Equal(writes, Storage("setItem").Count);
+        Assert.EndsWith("_6001_REG_PROCESS", (string)Storage("removeItem").Last().Arguments[0]!);
+    }
+
+    private static IElement Item(IRenderedComponent<WFMethodView> page, string key) => page.FindAll("li[role=treeitem]").First(li => li.Id == key);
+
+    private void Expand(IRenderedComponent<WFMethodView> page, string key)
+    {
+        Click(() => Item(page, key).QuerySelector("span[role=button]")!);
+        page.WaitForAssertion(() => Assert.NotEmpty(Item(page, key).QuerySelectorAll("li[role=treeitem]")), TimeSpan.FromSeconds(10));
+    }
+
+    private static void Tick(IRenderedComponent<WFMethodView> page, string key)
+    {
+        Settle(page);
+        Item(page, key).QuerySelector("input[type=checkbox]")!.Change(true);
+        // The tick reaches the field once the item has opened (loaded its children).
+        page.WaitForAssertion(() => Assert.Null(Item(page, key).QuerySelector("ul [role=alert]")), TimeSpan.FromSeconds(10));
+    }
+
+    private static bool Ticked(IRenderedComponent<WFMethodView> page, string key) => Item(page, key).QuerySelector("input[type=checkbox]")!.HasAttribute("checked");
+
+    private void Save(IRenderedComponent<WFMethodView> page)
+    {
+        Click(() => page.FindAll(".mm-method-buttons button").First(b => b.TextContent.Trim() == "Save"));
+        page.WaitForAssertion(() => Assert.Contains("were saved", page.Find("#mm-method-loading-modal").TextContent), TimeSpan.FromSeconds(20));
+    }
+
+    [Fact]
+    public void ATickedChildShowsTickedWhenReopenedAndSurvivesTheNextSave()
+    {
+        var page = Open(6002, "ul[role=tree] li[role=treeitem]");
+        Expand(page, "10");
+        Tick(page, "12");
+        Expand(page, "20");
+        Tick(page, "22");
+        Save(page);
+
+        page = Open(6002, "ul[role=tree] li[role=treeitem]");
+        Expand(page, "10");
+        Assert.True(Ticked(page, "12"));
+        Assert.False(Ticked(page, "11"));
+        Tick(page, "11");
+        Save(page);
+
+        page = Open(6002, "ul[role=tree] li[role=treeitem]");
+        Expand(page, "10");
+        Expand(page, "20");
+        Assert.All(new[] { "11", "12", "22" }, key => Assert.True(Ticked(page, key)));
+    }
+}
