@@ -103,6 +103,23 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void EmptyingAFieldThatAnotherFollowsLeavesTheFollowerEmpty()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("28", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
+
+        int Triggers() => JSInterop.Invocations["mmJs.dotNetHelper.trigger"].Count(i => (string?)i.Arguments[0] == "#m2090_CYCLE_DAYS");
+        var before = Triggers();
+        cut.Find("#m2090_CYCLE_WEEKS").Input("");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("");
+        cut.WaitForAssertion(() => Assert.True(Triggers() > before), Wait);
+        // The change that the page script then fires on the follower, as the browser delivers it.
+        cut.Find("#m2090_CYCLE_DAYS").Change("");
+
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

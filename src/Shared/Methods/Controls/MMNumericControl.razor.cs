@@ -70,7 +70,7 @@ namespace SharedUI.Shared.Methods.Controls
             var strValue = StrToValidNumeric();
             // Nothing happens when the shown text already matches the normalized form of the value
             // last handled, so a value that is already formatted is not notified or saved again.
-            if (Control.ValueString.Equals(strValue) && Control.ValueDecimalStr == _handledValue)
+            if (Control.ValueString == strValue && Control.ValueDecimalStr == _handledValue)
             {
                 return;
             }
