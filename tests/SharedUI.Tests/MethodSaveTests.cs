@@ -36,6 +36,8 @@ public class MethodSaveTests : ProgramTest
         cut.Find(id).Change(value);
     }
 
+    private Api.Node Node(string identity) => Api.Services.GetRequiredService<Api.NodeStore>().FindByIdentity(identity)!;
+
     [Fact]
     public void ASaveStoresTheTypedValuesAndTheReopenedMethodShowsThem()
     {
@@ -96,5 +98,21 @@ public class MethodSaveTests : ProgramTest
         reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
         Click(reopened, "Save");
         reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.removeItem"], i => (string?)i.Arguments[0] == key), Wait);
+    }
+
+    [Fact]
+    public void ASavedPercentageReopensAsTheNumberTyped()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("25", cut.Find("#m2090_PROGRESS").GetAttribute("value")), Wait);
+
+        cut.Find("#m2090_PROGRESS").Change("57");
+        Click(cut, "Save");
+        cut.WaitForAssertion(() => Assert.Contains("were saved", cut.Find("#mm-method-loading-modal").TextContent), Wait);
+        Assert.Equal("0.57", Node("REG_PROCESS").Attributes["PROGRESS"]);
+
+        var reopened = Open(2090, "REG_PROCESS");
+        reopened.WaitForAssertion(() => Assert.Equal("57", reopened.Find("#m2090_PROGRESS").GetAttribute("value")), Wait);
+        Assert.Contains("57 %", reopened.Find("#m2090_PROGRESS-m-readonly").TextContent);
     }
 }

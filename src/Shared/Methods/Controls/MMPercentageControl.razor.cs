@@ -66,7 +66,7 @@ namespace SharedUI.Shared.Methods.Controls
                     {
                         if (double.TryParse(Control?.ControlValue.item.value, out double val))
                         {
-                            Value = val * 100;
+                            Value = (double)((decimal)val * 100);
                             Control.ValueString = ToPercentageValueString(val);
                         }
                     }
@@ -79,7 +79,7 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double defaultValue))
                     {
-                        Value = defaultValue * 100;
+                        Value = (double)((decimal)defaultValue * 100);
                         Control.ValueString = ToPercentageValueString(defaultValue);
                     }
                 }
@@ -88,11 +88,12 @@ namespace SharedUI.Shared.Methods.Controls
         }
 
         /// <summary>
-        /// Converts a stored fraction to display percent, so 0.075 gives "7.5".
+        /// Converts a stored fraction to display percent, so 0.075 gives "7.5". The product is
+        /// taken in decimal, so 0.57 gives "57" and not the double's 56.99999999999999.
         /// </summary>
         private string ToPercentageValueString(double number)
         {
-            return (number * 100).ToString();
+            return ((double)((decimal)number * 100)).ToString();
         }
 
         protected override async Task LoadValueAsync(int methodOid, int controlOid, string filter, string contextXPath, string contextIdentity)
@@ -137,7 +138,7 @@ namespace SharedUI.Shared.Methods.Controls
         protected override Task ControlValueChanged(object sender, ControlValueEventArg e)
         {
             // Incoming values are fractions, so they are scaled to percent for the numeric box.
-            Value = System.Convert.ToDouble(e.Value) * 100;
+            Value = (double)((decimal)System.Convert.ToDouble(e.Value) * 100);
 
             // While data is being recovered, the value (in percent) is also applied through SetVal
             // and the flag is cleared, so this happens only once per recovery.
