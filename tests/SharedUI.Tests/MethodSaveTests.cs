@@ -115,4 +115,25 @@ public class MethodSaveTests : ProgramTest
         reopened.WaitForAssertion(() => Assert.Equal("57", reopened.Find("#m2090_PROGRESS").GetAttribute("value")), Wait);
         Assert.Contains("57 %", reopened.Find("#m2090_PROGRESS-m-readonly").TextContent);
     }
+
+    [Fact]
+    public void ARestoredDraftShowsItsUntickedBoxAndSavesFalse()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
+        cut.Find("#m2090_REVIEW_DONE").Input();
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS")), Wait);
+        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
+
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        var reopened = Open(2090, "REG_PROCESS");
+        Click(reopened, "Yes");
+        reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["mmJs.dotNetHelper.trigger"], i => (string?)i.Arguments[0] == "#m2090_REVIEW_DONE"), Wait);
+        // The change that the page script fires reaches the box while it still shows the stored tick.
+        reopened.Find("#m2090_REVIEW_DONE").Change(true);
+
+        reopened.WaitForAssertion(() => Assert.Null(reopened.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
+        Click(reopened, "Save");
+        reopened.WaitForAssertion(() => Assert.Equal("false", Node("REG_PROCESS").Attributes["REVIEW_DONE"]), Wait);
+    }
 }

@@ -128,12 +128,13 @@ namespace SharedUI.Shared.Methods.Controls
                     __builder2.AddAttribute(14, "class", "mm-checkboxes__input " + (Control.IsValidControl ? "" : "mm-is-invalid") + " " + (Control.IsLoading ? "d-none" : ""));
                     __builder2.AddAttribute(15, "type", "checkbox");
                     __builder2.AddAttribute(16, "name", Control?.DisplayName);
-                    // The user's toggle goes through oninput. The onchange binder only copies the
-                    // new bool into CheckValue, so it does not run autosave.
+                    // The user's toggle goes through oninput. The onchange binder only reads CheckValue
+                    // again from ValueString, not from the box, so a change fired by script before the
+                    // box is redrawn cannot bring back its old state; it does not run autosave.
                     __builder2.AddAttribute(17, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, SetValueString));
                     __builder2.AddAttribute(18, "aria-describedby", Control.HasHintText ? "hint-text-" + Control.ClientId : "");
                     __builder2.AddAttribute(19, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckValue));
-                    __builder2.AddAttribute(20, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, new Action<bool>(__value => CheckValue = __value), CheckValue));
+                    __builder2.AddAttribute(20, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, new Action<bool>(__value => SetCheckValue()), CheckValue));
                     __builder2.SetUpdatesAttributeName("checked");
                     __builder2.AddAttribute(21, "b-ers2j4r4ts");
                     __builder2.CloseElement();
