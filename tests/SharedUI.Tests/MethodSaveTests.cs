@@ -2,6 +2,7 @@ using Bunit;
 using Metis.WebUI.Shared.Common.Models;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Helpers;
+using SharedUI.Pages.Methods;
 using SharedUI.Shared.Methods.Controls;
 
 namespace SharedUI.Tests;
@@ -135,5 +136,28 @@ public class MethodSaveTests : ProgramTest
         reopened.WaitForAssertion(() => Assert.Null(reopened.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
         Click(reopened, "Save");
         reopened.WaitForAssertion(() => Assert.Equal("false", Node("REG_PROCESS").Attributes["REVIEW_DONE"]), Wait);
+    }
+
+    [Fact]
+    public void ASaveUnderAStepRouteWritesToTheStepsNode()
+    {
+        IRenderedComponent<MMMethodControlsManager> Step()
+        {
+            var page = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.WFStepKey, "REVIEW").Add(v => v.MethodOid, 2090));
+            page.WaitForAssertion(() => Assert.Equal("", page.Find(".mm-method-fields").GetAttribute("style")), Wait);
+            return page.FindComponent<MMMethodControlsManager>();
+        }
+        var count = Api.Services.GetRequiredService<Api.NodeStore>().Nodes.Count;
+        var cut = Step();
+
+        cut.Find("#m2090_REVIEW_DUE").Change("2027-02-01");
+        Type(cut, "#m2090_CYCLE_WEEKS", "6");
+        Click(cut, "Save");
+
+        cut.WaitForAssertion(() => Assert.Contains("The values of Review were saved.", cut.Find("#mm-method-loading-modal").TextContent), Wait);
+        Assert.Equal(count, Api.Services.GetRequiredService<Api.NodeStore>().Nodes.Count);
+        var reopened = Step();
+        reopened.WaitForAssertion(() => Assert.Equal("6", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        Assert.Equal("2027-02-01", reopened.Find("#m2090_REVIEW_DUE").GetAttribute("value"));
     }
 }
