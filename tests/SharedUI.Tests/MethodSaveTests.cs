@@ -2,6 +2,7 @@ using Bunit;
 using Metis.WebUI.Shared.Common.Models;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Helpers;
+using SharedUI.Pages.Methods;
 using SharedUI.Shared.Methods.Controls;
 
 namespace SharedUI.Tests;
@@ -35,6 +36,8 @@ public class MethodSaveTests : ProgramTest
         cut.Find(id).Input(value);
         cut.Find(id).Change(value);
     }
+
+    private Api.Node Node(string identity) => Api.Services.GetRequiredService<Api.NodeStore>().FindByIdentity(identity)!;
 
     [Fact]
     public void ASaveStoresTheTypedValuesAndTheReopenedMethodShowsThem()
@@ -96,5 +99,65 @@ public class MethodSaveTests : ProgramTest
         reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
         Click(reopened, "Save");
         reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.removeItem"], i => (string?)i.Arguments[0] == key), Wait);
+    }
+
+    [Fact]
+    public void ASavedPercentageReopensAsTheNumberTyped()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("25", cut.Find("#m2090_PROGRESS").GetAttribute("value")), Wait);
+
+        cut.Find("#m2090_PROGRESS").Change("57");
+        Click(cut, "Save");
+        cut.WaitForAssertion(() => Assert.Contains("were saved", cut.Find("#mm-method-loading-modal").TextContent), Wait);
+        Assert.Equal("0.57", Node("REG_PROCESS").Attributes["PROGRESS"]);
+
+        var reopened = Open(2090, "REG_PROCESS");
+        reopened.WaitForAssertion(() => Assert.Equal("57", reopened.Find("#m2090_PROGRESS").GetAttribute("value")), Wait);
+        Assert.Contains("57 %", reopened.Find("#m2090_PROGRESS-m-readonly").TextContent);
+    }
+
+    [Fact]
+    public void ARestoredDraftShowsItsUntickedBoxAndSavesFalse()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
+        cut.Find("#m2090_REVIEW_DONE").Input();
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS")), Wait);
+        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
+
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        var reopened = Open(2090, "REG_PROCESS");
+        Click(reopened, "Yes");
+        reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["mmJs.dotNetHelper.trigger"], i => (string?)i.Arguments[0] == "#m2090_REVIEW_DONE"), Wait);
+        // The change that the page script fires reaches the box while it still shows the stored tick.
+        reopened.Find("#m2090_REVIEW_DONE").Change(true);
+
+        reopened.WaitForAssertion(() => Assert.Null(reopened.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
+        Click(reopened, "Save");
+        reopened.WaitForAssertion(() => Assert.Equal("false", Node("REG_PROCESS").Attributes["REVIEW_DONE"]), Wait);
+    }
+
+    [Fact]
+    public void ASaveUnderAStepRouteWritesToTheStepsNode()
+    {
+        IRenderedComponent<MMMethodControlsManager> Step()
+        {
+            var page = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.WFStepKey, "REVIEW").Add(v => v.MethodOid, 2090));
+            page.WaitForAssertion(() => Assert.Equal("", page.Find(".mm-method-fields").GetAttribute("style")), Wait);
+            return page.FindComponent<MMMethodControlsManager>();
+        }
+        var count = Api.Services.GetRequiredService<Api.NodeStore>().Nodes.Count;
+        var cut = Step();
+
+        cut.Find("#m2090_REVIEW_DUE").Change("2027-02-01");
+        Type(cut, "#m2090_CYCLE_WEEKS", "6");
+        Click(cut, "Save");
+
+        cut.WaitForAssertion(() => Assert.Contains("The values of Review were saved.", cut.Find("#mm-method-loading-modal").TextContent), Wait);
+        Assert.Equal(count, Api.Services.GetRequiredService<Api.NodeStore>().Nodes.Count);
+        var reopened = Step();
+        reopened.WaitForAssertion(() => Assert.Equal("6", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+        Assert.Equal("2027-02-01", reopened.Find("#m2090_REVIEW_DUE").GetAttribute("value"));
     }
 }
