@@ -32,7 +32,7 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
     }
 
     [Fact]
-    public void TheTypesPageShowsEveryTypeWithItsCount()
+    public async Task TheTypesPageShowsEveryTypeWithItsCount()
     {
         AddAuthorization().SetAuthorized("admin");
         var cut = Render<ExplorerDatabase>();
@@ -41,7 +41,7 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
         Assert.Equal("Explorer", cut.Find("h1").TextContent);
         var products = cut.Find(".type-card-decor[aria-label^='Product,']");
         Assert.Equal($"{Store.Nodes.Count(n => n.TypeKey == "PRODUCT")} item(s) found", products.QuerySelector(".mm-type-count")!.TextContent);
-        products.Click();
+        await cut.InvokeAsync(() => cut.Find(".type-card-decor[aria-label^='Product,']").Click());
         Assert.EndsWith("/explorer/types/PRODUCT", Uri);
     }
 

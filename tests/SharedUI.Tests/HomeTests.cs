@@ -35,7 +35,7 @@ public class HomeTests : ProgramTest
         cut.WaitForAssertion(() => Assert.Equal(8, cut.FindAll("#pickups ~ div .card").Count), Wait);
         var pickups = cut.FindAll("#pickups ~ div .card");
         Assert.Equal(recent.Take(7).Select(r => r.Name).Append("See more in My Tasks..."), pickups.Select(p => p.QuerySelector(".pickup-body")!.TextContent));
-        pickups[^1].Click();
+        await cut.InvokeAsync(() => cut.FindAll("#pickups ~ div .card")[^1].Click());
         Assert.EndsWith("/mytasks", Uri);
 
         Assert.Contains("Your Metrics", cut.Find("#metrics").TextContent);
@@ -78,7 +78,7 @@ public class HomeTests : ProgramTest
 
         var chosen = cut.FindAll(".mm-card-new-item").Last();
         var oid = methods.Single(m => m.Name == chosen.QuerySelector("span")!.TextContent).Oid;
-        chosen.QuerySelector(".card")!.Click();
+        await cut.InvokeAsync(() => cut.FindAll(".mm-card-new-item").Last().QuerySelector(".card")!.Click());
         Assert.EndsWith($"/new/{oid}", Uri);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")), Wait);
     }

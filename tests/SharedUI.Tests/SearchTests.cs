@@ -25,10 +25,14 @@ public class SearchTests(ApiFactory api) : ProgramTest(api)
     {
         var cut = Search("Velotrazine tablets");
 
-        cut.WaitForAssertion(() => Assert.Equal(6, Names(cut).Length), Wait);
+        // The alert is in the one render that brings the results: it is checked with them.
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Equal(6, Names(cut).Length);
+            Assert.Equal("6 item(s) found", cut.Find(".mm-paginator-count").TextContent);
+            Assert.NotNull(cut.Find("[role=alert][aria-label=\"6 items found for 'Velotrazine tablets'.\"]"));
+        }, Wait);
         Assert.Equal(new[] { "Quarterly safety update", "Velotrazine 10 mg tablets", "Velotrazine 20 mg tablets", "Velotrazine 40 mg tablets", "Velotrazine 5 mg tablets", "Velotrazine chewable tablets" }, Names(cut));
-        Assert.Equal("6 item(s) found", cut.Find(".mm-paginator-count").TextContent);
-        Assert.NotNull(cut.Find("[role=alert][aria-label=\"6 items found for 'Velotrazine tablets'.\"]"));
     }
 
     [Fact]
