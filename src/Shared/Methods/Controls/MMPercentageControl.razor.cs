@@ -66,7 +66,7 @@ namespace SharedUI.Shared.Methods.Controls
                     {
                         if (double.TryParse(Control?.ControlValue.item.value, out double val))
                         {
-                            Value = (double)((decimal)val * 100);
+                            Value = ToPercent(val);
                             Control.ValueString = ToPercentageValueString(val);
                         }
                     }
@@ -79,7 +79,7 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double defaultValue))
                     {
-                        Value = (double)((decimal)defaultValue * 100);
+                        Value = ToPercent(defaultValue);
                         Control.ValueString = ToPercentageValueString(defaultValue);
                     }
                 }
@@ -88,13 +88,15 @@ namespace SharedUI.Shared.Methods.Controls
         }
 
         /// <summary>
-        /// Converts a stored fraction to display percent, so 0.075 gives "7.5". The product is
-        /// taken in decimal, so 0.57 gives "57" and not the double's 56.99999999999999.
+        /// Converts a stored fraction to display percent, so 0.075 gives "7.5".
         /// </summary>
         private string ToPercentageValueString(double number)
         {
-            return ((double)((decimal)number * 100)).ToString();
+            return ToPercent(number).ToString();
         }
+
+        /// <summary>A fraction in percent, taken in decimal, so 0.57 gives 57 and not the double's 56.99999999999999.</summary>
+        private static double ToPercent(double fraction) => (double)((decimal)fraction * 100);
 
         protected override async Task LoadValueAsync(int methodOid, int controlOid, string filter, string contextXPath, string contextIdentity)
         {
@@ -138,7 +140,7 @@ namespace SharedUI.Shared.Methods.Controls
         protected override Task ControlValueChanged(object sender, ControlValueEventArg e)
         {
             // Incoming values are fractions, so they are scaled to percent for the numeric box.
-            Value = (double)((decimal)System.Convert.ToDouble(e.Value) * 100);
+            Value = ToPercent(System.Convert.ToDouble(e.Value));
 
             // While data is being recovered, the value (in percent) is also applied through SetVal
             // and the flag is cleared, so this happens only once per recovery.
