@@ -34,6 +34,7 @@ public class Node
 public class NodeStore
 {
     private readonly Store store;
+    private int lastOid;
 
     public NodeStore(Store store) { this.store = store; }
 
@@ -48,7 +49,8 @@ public class NodeStore
     {
         lock (store.Sync)
         {
-            node.Oid = Nodes.Count == 0 ? 1 : Nodes.Max(n => n.Oid) + 1;
+            // An oid is never given twice, not even after its node was deleted.
+            node.Oid = lastOid = Math.Max(lastOid, Nodes.Select(n => n.Oid).DefaultIfEmpty(0).Max()) + 1;
             if (node.Identity == "")
                 node.Identity = $"{node.TypeKey}-{node.Oid}";
             node.Modified = DateTime.UtcNow;

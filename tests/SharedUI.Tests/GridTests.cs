@@ -1,6 +1,9 @@
 using AngleSharp.Dom;
 using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Pages.Methods;
+using SharedUI.Shared.Workflow;
 
 namespace SharedUI.Tests;
 
@@ -55,7 +58,8 @@ public abstract class GridPageTest : ProgramTest
     protected void Click(Func<IElement> find)
     {
         Settle((IRenderedComponent<WFMethodView>)page!);
-        find().Click();
+        // Found and clicked inside the renderer's dispatcher, so no render falls between the two.
+        page!.InvokeAsync(() => find().Click()).GetAwaiter().GetResult();
     }
 
     private IRenderedComponent<WFMethodView>? page;
@@ -230,6 +234,30 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.DoesNotContain("Stability data", Descriptions(page)));
         Assert.Equal(rows.Where(r => r != "Stability data"), Descriptions(OpenGrid()));
     }
+
+    [Fact]
+    public void AnItemMadeAfterARowWasDeletedHasOnlyItsOwnAttributeHistory()
+    {
+        var page = OpenGrid();
+        var added = Add(page);
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Variation letter");
+        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
+        Click(page, added, "Save");
+        page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Click(page, added, "Delete");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Variation letter", Descriptions(page)));
+
+        var form = Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2007));
+        form.WaitForAssertion(() => Assert.Equal("", form.Find(".mm-method-fields").GetAttribute("style")), TimeSpan.FromSeconds(10));
+        form.Find("#m2007_PURITY").Change("98");
+        form.WaitForAssertion(() => form.FindAll("button").First(b => b.TextContent.Trim() == "Save").Click(), TimeSpan.FromSeconds(10));
+        form.WaitForAssertion(() => form.FindAll("button").First(b => b.TextContent.Trim().StartsWith("Ok")).Click(), TimeSpan.FromSeconds(20));
+
+        var oid = int.Parse(Services.GetRequiredService<NavigationManager>().Uri.Split('/').Last());
+        var history = Render<WorkflowHistoryAttributes>(p => p.Add(c => c.NodeId, oid).Add(c => c.ApplyWfAttributes, true));
+        history.WaitForAssertion(() => Assert.NotEmpty(history.FindAll("[aria-label^='Attribute: PURITY,']")), TimeSpan.FromSeconds(10));
+        Assert.Empty(history.FindAll("[aria-label^='Attribute: DESCRIPTION,']"));
+    }
 }
 
 /// <summary>The local draft of a grid, and the ticks of a tree, each checked on a reopened form.</summary>
@@ -258,6 +286,23 @@ public class GridDraftAndTreeTests(ApiFactory api) : GridPageTest(api)
         Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
         page.WaitForAssertion(() => Assert.Equal("Quality module v2", Rows(page)[row].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
         Assert.True(Rows(page)[row].QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
+    }
+
+    [Fact]
+    public void AfterARestoredDraftAnotherRowOpensWithItsStoredCellsAndSavesThem()
+    {
+        EditRow(OpenGrid(), "Quality module", "Quality module v3");
+        var draft = Storage("setItem").Last();
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        var page = Open(6001, "button");
+        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        var row = Descriptions(page).IndexOf("Product summary");
+        Click(page, row, "Edit");
+        page.WaitForAssertion(() => Assert.Equal("Product summary", Rows(page)[row].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
+        Assert.Equal("DOCX", Rows(page)[row].QuerySelector("select option[selected]")?.GetAttribute("value"));
+        Click(page, row, "Save");
+        page.WaitForAssertion(() => Assert.Null(Rows(page)[row].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        Assert.Contains("Word document", Rows(OpenGrid()).Single(r => r.TextContent.Contains("Product summary")).TextContent);
     }
 
     [Fact]

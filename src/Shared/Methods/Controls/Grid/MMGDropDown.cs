@@ -65,7 +65,8 @@ public class MMGDropDown : ComponentBase
         {
             OnBlurValidation = GridValidator.OnRowValidation;
         }
-        // A recovered cell resumes from its pending EditedValue instead of the original Value.
+        // A recovered cell resumes from its pending EditedValue instead of the original Value, or
+        // from Value where the cell was never edited.
         // Each branch writes the converted value back to EditedValue, so later comparisons against
         // Value see the typed form.
         switch (ContentType)
@@ -73,7 +74,7 @@ public class MMGDropDown : ComponentBase
             case DataType.Number:
                 if (IsRecovered == true)
                 {
-                    ValorI = Convert.ToInt32(Celda.EditedValue);
+                    ValorI = Convert.ToInt32(Celda.EditedValue ?? Celda.Value);
                 }
                 else
                 {
@@ -86,7 +87,7 @@ public class MMGDropDown : ComponentBase
             case DataType.Currency:
                 if (IsRecovered == true)
                 {
-                    ValorD = Convert.ToDouble(Celda.EditedValue);
+                    ValorD = Convert.ToDouble(Celda.EditedValue ?? Celda.Value);
                 }
                 else
                 {
@@ -97,7 +98,7 @@ public class MMGDropDown : ComponentBase
             case DataType.Boolean:
                 if (IsRecovered == true)
                 {
-                    ValorB = Convert.ToBoolean(Celda.EditedValue);
+                    ValorB = Convert.ToBoolean(Celda.EditedValue ?? Celda.Value);
                 }
                 else
                 {
@@ -108,7 +109,7 @@ public class MMGDropDown : ComponentBase
             case DataType.Date:
                 if (IsRecovered == true)
                 {
-                    ValorDT = Convert.ToDateTime(Celda.EditedValue);
+                    ValorDT = Convert.ToDateTime(Celda.EditedValue ?? Celda.Value);
                 }
                 else
                 {
@@ -121,7 +122,7 @@ public class MMGDropDown : ComponentBase
             default:
                 if (IsRecovered == true)
                 {
-                    ValorS = Convert.ToString(Celda.EditedValue);
+                    ValorS = Convert.ToString(Celda.EditedValue ?? Celda.Value);
                 }
                 else
                 {

@@ -132,7 +132,7 @@ namespace SharedUI.Shared.Methods.Controls.Grid
             }
 
             if(IsRecovered)
-                Valor =Convert.ToString(Celda!.EditedValue)!;
+                Valor =Convert.ToString(Celda!.EditedValue ?? Celda.Value)!;
                else
                 Valor =Convert.ToString(Celda!.Value)!;
 
