@@ -212,15 +212,22 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.Equal("Product summary v2", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
     }
 
+    /// <summary>Adds a row of the description, as an Excel sheet, and saves it; the index of the row.</summary>
+    private int AddAndSave(IRenderedComponent<WFMethodView> page, string description)
+    {
+        var added = Add(page);
+        Rows(page)[added].QuerySelector("input[type=text]")!.Input(description);
+        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
+        Click(page, added, "Save");
+        page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        return added;
+    }
+
     [Fact]
     public void AddDeleteAndMoveChangeTheStoredRows()
     {
         var page = OpenGrid();
-        var added = Add(page);
-        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Stability data");
-        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
-        Click(page, added, "Save");
-        page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        AddAndSave(page, "Stability data");
         page = OpenGrid();
         var rows = Descriptions(page);
         Assert.Equal("Stability data", rows.Last());
@@ -239,11 +246,7 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
     public void AnItemMadeAfterARowWasDeletedHasOnlyItsOwnAttributeHistory()
     {
         var page = OpenGrid();
-        var added = Add(page);
-        Rows(page)[added].QuerySelector("input[type=text]")!.Input("Variation letter");
-        Rows(page)[added].QuerySelector("select")!.Change("XLSX");
-        Click(page, added, "Save");
-        page.WaitForAssertion(() => Assert.Null(Rows(page)[added].QuerySelector("input[type=text]")), TimeSpan.FromSeconds(10));
+        var added = AddAndSave(page, "Variation letter");
         Click(page, added, "Delete");
         page.WaitForAssertion(() => Assert.DoesNotContain("Variation letter", Descriptions(page)));
 
