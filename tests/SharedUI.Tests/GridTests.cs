@@ -74,6 +74,15 @@ public abstract class GridPageTest : ProgramTest
     }
 
     protected IRenderedComponent<WFMethodView> OpenGrid() => Open(6001, "table.mm-grid-table tbody tr td");
+
+    /// <summary>Opens the grid's method again, as a reload would, with the draft stored, and answers Yes to restore it.</summary>
+    protected IRenderedComponent<WFMethodView> Restore(JSRuntimeInvocation draft)
+    {
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
+        var page = Open(6001, "button");
+        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        return page;
+    }
 }
 
 public class GridTests(ApiFactory api) : GridPageTest(api)
@@ -206,9 +215,7 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         var draft = JSInterop.Invocations["localStorage.setItem"].Last(i => ((string)i.Arguments[1]!).Contains("Product summary v2"));
         Assert.EndsWith("_6001_REG_PROCESS", (string)draft.Arguments[0]!);
 
-        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
-        page = Open(6001, "button");
-        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        page = Restore(draft);
         page.WaitForAssertion(() => Assert.Equal("Product summary v2", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
     }
 
@@ -284,9 +291,7 @@ public class GridDraftAndTreeTests(ApiFactory api) : GridPageTest(api)
     {
         var row = EditRow(OpenGrid(), "Quality module", "Quality module v2");
         var draft = Storage("setItem").Last();
-        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
-        var page = Open(6001, "button");
-        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        var page = Restore(draft);
         page.WaitForAssertion(() => Assert.Equal("Quality module v2", Rows(page)[row].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
         Assert.True(Rows(page)[row].QuerySelector("input[type=checkbox]")!.HasAttribute("checked"));
     }
@@ -296,9 +301,7 @@ public class GridDraftAndTreeTests(ApiFactory api) : GridPageTest(api)
     {
         EditRow(OpenGrid(), "Quality module", "Quality module v3");
         var draft = Storage("setItem").Last();
-        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
-        var page = Open(6001, "button");
-        Click(() => page.FindAll("button").First(b => b.TextContent.Trim() == "Yes"));
+        var page = Restore(draft);
         var row = Descriptions(page).IndexOf("Product summary");
         Click(page, row, "Edit");
         page.WaitForAssertion(() => Assert.Equal("Product summary", Rows(page)[row].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));

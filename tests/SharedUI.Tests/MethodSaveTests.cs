@@ -37,6 +37,18 @@ public class MethodSaveTests : ProgramTest
         cut.Find(id).Change(value);
     }
 
+    /// <summary>Waits for the form's one draft, then opens the method again, as a reload would, and answers Yes to restore it; the reopened form and the draft's key.</summary>
+    private (IRenderedComponent<MMMethodControlsManager>, string) RestoreDraft(IRenderedComponent<MMMethodControlsManager> cut, int oid, string identity)
+    {
+        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith($"_{oid}_{identity}")), Wait);
+        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith($"_{oid}_{identity}"));
+        var key = (string)draft.Arguments[0]!;
+        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == key).SetResult((string)draft.Arguments[1]!);
+        var reopened = Open(oid, identity);
+        Click(reopened, "Yes");
+        return (reopened, key);
+    }
+
     private Api.Node Node(string identity) => Api.Services.GetRequiredService<Api.NodeStore>().FindByIdentity(identity)!;
 
     [Fact]
@@ -88,13 +100,7 @@ public class MethodSaveTests : ProgramTest
         cut.WaitForAssertion(() => Assert.DoesNotContain("display:none", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
         Assert.Equal("4", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value"));
         Type(cut, "#m2090_CYCLE_WEEKS", "8");
-        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS")), Wait);
-        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
-        var key = (string)draft.Arguments[0]!;
-
-        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == key).SetResult((string)draft.Arguments[1]!);
-        var reopened = Open(2090, "REG_PROCESS");
-        Click(reopened, "Yes");
+        var (reopened, key) = RestoreDraft(cut, 2090, "REG_PROCESS");
 
         reopened.WaitForAssertion(() => Assert.Equal("8.00", reopened.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
         Click(reopened, "Save");
@@ -123,12 +129,7 @@ public class MethodSaveTests : ProgramTest
         var cut = Open(2090, "REG_PROCESS");
         cut.WaitForAssertion(() => Assert.NotNull(cut.Find("#m2090_REVIEW_DONE").GetAttribute("checked")), Wait);
         cut.Find("#m2090_REVIEW_DONE").Input();
-        cut.WaitForAssertion(() => Assert.Single(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS")), Wait);
-        var draft = JSInterop.Invocations["localStorage.setItem"].Single(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
-
-        JSInterop.Setup<string>("localStorage.getItem", i => (string?)i.Arguments[0] == (string)draft.Arguments[0]!).SetResult((string)draft.Arguments[1]!);
-        var reopened = Open(2090, "REG_PROCESS");
-        Click(reopened, "Yes");
+        var (reopened, _) = RestoreDraft(cut, 2090, "REG_PROCESS");
         reopened.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["mmJs.dotNetHelper.trigger"], i => (string?)i.Arguments[0] == "#m2090_REVIEW_DONE"), Wait);
         // The change that the page script fires reaches the box while it still shows the stored tick.
         reopened.Find("#m2090_REVIEW_DONE").Change(true);
