@@ -219,6 +219,24 @@ public class GridRowTests(ApiFactory api) : GridPageTest(api)
         page.WaitForAssertion(() => Assert.Equal("Product summary v2", Rows(page)[1].QuerySelector("input[type=text]")?.GetAttribute("value")), TimeSpan.FromSeconds(10));
     }
 
+    [Fact]
+    public void NumberAndDecimalDropDownsCheckTheirLimitsOnEachPick()
+    {
+        // Volume: a number of at most 3 (its lowest is ""); Size (MB): a decimal of at least 1 (its highest is "").
+        var page = Open(6005, "table.mm-grid-table");
+        var added = Add(page);
+        IElement Pick(int select) => Rows(page)[added].QuerySelectorAll("select")[select];
+        Pick(0).Change("5");
+        page.WaitForAssertion(() => Assert.Contains("Max Value is 3", Rows(page)[added].TextContent), TimeSpan.FromSeconds(10));
+        Pick(0).Change("2");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Max Value is 3", Rows(page)[added].TextContent), TimeSpan.FromSeconds(10));
+        Pick(1).Change("25");
+        // The empty entry of the list is picked too.
+        Pick(1).Change("");
+        Settle(page);
+        Assert.Empty(Rows(page)[added].QuerySelectorAll(".mm-grid-cell-message"));
+    }
+
     /// <summary>Adds a row of the description, as an Excel sheet, and saves it; the index of the row.</summary>
     private int AddAndSave(IRenderedComponent<WFMethodView> page, string description)
     {

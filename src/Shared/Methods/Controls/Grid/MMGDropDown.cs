@@ -205,8 +205,8 @@ public class MMGDropDown : ComponentBase
         {
             __builder2.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
             // The events bind to the list's own TValue (they attach only to a list of the same
-            // types) and hand the pick on to the string handler.
-            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, new Action<ChangeEventArgs<TValue, CatItem>>(e => OnChange(new ChangeEventArgs<string, CatItem> { Value = Convert.ToString(e.Value), ItemData = e.ItemData }))));
+            // types) and hand the pick on to the string handler; the empty entry stays null.
+            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, new Action<ChangeEventArgs<TValue, CatItem>>(e => OnChange(new ChangeEventArgs<string, CatItem> { Value = e.Value?.ToString(), ItemData = e.ItemData }))));
             __builder2.CloseComponent();
             __builder2.OpenComponent<DropDownListFieldSettings>(17);
             __builder2.AddAttribute(18, "Text", "Text");
@@ -379,11 +379,11 @@ public class MMGDropDown : ComponentBase
                 }
                 break;
             case DataType.Number:
-                // Convert turns a null MinValue or MaxValue into 0, which is why the range checks
-                // below also test for null or "" before using the limits.
-                int ValorIn = Convert.ToInt32(Celda.EditedValue);
-                int MinValueI = Convert.ToInt32(RowColumn.MinValue);
-                int MaxValueI = Convert.ToInt32(RowColumn.MaxValue);
+                // An empty value or limit is read as 0 (Convert throws on ""), which is why the
+                // range checks below also test for null or "" before using the limits.
+                int ValorIn = Convert.ToString(Celda.EditedValue).Trim() == "" ? 0 : Convert.ToInt32(Celda.EditedValue);
+                int MinValueI = string.IsNullOrEmpty(RowColumn.MinValue) ? 0 : Convert.ToInt32(RowColumn.MinValue);
+                int MaxValueI = string.IsNullOrEmpty(RowColumn.MaxValue) ? 0 : Convert.ToInt32(RowColumn.MaxValue);
 
                 if (Celda.EditedValue.ToString().Trim() == "")
                 {
@@ -394,13 +394,13 @@ public class MMGDropDown : ComponentBase
                     // Min is checked before Max, and Max only when the cell is still valid, so the
                     // message names the first limit broken. For example, MinValue "5" with value 3
                     // gives invalid and "Min Value is 5".
+                    Celda.Valid = true;
                     if (RowColumn.MinValue != null && RowColumn.MinValue != "")
                     {
                         Celda.Valid = ValorIn < MinValueI ? false : true;
                         Celda.ValidationMessage = $"{@Localizer["Min Value is"]} {RowColumn.MinValue}";
                     }
-                    // When no MinValue is set, Valid keeps whatever it held before this call when
-                    // deciding whether to check Max.
+                    // When no MinValue is set, the cell is still valid here, so Max is checked.
                     if (Celda.Valid)
                     {
                         if (RowColumn.MaxValue != null && RowColumn.MaxValue != "")
@@ -414,15 +414,16 @@ public class MMGDropDown : ComponentBase
             case DataType.Decimal:
             case DataType.Float:
             case DataType.Currency:
-                double ValorDo = Convert.ToDouble(Celda.EditedValue);
-                double MinValueD = Convert.ToDouble(RowColumn.MinValue);
-                double MaxValueD = Convert.ToDouble(RowColumn.MaxValue);
+                double ValorDo = Convert.ToString(Celda.EditedValue).Trim() == "" ? 0 : Convert.ToDouble(Celda.EditedValue);
+                double MinValueD = string.IsNullOrEmpty(RowColumn.MinValue) ? 0 : Convert.ToDouble(RowColumn.MinValue);
+                double MaxValueD = string.IsNullOrEmpty(RowColumn.MaxValue) ? 0 : Convert.ToDouble(RowColumn.MaxValue);
                  if (Celda.EditedValue.ToString().Trim() == "")
                 {
                     Celda.Valid = false;
                 }
                 else
                 {
+                    Celda.Valid = true;
                     if (RowColumn.MinValue != null && RowColumn.MinValue != "")
                     {
                         Celda.Valid = (ValorDo < MinValueD) ? false : true;
