@@ -92,7 +92,8 @@ public partial class MMBoolean
     private string csValidation = "";
     private void ValidaCelda()
     {
-        if (Celda.EditedValue.ToString().Trim() == "")
+        // A cell not edited yet is checked by the stored value it shows.
+        if (Convert.ToString(Celda.EditedValue ?? Celda.Value).Trim() == "")
         {
             Celda.Valid = false;
             Celda.ValidationMessage =$"{Localizer["Required Field"]}";
@@ -101,7 +102,7 @@ public partial class MMBoolean
         {
             // For a required checkbox, only a checked box counts as valid, so unchecked gets the
             // same "Required Field" message as an empty value.
-            Celda.Valid = Convert.ToBoolean(Celda.EditedValue);
+            Celda.Valid = Convert.ToBoolean(Celda.EditedValue ?? Celda.Value);
             if (!Celda.Valid)
             {
                 Celda.ValidationMessage = $"{Localizer["Required Field"]}";
