@@ -47,19 +47,19 @@ namespace SharedUI.Shared.Methods.Controls
             // the next change read e.Value again.
             if (Control.IsRecoveringData)
             {
-                MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(Control.RecoveredData);
+                MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(Control.RecoveredData ?? "");
                 Control.IsRecoveringData = false;
             }
             else
             {
-                MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(e.Value);
+                MetisGrid = JsonConvert.DeserializeObject<MetisGridVm>(e.Value ?? "");
 
             }
 
             StateHasChanged();
             // Row validation runs after the new grid is assigned, so it applies to the data that
-            // was just deserialized.
-            MetisGrid.ValidateRows();
+            // was just deserialized; an empty value gives no grid to validate.
+            MetisGrid?.ValidateRows();
             return Task.CompletedTask;
         }
 
@@ -417,7 +417,7 @@ namespace SharedUI.Shared.Methods.Controls
             builder.OpenElement(88, "div");
             builder.AddAttribute(89, "class", "row");
             builder.AddAttribute(90, "style", "width:" + (Control.Width ?? "100%"));
-            builder.AddAttribute(91, "id", Control.ClientId);
+            builder.AddAttribute(91, "id", Control.ClientId + "-m-readonly");
             switch (Control.GridKind.ToLower())
             {
                 case "grid":
@@ -435,7 +435,8 @@ namespace SharedUI.Shared.Methods.Controls
                     builder.AddAttribute(98, "MetisGrid", MetisGrid);
                     builder.AddAttribute(99, "OnGlobalActionExecuted", EventCallback.Factory.Create(this, GlobalActionExecuted));
                     builder.AddAttribute(100, "OnActionExecuted", EventCallback.Factory.Create(this, ActionExecutedHandler));
-                    builder.AddAttribute(101, "ExecuteGlobalAction", GlobalActionToExecute);
+                    // A global action goes only to the copy that is shown.
+                    builder.AddAttribute(101, "ExecuteGlobalAction", IsReadOnly() ? GlobalActionToExecute : null);
                     builder.AddComponentReferenceCapture(102, value => _multiMethodControl = (MMMethodEditor)value);
                     builder.CloseComponent();
                     break;
@@ -556,7 +557,7 @@ namespace SharedUI.Shared.Methods.Controls
                     builder.AddAttribute(76, "MetisGrid", MetisGrid);
                     builder.AddAttribute(77, "OnGlobalActionExecuted", EventCallback.Factory.Create(this, GlobalActionExecuted));
                     builder.AddAttribute(78, "OnActionExecuted", EventCallback.Factory.Create(this, ActionExecutedHandler));
-                    builder.AddAttribute(79, "ExecuteGlobalAction", GlobalActionToExecute);
+                    builder.AddAttribute(79, "ExecuteGlobalAction", IsReadOnly() ? null : GlobalActionToExecute);
                     builder.AddComponentReferenceCapture(80, value => _multiMethodControl = (MMMethodEditor)value);
                     builder.CloseComponent();
                     break;
