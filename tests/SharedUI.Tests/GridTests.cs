@@ -137,6 +137,22 @@ public class GridTests(ApiFactory api) : GridPageTest(api)
         Click(() => page.Find("li#\\32 0 > div span[role=button]"));
         Assert.DoesNotContain("show", page.Find("ul#\\32 0-items").ClassName);
     }
+
+    [Fact]
+    public void InReadOnlyModeATreesTogglePointsAtTheChildListItShows()
+    {
+        var page = Open(6002, "ul[role=tree] li[role=treeitem]");
+        Click(() => page.Find("button.mm-btn-cancel"));
+        page.WaitForAssertion(() => Assert.True(page.Find("li#\\32 0 input[type=checkbox]").HasAttribute("disabled")), TimeSpan.FromSeconds(10));
+        Click(() => page.Find("li#\\32 0 > div span[role=button]"));
+        page.WaitForAssertion(() =>
+        {
+            var (toggle, list) = (page.Find("li#\\32 0 > div span[role=button]"), page.Find("li#\\32 0 > ul"));
+            Assert.Contains("show", list.ClassName);
+            Assert.Equal(list.Id, toggle.GetAttribute("aria-controls"));
+            Assert.Equal("#" + list.Id, toggle.GetAttribute("data-bs-target"));
+        }, TimeSpan.FromSeconds(10));
+    }
 }
 
 /// <summary>Changes to the rows, each checked on a freshly opened form (what the API stored).</summary>

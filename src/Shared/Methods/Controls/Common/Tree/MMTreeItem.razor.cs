@@ -76,6 +76,9 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
+            // In read-only mode the child list takes a different id; the toggle targets whichever
+            // it has.
+            var itemsId = IsModeReadOnly ? TreeNode?.Key + "-subitems-readonly" : TreeNode?.Key + "-items";
             builder.OpenElement(0, "li");
             builder.AddAttribute(1, "id", TreeNode?.Key);
             builder.AddAttribute(2, "class", "node-tree-item");
@@ -97,12 +100,12 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             builder.AddAttribute(14, "tabindex", "0");
             builder.AddAttribute(15, "role", "button");
             builder.AddAttribute(16, "data-bs-toggle", "collapse");
-            // Bootstrap targets the child list by this id, so it must match the "-items" id given
-            // to the ul below.
-            builder.AddAttribute(17, "data-bs-target", "#" + TreeNode?.Key + "-items");
+            // Bootstrap targets the child list by this id, so it must match the id given to the ul
+            // below.
+            builder.AddAttribute(17, "data-bs-target", "#" + itemsId);
             builder.AddAttribute(18, "aria-expanded", "false");
             builder.AddAttribute(19, "aria-label", TreeNode.Description + " item");
-            builder.AddAttribute(20, "aria-controls", TreeNode?.Key + "-items");
+            builder.AddAttribute(20, "aria-controls", itemsId);
             builder.AddMarkupContent(21, Selected
                 ? "<i class=\"show-btn-tree fa-solid fa-caret-down fa-lg\"></i>"
                 : "<i class=\"fa-solid fa-caret-down fa-rotate-270 fa-lg\"></i>");
@@ -145,9 +148,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
 
             // Child nodes
             builder.OpenElement(36, "ul");
-            // In read-only mode the child list takes a different id, so the toggle's "-items"
-            // target no longer matches it.
-            builder.AddAttribute(37, "id", IsModeReadOnly ? TreeNode?.Key + "-subitems-readonly" : TreeNode?.Key + "-items");
+            builder.AddAttribute(37, "id", itemsId);
             builder.AddAttribute(38, "class", "tree-items collapse " + (SelectedKey ? "" : " show ") + " " + OpenInModeReadOnly);
             builder.AddAttribute(39, "role", "group");
             builder.AddAttribute(40, "style", "margin-left: 30px; list-style-type: none;");
