@@ -278,16 +278,15 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             this.StateHasChanged();
         }
 
-        public void OnOpenTreeNodes(KeyboardEventArgs e, TreeNode treeNode)
+        public async Task OnOpenTreeNodes(KeyboardEventArgs e, TreeNode treeNode)
         {
             if (e.Code == "Enter" || e.Code == "NumpadEnter")
             {
                 try
                 {
                     this.SelectedKey = !SelectedKey;
-                    // The returned task is not awaited, so the catch does not see failures that
-                    // happen after the first await.
-                    this.OnOpen(treeNode);
+                    // Awaited, so the catch also sees failures of the load.
+                    await this.OnOpen(treeNode);
                 }
                 catch (System.Exception ex)
                 {
