@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -118,5 +119,46 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
 
         cut.WaitForAssertion(() => Assert.Equal($"{Store.Nodes.Count(n => n.TypeKey == "SUBSTANCE")} item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
         Assert.All(cut.FindAll(".card[role=group]"), c => Assert.StartsWith("Substance,", c.GetAttribute("aria-label")));
+    }
+
+    [Fact]
+    public async Task AFailedFetchLeavesTheNextSearchFree()
+    {
+        var failing = new FailOnce("api/exploredatabase/getnodesbytype");
+        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
+        var cut = OpenType("PRODUCT");
+
+        failing.Armed = true;
+        await Assert.ThrowsAsync<HttpRequestException>(() => SearchItems(cut, "velotrazine"));
+        await cut.InvokeAsync(() => cut.Find("#nodes-order-Explorer").Change("LASTUPDATE|DESC"));
+        cut.WaitForAssertion(() => Assert.Equal("7 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
+    }
+
+    [Fact]
+    public void AnItemWithNoTypeNameShowsInTheTypeAndTheSearch()
+    {
+        var node = Store.Add(new Api.Node { Name = "Aaron test pack", TypeKey = "PRODUCT", TypeName = "" });
+        try
+        {
+            var cut = OpenType("PRODUCT");
+            Assert.Contains("Aaron test pack", Names(cut));
+            var search = Render<SharedUI.Pages.SearchGlobal.SearchResults>(p => p.Add(x => x.Category, "ALL").Add(x => x.Phrase, "Aaron"));
+            search.WaitForAssertion(() => Assert.Single(search.FindAll(".card[aria-label=', Aaron test pack']")), Wait);
+        }
+        finally { Store.Nodes.Remove(node); }
+    }
+}
+
+/// <summary>Answers the next request to one path with a server error once armed; the rest reach the API.</summary>
+internal sealed class FailOnce(string path) : DelegatingHandler
+{
+    public bool Armed;
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        if (!Armed || !request.RequestUri!.AbsolutePath.EndsWith(path))
+            return base.SendAsync(request, cancellationToken);
+        Armed = false;
+        return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
     }
 }

@@ -99,8 +99,8 @@ namespace SharedUI.Shared.ExploreDatabase
         {
             //Double click with loading flag after second click no search is performed
             if (NodesCriteria.LoadingFlag) return;
-            // LoadingFlag guards against a second overlapping fetch, but it is reset only on
-            // success; if the request throws, later fetches are skipped until something clears it.
+            // LoadingFlag guards against a second overlapping fetch; the finally below releases the
+            // busy flags even when the request throws, so a later search or page fetches again.
             try
             {
                 NodesCriteria.LoadingFlag = true;
@@ -145,6 +145,13 @@ namespace SharedUI.Shared.ExploreDatabase
                 // are not caught here.
                 exception.Redirect();
             }
+            finally
+            {
+                NodesCriteria.LoadingFlag = false;
+                NodesCriteria.isLoadingSearch = false;
+                NodesCriteria.isSearchButtonDisabled = false;
+                NodesCriteria.Processing = false;
+            }
         }
         private void SelectNode(MNodeDto node)
         {
@@ -182,9 +189,8 @@ namespace SharedUI.Shared.ExploreDatabase
                 {
                     string _initial = "";
                     // Takes the first letter of each space-separated word, e.g. "Sales Order Line"
-                    // gives "SOL"; two spaces in a row give an empty word and Substring(0, 1)
-                    // throws on it.
-                    foreach (var word in node.TypeName.Split(" "))
+                    // gives "SOL"; empty words (two spaces in a row, an empty name) are skipped.
+                    foreach (var word in node.TypeName.Split(" ", StringSplitOptions.RemoveEmptyEntries))
                     {
                         _initial += word.Substring(0, 1);
                     }
