@@ -98,4 +98,18 @@ public class SearchTests(ApiFactory api) : ProgramTest(api)
         Assert.EndsWith("/searchresults/category/ALL/terms/Velotrazine+tablets/types/PRODUCT/3001", Uri);
         Assert.Equal(3001, Services.GetRequiredService<MMAppState>().Breadcrumb.CurrentNode.Oid);
     }
+
+    [Fact]
+    public async Task AFailedSearchLeavesTheNextSearchFree()
+    {
+        var failing = new FailOnce("api/searchglobal/getsearchresults");
+        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
+        var cut = Search("Velotrazine");
+        cut.WaitForAssertion(() => Assert.Equal("11 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
+
+        failing.Armed = true;
+        await Assert.ThrowsAsync<HttpRequestException>(() => cut.InvokeAsync(() => cut.Find("#nodes-order-Search").Change("NAME|DESC")));
+        await cut.InvokeAsync(() => cut.Find("#search-category").Change("PRODUCT"));
+        cut.WaitForAssertion(() => Assert.Equal("7 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
+    }
 }

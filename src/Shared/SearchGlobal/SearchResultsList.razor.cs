@@ -107,8 +107,8 @@ namespace SharedUI.Shared.SearchGlobal
 
         private async Task GetSearchResults()
         {
-            // LoadingFlag stops overlapping requests while one is in flight. It is cleared only by
-            // RessetSearchPorcess, so an exception other than the token one leaves it set.
+            // LoadingFlag stops overlapping requests while one is in flight. The finally below
+            // clears it through RessetSearchPorcess even when the request throws.
             if (SearchCriteria.LoadingFlag)
                 return;
 
@@ -133,9 +133,8 @@ namespace SharedUI.Shared.SearchGlobal
                 }
                 else
                 {
-                    // Criteria go as JSON in the query string; Phrase and Category are inserted as
-                    // they stand, not URL-encoded.
-                    Nodes = await Http.GetFromJsonAsync<NodesVM>($"api/searchglobal/getsearchresults?phrase={Phrase}&category={Category}&criteria={JsonConvert.SerializeObject(SearchCriteria)}");
+                    // Criteria go as JSON in the query string; each value is URL-encoded.
+                    Nodes = await Http.GetFromJsonAsync<NodesVM>($"api/searchglobal/getsearchresults?phrase={Uri.EscapeDataString(Phrase)}&category={Uri.EscapeDataString(Category)}&criteria={Uri.EscapeDataString(JsonConvert.SerializeObject(SearchCriteria))}");
 
                     Results = Nodes.Types;
                     CurrentPage = SearchCriteria.Page;
@@ -154,6 +153,10 @@ namespace SharedUI.Shared.SearchGlobal
             {
                 // Redirect sends the user to sign in when no access token can be obtained.
                 exception.Redirect();
+            }
+            finally
+            {
+                RessetSearchPorcess();
             }
         }
 
@@ -174,7 +177,7 @@ namespace SharedUI.Shared.SearchGlobal
             State?.SetCurrentNode(node);
             var typeKey = node.TypeKey;
             var  encodedPhrase = WebUtility.UrlEncode(Phrase)?? "";
-            Navigation.NavigateTo($"/searchresults/category/{Category}/terms/{encodedPhrase}/types/{typeKey}/{node.Oid}");
+            Navigation.NavigateTo($"/searchresults/category/{WebUtility.UrlEncode(Category)}/terms/{encodedPhrase}/types/{typeKey}/{node.Oid}");
         }
 
         /// <summary>
