@@ -2,6 +2,7 @@ using Api;
 using AngleSharp.Dom;
 using Bunit;
 using Metis.WebUI.Shared.Common.Models;
+using Metis.WebUI.Shared.MyTasks;
 using Metis.WebUI.Shared.Nodes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -47,6 +48,20 @@ public class TasksTests(ApiFactory api) : ProgramTest(api)
     {
         var history = Render<WorkflowHistoryAttributes>(p => p.Add(c => c.NodeId, 105).Add(c => c.ApplyWfHistory, true));
         history.WaitForAssertion(() => Assert.Contains("Review", history.Find("#mm-tab-workflow-history .card-body.mm-history-active-no-admin").TextContent), Wait);
+    }
+
+    [Fact]
+    public void PickingAnotherStepEmptiesTheCommentBox()
+    {
+        var steps = new List<TargetStep> { new() { StepKey = "REVIEW", Name = "Review", CommentRequired = true }, new() { StepKey = "DRAFT", Name = "Draft", CommentRequired = true } };
+        var selector = Render<WorkflowStepsSelector>(p => p.Add(s => s.Steps, steps));
+        selector.Find("select").Change("0");
+        selector.Find("textarea").Change("Missing the stability data");
+        selector.Find("textarea").Blur();
+
+        selector.Find("select").Change("1");
+        Assert.Equal("", selector.Find("textarea").GetAttribute("value"));
+        Assert.Equal("", Services.GetRequiredService<MMAppState>().StepComment);
     }
 }
 

@@ -77,9 +77,9 @@ namespace SharedUI.Shared.Workflow
                 var StepSelected = Steps.Find(t => t.StepKey == stepKey);
 
                 ShowTextBox = StepSelected != null ? StepSelected.CommentRequired : false;
-                // The comment is cleared on every change, so text typed for one step is never kept
-                // for another step.
-                State.StepComment = string.Empty;
+                // The comment, and the text in its box, is cleared on every change, so text typed
+                // for one step is never kept for another step.
+                State.StepComment = comment = string.Empty;
 
                 State.TargetQueueKey = stepKey;
                 State.StateChanged();
@@ -91,7 +91,7 @@ namespace SharedUI.Shared.Workflow
             else
             {
                 ShowTextBox = false;
-                State.StepComment = string.Empty;
+                State.StepComment = comment = string.Empty;
                 State.TargetQueueKey = string.Empty;
                 State.StateChanged();
             }
