@@ -234,4 +234,17 @@ public class TasksMoveTests(ApiFactory api) : ProgramTest(api)
         Assert.Contains("1000 mg", cards[0].TextContent);
         Assert.Contains("mgarcia", cards[0].TextContent);
     }
+
+    [Fact]
+    public void AnotherNodeOnTheSameHistoryShowsItsOwnStepsAndValues()
+    {
+        var nodes = Api.Services.GetRequiredService<NodeStore>();
+        nodes.SetAttribute(nodes.Find(102)!, "COUNTRY", "Peru", "jsmith");
+        var history = History(103);
+        history.WaitForAssertion(() => Assert.Contains("Review", ActiveStep(history)), TasksTests.Wait);
+
+        history.Render(p => p.Add(c => c.NodeId, 102));
+        history.WaitForAssertion(() => Assert.Contains("Draft", ActiveStep(history)), TasksTests.Wait);
+        Assert.Contains("Peru", history.Find("#mm-tab-workflow-attributes .card").TextContent);
+    }
 }

@@ -95,6 +95,11 @@ public partial class WorkflowHistoryAttributes : ComponentBase
     /// </summary>
     public WorkflowAtributeVM _workflowAttribute;
 
+    /// <summary>
+    /// The node that WorkflowModel and AttributeModel were fetched for
+    /// </summary>
+    private int _modelsNodeId;
+
     //Text to display when empty value
     private const int _coMaxLength = 90;
     private const string _coTextOverflow = "...";
@@ -181,8 +186,8 @@ public partial class WorkflowHistoryAttributes : ComponentBase
         try
         {
 
-            // A model is fetched once and reused on later parameter changes, even when NodeId
-            // changes; only a refresh fetches again.
+            // A model is fetched once and reused on later parameter changes of the same node
+            // (OnParametersSetAsync drops it when NodeId changes); a refresh fetches again.
             if (WorkflowModel == null || _refreshing)
                 WorkflowModel = await HttpClient.GetFromJsonAsync<WorkflowHistoryVM>($"api/Workflow/WorkflowHistory?nodeId={nodeId}");
         }
@@ -423,9 +428,18 @@ public partial class WorkflowHistoryAttributes : ComponentBase
     protected override async Task OnParametersSetAsync()
     {
         // Resetting the flags shows the loader again until LoadHistory completes for the new
-        // parameters.
+        // parameters. Another node drops the models and lists of the node before, so its own are
+        // fetched.
         _loadedAttributes = false;
         _loadedWorkflow = false;
+        if (NodeId != _modelsNodeId)
+        {
+            _modelsNodeId = NodeId;
+            WorkflowModel = null;
+            AttributeModel = null;
+            _workflowHistory = null;
+            _workflowAttribute = null;
+        }
         await LoadHistory();
     }
     protected override void OnAfterRender(bool firstRender)
