@@ -79,6 +79,7 @@ namespace SharedUI.Shared.Wizard
 
         bool IsEndStep= false;
         bool IsFirstStep = false;
+        private bool _titleFocused = false;
 
         [Parameter]
         public string Key { get; set; }
@@ -131,11 +132,12 @@ namespace SharedUI.Shared.Wizard
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            // The heading renders only once the wizard has loaded (descriptionWizard set), so it is
+            // focused once, after the first render that shows it.
+            if (!_titleFocused && descriptionWizard != "")
             {
-                // Focuses the heading once, after the first render, so the focus lands where the
-                // page starts. The call is not awaited.
-                JS?.InvokeVoidAsync("generics.focusHeader", "titleWizard");
+                _titleFocused = true;
+                await JS.InvokeVoidAsync("generics.focusHeader", "titleWizard");
             }
         }
 
