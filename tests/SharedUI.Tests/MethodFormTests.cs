@@ -120,6 +120,21 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void TwoFormsThatLoadAnotherMethodAtTheSameTimeBothShowIt()
+    {
+        var first = Open(2090, "REG_PROCESS");
+        var second = Open(2091, "REG_PROCESS");
+        foreach (var form in new[] { first, second })
+            form.WaitForAssertion(() => Assert.Equal("", form.Find(".mm-method-fields").GetAttribute("style")), Wait);
+
+        first.Render(p => p.Add(m => m.Oid, 2001).Add(m => m.ContextIdentity, "PRODUCT-5002").Add(m => m.ContextXpath, "PRODUCTS/PRODUCT-5002"));
+        second.Render(p => p.Add(m => m.Oid, 2090));
+
+        first.WaitForAssertion(() => Assert.Equal("3", first.Find("#m2001_SHELF_LIFE_YEARS").GetAttribute("value")), Wait);
+        second.WaitForAssertion(() => Assert.Equal("4", second.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

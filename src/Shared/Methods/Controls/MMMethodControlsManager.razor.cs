@@ -489,10 +489,11 @@ namespace SharedUI.Shared.Methods.Controls
 
         /// <summary>
         /// Loads the method definition from api/method for a normal page and from api/methodkey for
-        /// a wizard or a load by key. State.LoadingMethod guards against parallel loads across
-        /// components that share the app state. Whatever happens, the finally block restarts the
-        /// autosave check and leaves Model non-null. A failed load therefore ends with an empty
-        /// MethodVM, which renders the "no information" message.
+        /// a wizard or a load by key. State.LoadingMethod tells the app state that a method is
+        /// loading; only this component's own load (_methodLoading) gates it, so another component
+        /// loading at the same time does not hold it back. Whatever happens, the finally block
+        /// restarts the autosave check and leaves Model non-null. A failed load therefore ends with
+        /// an empty MethodVM, which renders the "no information" message.
         /// </summary>
         private async Task GetMethod()
         {
@@ -502,7 +503,7 @@ namespace SharedUI.Shared.Methods.Controls
 
             try
             {
-                if (!State.LoadingMethod)
+                if (_methodLoading)
                 {
                     if (!OpenFromModal)
                     {
