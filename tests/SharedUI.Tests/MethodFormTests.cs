@@ -135,6 +135,19 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void AFormGivenAnotherMethodAndContextKeepsItsDraftUnderTheNewContext()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+
+        cut.Render(p => p.Add(m => m.Oid, 2091).Add(m => m.ContextIdentity, "PRODUCT-5002").Add(m => m.ContextXpath, "PRODUCTS/PRODUCT-5002"));
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+        cut.Find("#m2091_PASSED").Input();
+
+        cut.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2091_PRODUCT-5002")), Wait);
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

@@ -500,6 +500,8 @@ namespace SharedUI.Shared.Methods.Controls
             _idTitle = "";
             saveMethodDone = false;
             WorkflowResult = null;
+            // The context passed to the controls is taken again from this load's parameters.
+            _methodContextInfo = null;
 
             try
             {
