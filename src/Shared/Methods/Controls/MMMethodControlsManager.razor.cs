@@ -1332,6 +1332,7 @@ namespace SharedUI.Shared.Methods.Controls
                 toastService.ShowError(Localizer["The method was not saved."]);
             }
             saved = false;
+            isSaving = false;
         }
 
         //execute this method to a alert message of the Method
