@@ -1854,9 +1854,9 @@ namespace SharedUI.Shared.Methods.Controls
                             {
                                 if (controlTrigger.ValueString != "-1" && controlTrigger.ValueString != "" && controlTrigger.ValueString != "0")
                                 {
-                                    // Keyed by the select value, so two triggers with the same
-                                    // value would throw on Add.
-                                    selectControls.Add(controlTrigger.ValueString, controlTrigger.ClientId);
+                                    // Keyed by the select's client id, so two selects that hold
+                                    // the same value are both triggered.
+                                    selectControls[controlTrigger.ClientId] = controlTrigger.ValueString;
                                 }
                             }
 
@@ -1867,9 +1867,9 @@ namespace SharedUI.Shared.Methods.Controls
                         {
                             foreach (KeyValuePair<string, string> entry in selectControls)
                             {
-                                if (!string.IsNullOrEmpty(entry.Key))
+                                if (!string.IsNullOrEmpty(entry.Value))
                                 {
-                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", ("#" + entry.Value), "change");
+                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", ("#" + entry.Key), "change");
                                 }
                             }
                         }
