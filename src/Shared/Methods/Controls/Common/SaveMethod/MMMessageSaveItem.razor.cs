@@ -40,14 +40,14 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
         }
 
         /// <summary>
-        /// Type is computed only at initialization; a later change to Message.Status does not
-        /// recolour an existing item.
+        /// Type is computed each time the parameters are set, so an item that receives a message
+        /// with another status takes that status's colour.
         /// </summary>
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnParametersSetAsync()
         {
             this.Type = GetTypeMessage();
 
-            await base.OnInitializedAsync();
+            await base.OnParametersSetAsync();
         }
 
         /// <summary>
