@@ -168,6 +168,18 @@ public class MethodSaveTests : ProgramTest
     }
 
     [Fact]
+    public void ARestoredDraftOfAnEmptiedDateEmptiesTheFieldAndChecksIt()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("2026-06-30", cut.Find("#m2090_REVIEW_DUE").GetAttribute("value")), Wait);
+        cut.Find("#m2090_REVIEW_DUE").Change("");
+        var (reopened, _) = RestoreDraft(cut, 2090, "REG_PROCESS");
+
+        reopened.WaitForAssertion(() => Assert.Contains("required", reopened.Find("[id='Review due date-error']").TextContent), Wait);
+        Assert.Equal("", reopened.Find("#m2090_REVIEW_DUE").GetAttribute("value"));
+    }
+
+    [Fact]
     public void ASaveUnderAStepRouteWritesToTheStepsNode()
     {
         IRenderedComponent<MMMethodControlsManager> Step()

@@ -210,7 +210,7 @@ namespace SharedUI.Shared.Methods.Controls
         }
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            if (firstRender && BControl is not null)
             {
                 BControl.IsLoading = false;
                 StateHasChanged();
@@ -261,7 +261,7 @@ namespace SharedUI.Shared.Methods.Controls
 
             //?? actualizar el control value del modelo
             if (BControl.ControlValue != null && BControl.ControlValue.item != null)
-                BControl.ControlValue.item.value = value.ToString();
+                BControl.ControlValue.item.value = value?.ToString();
 
             if (!BControl.IsRecoveringData)
             {
@@ -303,7 +303,7 @@ namespace SharedUI.Shared.Methods.Controls
         public void Dispose()
         {
             State.ChangeState -= StateHasChanged;
-            BControl.ValueChanged -= _valueChangedHandler;
+            BControl?.ValueChanged -= _valueChangedHandler;
             RefControl?.Dispose();
         }
         /// <summary>
