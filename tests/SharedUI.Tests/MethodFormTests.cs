@@ -148,6 +148,24 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void ANumberTypedWithTwoDecimalsIsNotNotifiedAgainWhenTheFieldLosesFocus()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+        // Each handled change of the field writes the form's draft.
+        int Handled() => JSInterop.Invocations["localStorage.setItem"].Count(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
+
+        cut.Find("#m2090_CYCLE_WEEKS").Input("6.25");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("6.25");
+        cut.WaitForAssertion(() => Assert.Equal(1, Handled()), Wait);
+        cut.Find("#m2090_CYCLE_WEEKS").Blur();
+
+        Assert.Equal("6.25", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value"));
+        cut.WaitForAssertion(() => Assert.Equal("43.75", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
+        Assert.Equal(1, Handled());
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

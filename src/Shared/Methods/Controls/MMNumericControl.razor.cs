@@ -110,8 +110,8 @@ namespace SharedUI.Shared.Methods.Controls
 
         /// <summary>
         /// Builds the formatted form of the editing value to compare against the displayed text.
-        /// Unparsable input counts as 0. The value is rounded to one decimal place before
-        /// formatting, so 12.345 with 2 digits gives "12.30".
+        /// Unparsable input counts as 0. The value is rounded to the control's decimal digits, as
+        /// the shown text rounds it, before formatting, so 12.345 with 2 digits gives "12.35".
         /// </summary>
         private string StrToValidNumeric()
         {
@@ -125,7 +125,7 @@ namespace SharedUI.Shared.Methods.Controls
             {
                 digitDecimal = 0;
             }
-            digitDecimal = Math.Round(digitDecimal, 1);
+            digitDecimal = Math.Round(digitDecimal, Control.DecimalDigits, MidpointRounding.AwayFromZero);
             string validNumeric = digitDecimal.ToString("N" + Control.DecimalDigits);
             return validNumeric;
         }
