@@ -166,6 +166,15 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void APercentageWithADefaultFractionOpensInPercent()
+    {
+        var created = Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2006));
+
+        created.WaitForAssertion(() => Assert.Equal("5", created.Find("#m2006_SALES_GROWTH").GetAttribute("value")), Wait);
+        Assert.Contains("5 %", created.Find("#m2006_SALES_GROWTH-m-readonly").TextContent);
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

@@ -40,9 +40,10 @@ namespace SharedUI.Shared.Methods.Controls
             // The accessible label joins the display name, the required marker and the arrow-key
             // instructions with no separator.
             label = $"{Control?.DisplayName}{(Control?.Required ?? false ? (string)Localizer["(required)"] : "")}{instructions}";
-            // A default value takes precedence over an existing ValueString as the starting
-            // numeric value. LoadContextValue runs next and may overwrite both.
-            if (Control?.DefaultValue != null && double.TryParse(Control.DefaultValue.ToString(), out double defaultValue1)) Value = defaultValue1;
+            // A default value (a fraction, shown in percent) takes precedence over an existing
+            // ValueString as the starting numeric value. LoadContextValue runs next and may
+            // overwrite both.
+            if (Control?.DefaultValue != null && double.TryParse(Control.DefaultValue.ToString(), out double defaultValue1)) Value = ToPercent(defaultValue1);
             else if (Control?.ValueString != null && double.TryParse(Control.ValueString.ToString(), out double value1)) Value = value1;
             LoadContextValue();
             // A control that observes another control only counts as loaded once
@@ -52,7 +53,7 @@ namespace SharedUI.Shared.Methods.Controls
 
         protected override Task LoadContextValue()
         {
-            if (Control?.ControlValue != null)
+            if (Control?.ControlValue?.item != null)
             {
                 if (Control?.ControlValue.item != null)
                 {
@@ -74,7 +75,7 @@ namespace SharedUI.Shared.Methods.Controls
             }
             else
             {
-                // Display default Value if provided
+                // No stored value: display default Value if provided
                 if (Control != null && Control.DefaultValue.IsUseful())
                 {
                     if (double.TryParse(Control.DefaultValue.ToString(), out double defaultValue))
