@@ -175,6 +175,19 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void LeavingTheFormReleasesTheReferencesItsFieldsGaveThePageScript()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        var ids = new[] { "m2090_REVIEW_DONE", "m2090_REVIEW_DUE", "m2090_CYCLE_WEEKS", "m2090_PROGRESS" };
+        cut.WaitForAssertion(() => Assert.All(ids, id => Assert.Contains(JSInterop.Invocations["mmJs.addControl"], i => (string?)i.Arguments[1] == id)), Wait);
+        var references = JSInterop.Invocations["mmJs.addControl"].Where(i => ids.Contains((string?)i.Arguments[1])).Select(i => (dynamic)i.Arguments[0]!).ToList();
+
+        DisposeComponentsAsync().GetAwaiter().GetResult();
+
+        Assert.All(references, r => Assert.Throws<ObjectDisposedException>(() => (object)r.Value));
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

@@ -298,9 +298,9 @@ namespace SharedUI.Shared.Methods.Controls
 
         /// <summary>
         /// Undoes the subscriptions made in OnInitializedAsync and InitControl. RefControl here is
-        /// the base field; subclasses that declare their own field dispose of nothing through it.
+        /// the base field; subclasses that declare their own field dispose of it in their override.
         /// </summary>
-        public void Dispose()
+        public virtual void Dispose()
         {
             State.ChangeState -= StateHasChanged;
             BControl?.ValueChanged -= _valueChangedHandler;

@@ -25,7 +25,7 @@ namespace SharedUI.Shared.Methods.Controls
         private bool CheckValue;
 
         /// <summary>
-        /// This field hides the base RefControl, so base Dispose never disposes this reference.
+        /// This field hides the base RefControl, so Dispose below disposes this reference.
         /// </summary>
         public DotNetObjectReference<MMCheckboxControl> RefControl;
         protected override async Task OnInitializedAsync()
@@ -90,6 +90,12 @@ namespace SharedUI.Shared.Methods.Controls
                 // is added and initial validation has run.
                 await base.OnAfterRenderAsync(firstRender);
             }
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
         }
 
         /// <summary>

@@ -192,6 +192,12 @@ public partial class MMDatePickerControl : MMBaseControl
             await base.OnAfterRenderAsync(firstRender);
         }
     }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        RefControl?.Dispose();
+    }
     
     [JSInvokable("OpenCalendar")]
     public async Task OpenCalendar()

@@ -160,6 +160,12 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
+        }
+
         protected override async Task ControlValueChanged(object sender, ControlValueEventArg e)
         {
             await base.ControlValueChanged(sender, e);

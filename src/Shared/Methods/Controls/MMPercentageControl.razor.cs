@@ -171,6 +171,12 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
+        }
+
         [JSInvokable("GetVal")]
         public override object GetVal()
         {
