@@ -147,7 +147,7 @@ namespace SharedUI.Shared.Methods.Controls
                     __builder2.AddMarkupContent(22, "\r\n                        ");
                     __builder2.OpenElement(23, "label");
                     __builder2.AddAttribute(24, "class", "mm-checkboxes__label");
-                    __builder2.AddAttribute(25, "for", Control.ClientId + "-all");
+                    __builder2.AddAttribute(25, "for", Control.ClientId);
                     __builder2.AddAttribute(26, "b-ers2j4r4ts");
                     __builder2.CloseElement();
                     __builder2.CloseElement();

@@ -53,7 +53,7 @@ public partial class MMDatePickerControl : MMBaseControl
 
         _ariaLabel = $"{Control?.DisplayName} " +
                      $"{(Control?.Required ?? false ? Localizer["required"] : string.Empty)}" +
-                     $", date format: yyyy-MM-dd.";
+                     $", date format: {_format}.";
         await LoadContextValue();
         // A control that observes another control stays not-loaded until LoadControlValueAsync
         // sets Loaded to true.
@@ -173,7 +173,7 @@ public partial class MMDatePickerControl : MMBaseControl
         if (CultureInfo.CurrentUICulture.Name.Equals("es-MX", StringComparison.InvariantCultureIgnoreCase))
         {
             // Only es-MX switches the display format, for example 2024-03-05 becomes 05-03-2024.
-            // The aria label and hint text still state yyyy-MM-dd.
+            // The aria label states this format; the hint text still states yyyy-MM-dd.
             _format = "dd-MM-yyyy";
         }
 
