@@ -120,6 +120,74 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void TwoFormsThatLoadAnotherMethodAtTheSameTimeBothShowIt()
+    {
+        var first = Open(2090, "REG_PROCESS");
+        var second = Open(2091, "REG_PROCESS");
+        foreach (var form in new[] { first, second })
+            form.WaitForAssertion(() => Assert.Equal("", form.Find(".mm-method-fields").GetAttribute("style")), Wait);
+
+        first.Render(p => p.Add(m => m.Oid, 2001).Add(m => m.ContextIdentity, "PRODUCT-5002").Add(m => m.ContextXpath, "PRODUCTS/PRODUCT-5002"));
+        second.Render(p => p.Add(m => m.Oid, 2090));
+
+        first.WaitForAssertion(() => Assert.Equal("3", first.Find("#m2001_SHELF_LIFE_YEARS").GetAttribute("value")), Wait);
+        second.WaitForAssertion(() => Assert.Equal("4", second.Find("#m2090_CYCLE_WEEKS").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public void AFormGivenAnotherMethodAndContextKeepsItsDraftUnderTheNewContext()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+
+        cut.Render(p => p.Add(m => m.Oid, 2091).Add(m => m.ContextIdentity, "PRODUCT-5002").Add(m => m.ContextXpath, "PRODUCTS/PRODUCT-5002"));
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+        cut.Find("#m2091_PASSED").Input();
+
+        cut.WaitForAssertion(() => Assert.Contains(JSInterop.Invocations["localStorage.setItem"], i => ((string)i.Arguments[0]!).EndsWith("_2091_PRODUCT-5002")), Wait);
+    }
+
+    [Fact]
+    public void ANumberTypedWithTwoDecimalsIsNotNotifiedAgainWhenTheFieldLosesFocus()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find(".mm-method-fields").GetAttribute("style")), Wait);
+        // Each handled change of the field writes the form's draft.
+        int Handled() => JSInterop.Invocations["localStorage.setItem"].Count(i => ((string)i.Arguments[0]!).EndsWith("_2090_REG_PROCESS"));
+
+        cut.Find("#m2090_CYCLE_WEEKS").Input("6.25");
+        cut.Find("#m2090_CYCLE_WEEKS").Change("6.25");
+        cut.WaitForAssertion(() => Assert.Equal(1, Handled()), Wait);
+        cut.Find("#m2090_CYCLE_WEEKS").Blur();
+
+        Assert.Equal("6.25", cut.Find("#m2090_CYCLE_WEEKS").GetAttribute("value"));
+        cut.WaitForAssertion(() => Assert.Equal("43.75", cut.Find("#m2090_CYCLE_DAYS").GetAttribute("value")), Wait);
+        Assert.Equal(1, Handled());
+    }
+
+    [Fact]
+    public void APercentageWithADefaultFractionOpensInPercent()
+    {
+        var created = Render<WFMethodView>(p => p.Add(v => v.MethodOid, 2006));
+
+        created.WaitForAssertion(() => Assert.Equal("5", created.Find("#m2006_SALES_GROWTH").GetAttribute("value")), Wait);
+        Assert.Contains("5 %", created.Find("#m2006_SALES_GROWTH-m-readonly").TextContent);
+    }
+
+    [Fact]
+    public void LeavingTheFormReleasesTheReferencesItsFieldsGaveThePageScript()
+    {
+        var cut = Open(2090, "REG_PROCESS");
+        var ids = new[] { "m2090_REVIEW_DONE", "m2090_REVIEW_DUE", "m2090_CYCLE_WEEKS", "m2090_PROGRESS" };
+        cut.WaitForAssertion(() => Assert.All(ids, id => Assert.Contains(JSInterop.Invocations["mmJs.addControl"], i => (string?)i.Arguments[1] == id)), Wait);
+        var references = JSInterop.Invocations["mmJs.addControl"].Where(i => ids.Contains((string?)i.Arguments[1])).Select(i => (dynamic)i.Arguments[0]!).ToList();
+
+        DisposeComponentsAsync().GetAwaiter().GetResult();
+
+        Assert.All(references, r => Assert.Throws<ObjectDisposedException>(() => (object)r.Value));
+    }
+
+    [Fact]
     public void AFieldOfAnUnknownTypeShowsTheNotImplementedControl()
     {
         var cut = Open(2091, "");

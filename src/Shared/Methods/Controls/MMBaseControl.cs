@@ -210,7 +210,7 @@ namespace SharedUI.Shared.Methods.Controls
         }
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            if (firstRender && BControl is not null)
             {
                 BControl.IsLoading = false;
                 StateHasChanged();
@@ -261,7 +261,7 @@ namespace SharedUI.Shared.Methods.Controls
 
             //?? actualizar el control value del modelo
             if (BControl.ControlValue != null && BControl.ControlValue.item != null)
-                BControl.ControlValue.item.value = value.ToString();
+                BControl.ControlValue.item.value = value?.ToString();
 
             if (!BControl.IsRecoveringData)
             {
@@ -298,12 +298,12 @@ namespace SharedUI.Shared.Methods.Controls
 
         /// <summary>
         /// Undoes the subscriptions made in OnInitializedAsync and InitControl. RefControl here is
-        /// the base field; subclasses that declare their own field dispose of nothing through it.
+        /// the base field; subclasses that declare their own field dispose of it in their override.
         /// </summary>
-        public void Dispose()
+        public virtual void Dispose()
         {
             State.ChangeState -= StateHasChanged;
-            BControl.ValueChanged -= _valueChangedHandler;
+            BControl?.ValueChanged -= _valueChangedHandler;
             RefControl?.Dispose();
         }
         /// <summary>

@@ -25,7 +25,7 @@ namespace SharedUI.Shared.Methods.Controls
         private bool CheckValue;
 
         /// <summary>
-        /// This field hides the base RefControl, so base Dispose never disposes this reference.
+        /// This field hides the base RefControl, so Dispose below disposes this reference.
         /// </summary>
         public DotNetObjectReference<MMCheckboxControl> RefControl;
         protected override async Task OnInitializedAsync()
@@ -92,6 +92,12 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
+        }
+
         /// <summary>
         /// The base stores the raw value first; SetCheckValue then normalizes it, so the model ends
         /// up holding "true" or "false". ControlValue.item keeps the raw text.
@@ -141,7 +147,7 @@ namespace SharedUI.Shared.Methods.Controls
                     __builder2.AddMarkupContent(22, "\r\n                        ");
                     __builder2.OpenElement(23, "label");
                     __builder2.AddAttribute(24, "class", "mm-checkboxes__label");
-                    __builder2.AddAttribute(25, "for", Control.ClientId + "-all");
+                    __builder2.AddAttribute(25, "for", Control.ClientId);
                     __builder2.AddAttribute(26, "b-ers2j4r4ts");
                     __builder2.CloseElement();
                     __builder2.CloseElement();

@@ -489,20 +489,23 @@ namespace SharedUI.Shared.Methods.Controls
 
         /// <summary>
         /// Loads the method definition from api/method for a normal page and from api/methodkey for
-        /// a wizard or a load by key. State.LoadingMethod guards against parallel loads across
-        /// components that share the app state. Whatever happens, the finally block restarts the
-        /// autosave check and leaves Model non-null. A failed load therefore ends with an empty
-        /// MethodVM, which renders the "no information" message.
+        /// a wizard or a load by key. State.LoadingMethod tells the app state that a method is
+        /// loading; only this component's own load (_methodLoading) gates it, so another component
+        /// loading at the same time does not hold it back. Whatever happens, the finally block
+        /// restarts the autosave check and leaves Model non-null. A failed load therefore ends with
+        /// an empty MethodVM, which renders the "no information" message.
         /// </summary>
         private async Task GetMethod()
         {
             _idTitle = "";
             saveMethodDone = false;
             WorkflowResult = null;
+            // The context passed to the controls is taken again from this load's parameters.
+            _methodContextInfo = null;
 
             try
             {
-                if (!State.LoadingMethod)
+                if (_methodLoading)
                 {
                     if (!OpenFromModal)
                     {
@@ -1329,6 +1332,7 @@ namespace SharedUI.Shared.Methods.Controls
                 toastService.ShowError(Localizer["The method was not saved."]);
             }
             saved = false;
+            isSaving = false;
         }
 
         //execute this method to a alert message of the Method
@@ -1850,9 +1854,9 @@ namespace SharedUI.Shared.Methods.Controls
                             {
                                 if (controlTrigger.ValueString != "-1" && controlTrigger.ValueString != "" && controlTrigger.ValueString != "0")
                                 {
-                                    // Keyed by the select value, so two triggers with the same
-                                    // value would throw on Add.
-                                    selectControls.Add(controlTrigger.ValueString, controlTrigger.ClientId);
+                                    // Keyed by the select's client id, so two selects that hold
+                                    // the same value are both triggered.
+                                    selectControls[controlTrigger.ClientId] = controlTrigger.ValueString;
                                 }
                             }
 
@@ -1863,9 +1867,9 @@ namespace SharedUI.Shared.Methods.Controls
                         {
                             foreach (KeyValuePair<string, string> entry in selectControls)
                             {
-                                if (!string.IsNullOrEmpty(entry.Key))
+                                if (!string.IsNullOrEmpty(entry.Value))
                                 {
-                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", ("#" + entry.Value), "change");
+                                    await JS.InvokeVoidAsync("mmJs.dotNetHelper.trigger", ("#" + entry.Key), "change");
                                 }
                             }
                         }
