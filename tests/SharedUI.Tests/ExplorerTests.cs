@@ -1,4 +1,3 @@
-using System.Net;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -149,16 +148,3 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
     }
 }
 
-/// <summary>Answers the next request to one path with a server error once armed; the rest reach the API.</summary>
-internal sealed class FailOnce(string path) : DelegatingHandler
-{
-    public bool Armed;
-
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-    {
-        if (!Armed || !request.RequestUri!.AbsolutePath.EndsWith(path))
-            return base.SendAsync(request, cancellationToken);
-        Armed = false;
-        return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
-    }
-}

@@ -139,30 +139,16 @@ public class MethodSaveTests : ProgramTest
         reopened.WaitForAssertion(() => Assert.Equal("false", Node("REG_PROCESS").Attributes["REVIEW_DONE"]), Wait);
     }
 
-    /// <summary>Answers the save's POST with a server error; every other call reaches the API.</summary>
-    private class FailingSave(HttpMessageHandler api) : DelegatingHandler(api)
-    {
-        public bool Posted { get; private set; }
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
-        {
-            if (!request.RequestUri!.AbsolutePath.EndsWith("api/method/save"))
-                return base.SendAsync(request, token);
-            Posted = true;
-            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError));
-        }
-    }
-
     [Fact]
     public void ASaveThatTheServerRefusesClosesTheSavingDialogAndOffersSaveAgain()
     {
-        var failing = new FailingSave(Api.Server.CreateHandler());
-        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").ConfigurePrimaryHttpMessageHandler(() => failing);
+        var failing = new FailOnce("api/method/save") { Armed = true };
+        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
         var cut = Open(2001, "PRODUCT-5002");
 
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.True(failing.Posted), Wait);
+        cut.WaitForAssertion(() => Assert.False(failing.Armed), Wait);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("#mm-method-loading-modal")), Wait);
         Assert.DoesNotContain("d-none", cut.Find(".mm-method-buttons").ClassName);
     }

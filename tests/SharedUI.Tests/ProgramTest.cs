@@ -1,3 +1,4 @@
+using System.Net;
 using Bunit;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,4 +27,18 @@ public abstract class ProgramTest : BunitContext, IClassFixture<ApiFactory>
     }
 
     protected ApiFactory Api { get; }
+}
+
+/// <summary>Answers the next request to one path with a server error once armed; the rest reach the API.</summary>
+internal sealed class FailOnce(string path) : DelegatingHandler
+{
+    public bool Armed;
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        if (!Armed || !request.RequestUri!.AbsolutePath.EndsWith(path))
+            return base.SendAsync(request, cancellationToken);
+        Armed = false;
+        return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
+    }
 }
