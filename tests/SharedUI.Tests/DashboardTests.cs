@@ -1,7 +1,9 @@
+using System.Net;
 using System.Text.RegularExpressions;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 using SharedUI.Pages.Views;
 
 namespace SharedUI.Tests;
@@ -102,5 +104,61 @@ public class DashboardTests : ProgramTest
 
         var unknown = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "NO_SUCH_REPORT"));
         unknown.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", unknown.Markup), Wait);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ADashboardWhoseLookupFailsSaysItCannotBeDisplayed(bool throws)
+    {
+        FailingPath.Use(this, Api, "/api/dashboard/viewbydk", throws ? () => new HttpRequestException("No connection") : null);
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
+        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup), Wait);
+        Assert.Empty(cut.FindAll(".mm-loader-generic"));
+        Assert.Empty(module.Invocations);
+    }
+
+    [Fact]
+    public void ADashboardWhoseEmbedLookupFailsShowsTheMessage()
+    {
+        FailingPath.Use(this, Api, "/api/powerbi/report");
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
+        cut.WaitForAssertion(() => Assert.Contains("The dashboard selected does not exist", cut.Markup), Wait);
+        Assert.Empty(cut.FindAll(".mm-loader-generic"));
+        Assert.Empty(module.Invocations);
+    }
+
+    [Fact]
+    public async Task AnEmbedThatFailsInTheBrowserIsAFailureOfThePage()
+    {
+        Interop().SetupVoid("embedReport", _ => true).SetException(new JSException("The report could not be embedded"));
+        Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
+        // The renderer logs it and the app goes on (the browser's .NET runtime is not stopped).
+        var failure = await Renderer.UnhandledException.WaitAsync(Wait);
+        Assert.IsType<JSException>(failure);
+    }
+}
+
+/// <summary>The API stand-in, with the requests to one path failing: thrown Error when given, else a server error.</summary>
+internal class FailingPath(HttpMessageHandler api, string path, Func<Exception>? error) : DelegatingHandler(api)
+{
+    public bool Failing { get; set; } = true;
+
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        if (!Failing || request.RequestUri!.AbsolutePath != path)
+            return await base.SendAsync(request, cancellationToken);
+        await Task.Yield(); // the failure comes after the request has gone, as over a network
+        return error != null ? throw error() : new HttpResponseMessage(HttpStatusCode.InternalServerError);
+    }
+
+    /// <summary>The client's own registration again, with this handler: call it before the test renders.</summary>
+    public static FailingPath Use(BunitContext test, ApiFactory api, string path, Func<Exception>? error = null)
+    {
+        var handler = new FailingPath(api.Server.CreateHandler(), path, error);
+        Client.Program.ConfigureServices(test.Services, "http://localhost/", () => handler);
+        return handler;
     }
 }

@@ -31,7 +31,7 @@ namespace SharedUI.Pages.Views
     /// </summary>
     [Layout(typeof(ReportLayout))]
     [Route("/dashboards/dashboard/{Key}")]
-    public class DashboardView : ComponentBase
+    public class DashboardView : ComponentBase, IAsyncDisposable
     {
         /// <summary>
         /// Stays null until the embed lookup succeeds; while null and the dashboard has a ReportId,
@@ -156,9 +156,8 @@ namespace SharedUI.Pages.Views
             }
             try
             {
-                // The Key goes into the query string unencoded, so characters such as '&' or '#'
-                // change the request.
-                var response = await HttpClient.GetAsync($"api/dashboard/viewbydk?displaykey={Key}");
+                // The Key is escaped, so characters such as '&' or '#' stay part of its value.
+                var response = await HttpClient.GetAsync($"api/dashboard/viewbydk?displaykey={Uri.EscapeDataString(Key)}");
                 if (response != null)
                 {
                     if (response.IsSuccessStatusCode)
@@ -182,6 +181,8 @@ namespace SharedUI.Pages.Views
                 Console.WriteLine($"Exception: {e.Message}");
                 IsValidReport = false;
             }
+            // A failed lookup also ends the loader, with the "does not exist" message.
+            DashboardDto ??= new DashboardDto();
         }
 
         /// <summary>
@@ -193,11 +194,10 @@ namespace SharedUI.Pages.Views
             if (firstRender)
             {
                 await GetDashboard();
-                if (DashboardDto != null)
+                // Only a dashboard with a report has the "embed-container" to embed into.
+                if (!string.IsNullOrEmpty(DashboardDto?.ReportId))
                 {
-                    // Not awaited, since ShowReport is async void; its exceptions are not seen
-                    // here and it finishes after this method returns.
-                    ShowReport();
+                    await ShowReport();
                 }
             }
             await base.OnAfterRenderAsync(firstRender);
@@ -213,23 +213,26 @@ namespace SharedUI.Pages.Views
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        // A failed status leaves _embeddedReportVM null, so the loader keeps
-                        // showing.
                         _embeddedReportVM = JsonConvert.DeserializeObject<EmbeddedReportViewModel>(responseBody);
+                    }
+                    else
+                    {
+                        // A failed status is an error too, so the message replaces the loader.
+                        _embeddedReportVM = new EmbeddedReportViewModel { Error = response.StatusCode.ToString() };
                     }
                 }
             } catch (Exception e)
             {
-                _embeddedReportVM = null;
+                _embeddedReportVM = new EmbeddedReportViewModel { Error = e.Message };
                 Console.WriteLine($"Exception in embedded dashboard: { e.Message}");
             }
         }
 
         /// <summary>
-        /// Calls StateHasChanged itself because it runs outside the lifecycle awaits and so Blazor
+        /// Calls StateHasChanged itself because it runs from OnAfterRenderAsync, after which Blazor
         /// does not re-render on its own.
         /// </summary>
-        async void ShowReport()
+        async Task ShowReport()
         {
             await GetEmbeddedVM();
             _jsEmbeddedModule = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/SharedUI/interop.js");
@@ -253,6 +256,12 @@ namespace SharedUI.Pages.Views
             }
             // Also after an embed error or a failed lookup, so the message replaces the loader.
             StateHasChanged();
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            if (_jsEmbeddedModule != null)
+                await _jsEmbeddedModule.DisposeAsync();
         }
     }
 }
