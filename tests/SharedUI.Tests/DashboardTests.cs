@@ -106,6 +106,18 @@ public class DashboardTests : ProgramTest
         unknown.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", unknown.Markup), Wait);
     }
 
+    [Fact]
+    public void AnotherReportRouteOnTheSamePageFramesThatReport()
+    {
+        var cut = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "PRODUCT_SHEET").Add(v => v.NodeId, "2101"));
+        var first = cut.WaitForElement("iframe", Wait).GetAttribute("src")!;
+
+        cut.Render(p => p.Add(v => v.DisplayKey, "SUBMISSION_STATUS").Add(v => v.NodeId, "2102"));
+
+        cut.WaitForAssertion(() => Assert.Matches(@"\?iNodeId=2102&coNodes=1&coViewId=2204&otk=\w+$", cut.Find("iframe").GetAttribute("src")), Wait);
+        Assert.NotEqual(first[^32..], cut.Find("iframe").GetAttribute("src")![^32..]);
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -138,6 +150,15 @@ public class DashboardTests : ProgramTest
         // The renderer logs it and the app goes on (the browser's .NET runtime is not stopped).
         var failure = await Renderer.UnhandledException.WaitAsync(Wait);
         Assert.IsType<JSException>(failure);
+    }
+
+    [Fact]
+    public void AReportWhoseServiceAddressCannotBeReachedSaysItCannotBeDisplayed()
+    {
+        FailingPath.Use(this, Api, "/api/fenix/baseurl", () => new HttpRequestException("No connection"));
+        var cut = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "PRODUCT_SHEET"));
+        cut.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", cut.Markup), Wait);
+        Assert.Empty(cut.FindAll("iframe"));
     }
 }
 

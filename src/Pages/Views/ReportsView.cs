@@ -115,25 +115,35 @@ namespace SharedUI.Pages.Views
 
         /// <summary>
         /// ShowLoading covers the three sequential calls; the base URL, the dashboard and the
-        /// one-time key must all be ready before the frame URL is built.
+        /// one-time key must all be ready before the frame URL is built. They run again for each
+        /// new route, which may keep this page and change only its parameters.
         /// </summary>
-        protected override async Task OnInitializedAsync()
+        protected override async Task OnParametersSetAsync()
         {
             ShowLoading = true;
-            BaseUrlServiceReport = await GetBaseUrl();
-            DashboardDto = await GetReport();
-            if (string.IsNullOrEmpty(CoNodes))
+            try
             {
-                CoNodes = "1";
+                BaseUrlServiceReport = await GetBaseUrl();
+                DashboardDto = await GetReport();
+                if (string.IsNullOrEmpty(CoNodes))
+                {
+                    CoNodes = "1";
+                }
+                if(string.IsNullOrEmpty(NodeId))
+                {
+                    NodeId = "1";
+                }
+                MOneTimeKeyManager = new MOneTimeKeyManager(_httpClient);
+                OneTimeKey = await GetOTK();
             }
-            if(string.IsNullOrEmpty(NodeId))
+            catch (Exception e)
             {
-                NodeId = "1";
+                // A failed base-URL or key request shows the message, not a frame.
+                Console.WriteLine($"Exception: {e.Message}");
+                IsValidReport = false;
             }
-            MOneTimeKeyManager = new MOneTimeKeyManager(_httpClient);
-            OneTimeKey = await GetOTK();
             ShowLoading = false;
-            await base.OnInitializedAsync();
+            await base.OnParametersSetAsync();
         }
         /// <summary>
         /// Runs after every render, not just the first, so the breadcrumb items are added again
@@ -168,7 +178,7 @@ namespace SharedUI.Pages.Views
 
             try
             {
-                var response = await _httpClient.GetAsync($"api/dashboard/viewbydk?displaykey={DisplayKey}");
+                var response = await _httpClient.GetAsync($"api/dashboard/viewbydk?displaykey={Uri.EscapeDataString(DisplayKey)}");
                 if (response != null)
                 {
                     if (response.IsSuccessStatusCode)
@@ -218,8 +228,7 @@ namespace SharedUI.Pages.Views
 
         /// <summary>
         /// Returns the raw response body as the base URL, or "" on a failed status, which gives a
-        /// relative frame URL. Exceptions are not caught here and propagate into
-        /// OnInitializedAsync.
+        /// relative frame URL. Exceptions are not caught here; OnParametersSetAsync catches them.
         /// </summary>
         private async Task<string> GetBaseUrl()
         {
