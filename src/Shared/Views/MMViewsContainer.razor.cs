@@ -74,9 +74,9 @@ namespace SharedUI.Shared.Views
             try
             {
                 // A null CurrentContext inserts empty strings for section and xpathContext, and
-                // the request is still sent.
-                string url = "api/views/views?section=" + State.CurrentContext?.SectionKey + "&region=BROWSE&xpathContext=" +
-                    State.CurrentContext?.XPath;
+                // the request is still sent. Both are escaped, so '&', '#' or '+' stay in the value.
+                string url = "api/views/views?section=" + Uri.EscapeDataString(State.CurrentContext?.SectionKey ?? "") + "&region=BROWSE&xpathContext=" +
+                    Uri.EscapeDataString(State.CurrentContext?.XPath ?? "");
 
                 ResponseHttpWrapper<ViewsVm>? result = await Repository.Get<ViewsVm>(url);
 
