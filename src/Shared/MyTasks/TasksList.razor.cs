@@ -153,6 +153,14 @@ namespace SharedUI.Shared.MyTasks
                 {
                     exception.Redirect();
                 }
+                finally
+                {
+                    // A failed request clears the busy flags too, so a later search or page loads.
+                    TasksCriteria.LoadingFlag = false;
+                    TasksCriteria.isLoadingSearch = false;
+                    TasksCriteria.isSearchButtonDisabled = false;
+                    TasksCriteria.Processing = false;
+                }
             }
         }
 
