@@ -3,6 +3,8 @@ using Bunit;
 using Metis.WebUI.Shared.Home;
 using Metis.WebUI.Shared.Welcome;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Pages.Admin.Cache;
 using SharedUI.Pages.Help;
@@ -91,6 +93,21 @@ public class HomeTests : ProgramTest
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".mm-card-new-item")), Wait);
         cut.Find(".mm-btn-close").Click();
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".modal")), Wait);
+    }
+
+    [Fact]
+    public void EnterOnTheNewButtonOnceTheSignInHasExpiredGoesToSignIn()
+    {
+        var failing = FailingPath.Use(this, Api, "/api/homemethods", () => new AccessTokenNotAvailableException(
+            Services.GetRequiredService<NavigationManager>(), new AccessTokenResult(AccessTokenResultStatus.RequiresRedirect, null!, "authentication/login",
+                new InteractiveRequestOptions { Interaction = InteractionType.GetToken, ReturnUrl = "/" }), null));
+        failing.Failing = false;
+        var cut = Render<NewActions>();
+        cut.WaitForAssertion(() => Assert.Contains("fa-plus", cut.Markup), Wait);
+
+        failing.Failing = true;
+        cut.Find(".mm-btn-new").KeyDown(new KeyboardEventArgs { Code = "Enter" });
+        cut.WaitForAssertion(() => Assert.EndsWith("/authentication/login", Uri), Wait);
     }
 
     [Fact]

@@ -70,7 +70,14 @@ namespace SharedUI.Shared.LeftSideMenu
             ShowModal = !ShowModal;
             if (ShowModal)
             {
-                _methods = await Http.GetFromJsonAsync<MethodVm>("api/homemethods");
+                try
+                {
+                    _methods = await Http.GetFromJsonAsync<MethodVm>("api/homemethods");
+                }
+                catch (AccessTokenNotAvailableException exception)
+                {
+                    exception.Redirect();
+                }
             }
             // Render before focusing so the search box exists in the DOM when opening, and the
             // button is targeted again after closing.
@@ -79,17 +86,16 @@ namespace SharedUI.Shared.LeftSideMenu
             await JS.InvokeVoidAsync("focusOn", focusAfterOn);
         }
 
-        public void Enter(KeyboardEventArgs e)
+        public async Task Enter(KeyboardEventArgs e)
         {
             if (e.Code == "Enter" || e.Code == "NumpadEnter")
             {
-                // The returned task is not awaited, so an exception inside SwShowModal is not
-                // observed here.
-                SwShowModal();
+                // Awaited, so the event renders after it and its failures are seen, as on a click.
+                await SwShowModal();
             }
         }
 
-        public void KeyPressed(KeyboardEventArgs e)
+        public async Task KeyPressed(KeyboardEventArgs e)
         {
 
             switch (e.Code)
@@ -99,7 +105,7 @@ namespace SharedUI.Shared.LeftSideMenu
                 // behaviour.
                 case "Space":
                 case "Enter":
-                    SwShowModal();
+                    await SwShowModal();
                     break;
                 case "Tab":
                     focusInSearch = true;
