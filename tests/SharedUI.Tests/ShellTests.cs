@@ -1,11 +1,13 @@
 using Bunit;
 using Bunit.TestDoubles;
+using Metis.Domain.Common.Controls;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using SharedUI.Shared;
+using SharedUI.Shared.Common;
 using SharedUI.Shared.LeftSideMenu;
 using SharedUI.Shared.Localization;
 using System.Globalization;
@@ -127,5 +129,16 @@ public class ShellTests : ProgramTest
         cut.WaitForAssertion(() => Assert.True(state.IsDebugMode), TimeSpan.FromSeconds(10));
         cut.Find(".main-footer input[type=checkbox]").Click();
         cut.WaitForAssertion(() => Assert.False(state.IsDebugMode), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public void AReadOnlyFieldShowsItsNameAsTextAndAValueOfATypeWithoutAViewOfItsOwnAsText()
+    {
+        var control = new NumericControl { Type = "Numeric", DataType = "DECIMAL", DisplayName = "Concentration <mg/mL>", ValueString = "12.5", ClientId = "CONCENTRATION" };
+
+        var cut = Render<AttributeManagement>(p => p.Add(a => a.Control, control));
+
+        Assert.Equal("Concentration <mg/mL>", cut.Find(".attribute-name").TextContent);
+        Assert.Equal("12.5", cut.Find(".attribute-content").TextContent);
     }
 }

@@ -37,7 +37,7 @@ public class AttributeManagement : ComponentBase
         {
             builder.OpenElement(4, "div");
             builder.AddAttribute(5, "class", "attribute-name");
-            builder.AddContent(6, (MarkupString)Name);
+            builder.AddContent(6, Name);
             builder.CloseElement();
         }
         builder.OpenElement(7, "div");
@@ -45,9 +45,10 @@ public class AttributeManagement : ComponentBase
         builder.AddAttribute(9, "id", ClientId + "-readonly");
         builder.AddAttribute(10, "name", Name);
         builder.AddAttribute(11, "style");
-        if ((Attribute == null && Control == null && ReadOnlyControl == null) || string.IsNullOrEmpty(Value))
+        // A value whose data type has no view of its own (no Type to render) is shown as text.
+        if ((Attribute == null && Control == null && ReadOnlyControl == null) || string.IsNullOrEmpty(Value) || (!WasFound && Control is not MultipleSelectControl))
         {
-            if (!WasFound || string.IsNullOrEmpty(Value))
+            if (string.IsNullOrEmpty(Value))
             {
                 builder.AddMarkupContent(12, "<span>(---)</span>");
             }
