@@ -5,7 +5,7 @@ using System.Timers;
 
 namespace SharedUI.Shared.Common;
 
-public class MMCountdown : ComponentBase
+public class MMCountdown : ComponentBase, IDisposable
 {
     [Parameter]
     public TimeSpan CountdownTime { get; set; }
@@ -63,15 +63,17 @@ public class MMCountdown : ComponentBase
     private void Count(object sender, ElapsedEventArgs eventArgs)
     {
         tmrSpan = tmrSpan - new TimeSpan(0, 0, 1);
-        if (tmrSpan.Minutes <= 0 && tmrSpan.Seconds <= 0)
+        if (tmrSpan < TimeSpan.FromSeconds(1))
         {
             time = "00:00 -";
             tmrCountDown.Stop();
         }
         else
         {
-            time = tmrSpan.ToString(@"mm\:ss");
+            time = tmrSpan.ToString(tmrSpan.TotalHours >= 1 ? @"h\:mm\:ss" : @"mm\:ss");
         }
         InvokeAsync(StateHasChanged);   
     }
+
+    public void Dispose() => tmrCountDown?.Dispose();
 }
