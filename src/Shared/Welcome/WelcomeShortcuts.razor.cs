@@ -26,8 +26,9 @@ public class WelcomeShortcuts : ComponentBase
     private IStringLocalizer<Resources> Localizer { get; set; }
     public WelcomeShortcuts()
     {
-        // Starts empty so BuildRenderTree can read Count before the request completes.
-        Shortcuts = new List<WelcomeShorcutsVm>();
+        // Stays null until the request completes: BuildRenderTree shows the loading placeholder
+        // while it is null, and an empty list is a finished load with no shortcuts.
+        Shortcuts = null;
     }
 
 
@@ -37,8 +38,7 @@ public class WelcomeShortcuts : ComponentBase
         {        
             List<WelcomeShorcutsVm>? model = await Http.GetFromJsonAsync<List<WelcomeShorcutsVm>>("api/WelcomeShortcuts");
 
-            // A null response becomes an empty list, which keeps the loading placeholder visible
-            // rather than rendering nothing.
+            // A null response becomes an empty list: a finished load with no shortcuts.
             Shortcuts = model ?? Enumerable.Empty<WelcomeShorcutsVm>().ToList();
         }
         catch (AccessTokenNotAvailableException exception)
@@ -59,9 +59,7 @@ public class WelcomeShortcuts : ComponentBase
         __builder.AddAttribute(5, "b-8pbucn96a6");
         __builder.AddContent(6, Localizer["Click on shortcuts below to get started on your work."].Value);
         __builder.CloseElement();
-        // An empty list cannot be told apart from a load still in progress, so a user with no
-        // shortcuts keeps seeing the loading placeholder.
-        if (Shortcuts.Count == 0)
+        if (Shortcuts == null)
         {
             __builder.OpenComponent<MMSmallCardLoading>(7);
             __builder.CloseComponent();
