@@ -1,4 +1,3 @@
-using System.Net;
 using System.Text.RegularExpressions;
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -159,27 +158,5 @@ public class DashboardTests : ProgramTest
         var cut = Render<ReportsView>(p => p.Add(v => v.DisplayKey, "PRODUCT_SHEET"));
         cut.WaitForAssertion(() => Assert.Contains("The specified report does not exist or cannot be displayed", cut.Markup), Wait);
         Assert.Empty(cut.FindAll("iframe"));
-    }
-}
-
-/// <summary>The API stand-in, with the requests to one path failing: thrown Error when given, else a server error.</summary>
-internal class FailingPath(HttpMessageHandler api, string path, Func<Exception>? error) : DelegatingHandler(api)
-{
-    public bool Failing { get; set; } = true;
-
-    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-    {
-        if (!Failing || request.RequestUri!.AbsolutePath != path)
-            return await base.SendAsync(request, cancellationToken);
-        await Task.Yield(); // the failure comes after the request has gone, as over a network
-        return error != null ? throw error() : new HttpResponseMessage(HttpStatusCode.InternalServerError);
-    }
-
-    /// <summary>The client's own registration again, with this handler: call it before the test renders.</summary>
-    public static FailingPath Use(BunitContext test, ApiFactory api, string path, Func<Exception>? error = null)
-    {
-        var handler = new FailingPath(api.Server.CreateHandler(), path, error);
-        Client.Program.ConfigureServices(test.Services, "http://localhost/", () => handler);
-        return handler;
     }
 }

@@ -123,12 +123,13 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
     [Fact]
     public async Task AFailedFetchLeavesTheNextSearchFree()
     {
-        var failing = new FailOnce("api/exploredatabase/getnodesbytype");
-        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
+        var failing = FailingPath.Use(this, Api, "/api/exploredatabase/getnodesbytype");
+        failing.Failing = false;
         var cut = OpenType("PRODUCT");
 
-        failing.Armed = true;
-        await Assert.ThrowsAsync<HttpRequestException>(() => SearchItems(cut, "velotrazine"));
+        failing.Failing = true;
+        await SearchItems(cut, "velotrazine");
+        Assert.IsType<HttpRequestException>(await Renderer.UnhandledException.WaitAsync(Wait));
         await cut.InvokeAsync(() => cut.Find("#nodes-order-Explorer").Change("LASTUPDATE|DESC"));
         cut.WaitForAssertion(() => Assert.Equal("7 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
     }
@@ -147,4 +148,3 @@ public class ExplorerTests(ApiFactory api) : ProgramTest(api)
         finally { Store.Nodes.Remove(node); }
     }
 }
-

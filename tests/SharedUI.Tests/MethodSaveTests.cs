@@ -142,13 +142,12 @@ public class MethodSaveTests : ProgramTest
     [Fact]
     public void ASaveThatTheServerRefusesClosesTheSavingDialogAndOffersSaveAgain()
     {
-        var failing = new FailOnce("api/method/save") { Armed = true };
-        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
+        var failing = FailingPath.Use(this, Api, "/api/method/save");
         var cut = Open(2001, "PRODUCT-5002");
 
         Click(cut, "Save");
 
-        cut.WaitForAssertion(() => Assert.False(failing.Armed), Wait);
+        cut.WaitForAssertion(() => Assert.False(failing.Failing), Wait);
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("#mm-method-loading-modal")), Wait);
         Assert.DoesNotContain("d-none", cut.Find(".mm-method-buttons").ClassName);
     }

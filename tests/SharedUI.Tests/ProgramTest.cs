@@ -29,16 +29,25 @@ public abstract class ProgramTest : BunitContext, IClassFixture<ApiFactory>
     protected ApiFactory Api { get; }
 }
 
-/// <summary>Answers the next request to one path with a server error once armed; the rest reach the API.</summary>
-internal sealed class FailOnce(string path) : DelegatingHandler
+/// <summary>The API stand-in, with the next request to one path failing: thrown Error when given, else a server error.</summary>
+internal class FailingPath(HttpMessageHandler api, string path, Func<Exception>? error) : DelegatingHandler(api)
 {
-    public bool Armed;
+    public bool Failing { get; set; } = true;
 
-    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
-        if (!Armed || !request.RequestUri!.AbsolutePath.EndsWith(path))
-            return base.SendAsync(request, cancellationToken);
-        Armed = false;
-        return Task.FromResult(new HttpResponseMessage(HttpStatusCode.InternalServerError));
+        if (!Failing || request.RequestUri!.AbsolutePath != path)
+            return await base.SendAsync(request, cancellationToken);
+        await Task.Yield(); // the failure comes after the request has gone, as over a network
+        Failing = false;
+        return error != null ? throw error() : new HttpResponseMessage(HttpStatusCode.InternalServerError);
+    }
+
+    /// <summary>The client's own registration again, with this handler: call it before the test renders.</summary>
+    public static FailingPath Use(BunitContext test, ApiFactory api, string path, Func<Exception>? error = null)
+    {
+        var handler = new FailingPath(api.Server.CreateHandler(), path, error);
+        Client.Program.ConfigureServices(test.Services, "http://localhost/", () => handler);
+        return handler;
     }
 }

@@ -102,13 +102,14 @@ public class SearchTests(ApiFactory api) : ProgramTest(api)
     [Fact]
     public async Task AFailedSearchLeavesTheNextSearchFree()
     {
-        var failing = new FailOnce("api/searchglobal/getsearchresults");
-        Services.AddHttpClient("Brabenia.WebUI.ServerAPI").AddHttpMessageHandler(() => failing);
+        var failing = FailingPath.Use(this, Api, "/api/searchglobal/getsearchresults");
+        failing.Failing = false;
         var cut = Search("Velotrazine");
         cut.WaitForAssertion(() => Assert.Equal("11 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
 
-        failing.Armed = true;
-        await Assert.ThrowsAsync<HttpRequestException>(() => cut.InvokeAsync(() => cut.Find("#nodes-order-Search").Change("NAME|DESC")));
+        failing.Failing = true;
+        await cut.InvokeAsync(() => cut.Find("#nodes-order-Search").Change("NAME|DESC"));
+        Assert.IsType<HttpRequestException>(await Renderer.UnhandledException.WaitAsync(Wait));
         await cut.InvokeAsync(() => cut.Find("#search-category").Change("PRODUCT"));
         cut.WaitForAssertion(() => Assert.Equal("7 item(s) found", cut.Find(".mm-paginator-count").TextContent), Wait);
     }

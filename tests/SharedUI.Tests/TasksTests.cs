@@ -46,10 +46,9 @@ public class TasksTests(ApiFactory api) : ProgramTest(api)
     [Fact]
     public async Task AfterALoadThatFailedTheNextSearchLoadsTheList()
     {
-        var failing = FailingPath.Use(this, Api, "/api/mytasks/");
+        FailingPath.Use(this, Api, "/api/mytasks/");
         var page = Render<MyTasksPage>();
         Assert.IsType<HttpRequestException>(await Renderer.UnhandledException.WaitAsync(Wait));
-        failing.Failing = false;
 
         page.Find("form[role=search]").Submit();
         page.WaitForAssertion(() => Assert.Equal(6, Titles(page).Count), Wait);
