@@ -69,6 +69,15 @@ public class MethodFormTests : ProgramTest
     }
 
     [Fact]
+    public void TheWorkflowRouteReachedFromAnotherPageOpensTheFormOnTheWorkflowsNode()
+    {
+        // The page before (home) left its own context current.
+        Services.GetRequiredService<MMAppState>().CurrentContext = new PageContextInfo { SectionKey = "HOME", XPath = "SYSTEM_ROOT" };
+        var wf = Render<WFMethodView>(p => p.Add(v => v.WFKey, "REG_PROCESS").Add(v => v.MethodOid, 2090));
+        wf.WaitForAssertion(() => Assert.Equal("2026-06-30", wf.Find("#m2090_REVIEW_DUE").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
     public void AnEmptyRequiredFieldAndANumberOutOfRangeShowTheirMessagesAndTheSummary()
     {
         var cut = Open(2090, "REG_PROCESS");

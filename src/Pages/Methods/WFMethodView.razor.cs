@@ -75,9 +75,10 @@ namespace SharedUI.Pages.Methods
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "main");
-            // The method controls only render once a context with a non-blank section key exists
-            // and the method id is positive; otherwise the page shows an empty main element.
-            if (State.CurrentContext != null && !String.IsNullOrWhiteSpace(State.CurrentContext.SectionKey) && MethodOid > 0)
+            // The method controls only render once this route's node has loaded (so they get its
+            // context, not the previous page's), a context with a non-blank section key exists and
+            // the method id is positive; otherwise the page shows an empty main element.
+            if (_node != null && State.CurrentContext != null && !String.IsNullOrWhiteSpace(State.CurrentContext.SectionKey) && MethodOid > 0)
             {
                 builder.OpenComponent<MMMethodControlsManager>(1);
                 builder.AddAttribute(2, "Oid", MethodOid);
