@@ -183,11 +183,14 @@ public class MethodFormTests : ProgramTest
         Assert.Contains("5 %", created.Find("#m2006_SALES_GROWTH-m-readonly").TextContent);
     }
 
-    [Fact]
-    public void LeavingTheFormReleasesTheReferencesItsFieldsGaveThePageScript()
+    [Theory]
+    [InlineData(2090, "m2090_REVIEW_DONE m2090_REVIEW_DUE m2090_CYCLE_WEEKS m2090_PROGRESS")]
+    [InlineData(6001, "m6001_DOCUMENTS")]
+    [InlineData(6002, "m6002_ATC_TREE")]
+    public void LeavingTheFormReleasesTheReferencesItsFieldsGaveThePageScript(int method, string fields)
     {
-        var cut = Open(2090, "REG_PROCESS");
-        var ids = new[] { "m2090_REVIEW_DONE", "m2090_REVIEW_DUE", "m2090_CYCLE_WEEKS", "m2090_PROGRESS" };
+        var cut = Open(method, "REG_PROCESS");
+        var ids = fields.Split(' ');
         cut.WaitForAssertion(() => Assert.All(ids, id => Assert.Contains(JSInterop.Invocations["mmJs.addControl"], i => (string?)i.Arguments[1] == id)), Wait);
         var references = JSInterop.Invocations["mmJs.addControl"].Where(i => ids.Contains((string?)i.Arguments[1])).Select(i => (dynamic)i.Arguments[0]!).ToList();
 

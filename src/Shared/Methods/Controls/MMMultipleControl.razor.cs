@@ -382,6 +382,12 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
+        }
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             base.BuildRenderTree(builder);

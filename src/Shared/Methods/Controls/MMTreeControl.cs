@@ -43,6 +43,12 @@ namespace SharedUI.Shared.Methods.Controls
             }
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+            RefControl?.Dispose();
+        }
+
         /// <summary>A tick anywhere in the tree: the value becomes the keys of every ticked item, and the ticked keys of items not loaded.</summary>
         private void TreeChanged()
         {
