@@ -36,6 +36,16 @@ public class DashboardTests : ProgramTest
         return module;
     }
 
+    /// <summary>Opens the dashboard and waits for the message it shows instead; nothing was embedded.</summary>
+    private IRenderedComponent<DashboardView> ShowsMessage(string key, string message)
+    {
+        var module = Interop();
+        var cut = Render<DashboardView>(p => p.Add(v => v.Key, key));
+        cut.WaitForAssertion(() => Assert.Contains(message, cut.Markup), Wait);
+        Assert.Empty(module.Invocations);
+        return cut;
+    }
+
     [Fact]
     public async Task ABiDashboardIsEmbeddedWithTheReportsIdAddressAndToken()
     {
@@ -73,21 +83,15 @@ public class DashboardTests : ProgramTest
     [Fact]
     public void AnUnknownDashboardSaysItDoesNotExist()
     {
-        var module = Interop();
-        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "NO_SUCH_DASHBOARD"));
-        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup), Wait);
+        var cut = ShowsMessage("NO_SUCH_DASHBOARD", "The specified dashboard does not exist or cannot be displayed");
         Assert.Empty(cut.FindAll("#embed-container"));
-        Assert.Empty(module.Invocations);
     }
 
     [Fact]
     public void ADashboardWhoseReportTheBiServiceRefusesShowsTheMessage()
     {
-        var module = Interop();
-        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "LEGACY_KPI"));
-        cut.WaitForAssertion(() => Assert.Contains("The dashboard selected does not exist", cut.Markup), Wait);
+        var cut = ShowsMessage("LEGACY_KPI", "The dashboard selected does not exist");
         Assert.Empty(cut.FindAll(".mm-loader-generic"));
-        Assert.Empty(module.Invocations);
     }
 
     [Fact]
@@ -123,22 +127,16 @@ public class DashboardTests : ProgramTest
     public void ADashboardWhoseLookupFailsSaysItCannotBeDisplayed(bool throws)
     {
         FailingPath.Use(this, Api, "/api/dashboard/viewbydk", throws ? () => new HttpRequestException("No connection") : null);
-        var module = Interop();
-        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
-        cut.WaitForAssertion(() => Assert.Contains("The specified dashboard does not exist or cannot be displayed", cut.Markup), Wait);
+        var cut = ShowsMessage("PORTFOLIO", "The specified dashboard does not exist or cannot be displayed");
         Assert.Empty(cut.FindAll(".mm-loader-generic"));
-        Assert.Empty(module.Invocations);
     }
 
     [Fact]
     public void ADashboardWhoseEmbedLookupFailsShowsTheMessage()
     {
         FailingPath.Use(this, Api, "/api/powerbi/report");
-        var module = Interop();
-        var cut = Render<DashboardView>(p => p.Add(v => v.Key, "PORTFOLIO"));
-        cut.WaitForAssertion(() => Assert.Contains("The dashboard selected does not exist", cut.Markup), Wait);
+        var cut = ShowsMessage("PORTFOLIO", "The dashboard selected does not exist");
         Assert.Empty(cut.FindAll(".mm-loader-generic"));
-        Assert.Empty(module.Invocations);
     }
 
     [Fact]
