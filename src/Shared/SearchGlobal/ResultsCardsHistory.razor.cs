@@ -26,10 +26,9 @@ namespace SharedUI.Shared.SearchGlobal
         /// </summary>
         private string BuildSearchResultsUrl(string searchCategory, string searchPhrase)
         {
-            var encodedSearchCategoryPhrase = HttpUtility.UrlEncode(searchCategory);
+            var encodedSearchCategory = HttpUtility.UrlEncode(searchCategory);
             var encodedSearchPhrase = HttpUtility.UrlEncode(searchPhrase);
-            string relativeUrl = $"searchresults/category/{encodedSearchCategoryPhrase}/terms/{encodedSearchPhrase}";
-            return relativeUrl;
+            return $"searchresults/category/{encodedSearchCategory}/terms/{encodedSearchPhrase}";
         }
         #endregion
     }
