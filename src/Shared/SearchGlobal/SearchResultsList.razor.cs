@@ -121,7 +121,6 @@ namespace SharedUI.Shared.SearchGlobal
                 SearchCriteria.LoadingFlag = true;
                 SearchCriteria.Processing = true;
                 State.StateChanged();
-                NodesCriteriaDto criteria = SearchCriteria;
 
                 if (string.IsNullOrEmpty(SearchCriteria.SearchToken))
                 {
