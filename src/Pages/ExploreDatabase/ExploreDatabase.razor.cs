@@ -19,7 +19,7 @@ namespace SharedUI.Pages.ExploreDatabase
 
         public ExploreSystemInfoVM Model { get; set; } = new ExploreSystemInfoVM();
 
-        public List<NodeTypeDto>? TypeNode { get; set; } = new List<Brabenia.WebUI.Shared.ExploreDatabase.NodeTypeDto>();
+        public List<NodeTypeDto>? TypeNode { get; set; } = new List<NodeTypeDto>();
         public string? Color { get; set; } = "";
 
         public NodesByTypesVM? Nodes { get; set; } = new NodesByTypesVM();
