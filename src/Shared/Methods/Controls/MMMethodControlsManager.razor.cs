@@ -937,10 +937,6 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     result = false;
                 }
-                else
-                {
-                    result = result;
-                }
             }
             catch (Exception)
             {
@@ -1049,7 +1045,7 @@ namespace SharedUI.Shared.Methods.Controls
                     string jsonResponse = await response.Content.ReadAsStringAsync();
                     if (!string.IsNullOrEmpty(jsonResponse))
                     {
-                        notify = JsonConvert.DeserializeObject<NotificationDto>(jsonResponse) ?? null;
+                        notify = JsonConvert.DeserializeObject<NotificationDto>(jsonResponse);
                     }
                 }
                 currentTime += delay;
@@ -1590,7 +1586,6 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     continue;
                 }
-                BaseControl control1 = control;
                 switch (control)
                 {
                     case FileControl:
@@ -1642,7 +1637,7 @@ namespace SharedUI.Shared.Methods.Controls
                         value = control?.GetValueByType()?.ToString()!;
                         break;
                 }
-                datos.Add(new KeyValuePair<string?, string?>(control1?.Key, value));
+                datos.Add(new KeyValuePair<string?, string?>(control?.Key, value));
             }
             return new FormUrlEncodedContent(datos);
 
@@ -2079,12 +2074,11 @@ namespace SharedUI.Shared.Methods.Controls
         /// </summary>
         public string ShowSecondEditButton()
         {
-            string response = "";
             if (Model.Controls.Count <= 6)
             {
                 return "d-none";
             }
-            return response;
+            return "";
         }
 
         /// <summary>
