@@ -1602,11 +1602,11 @@ namespace SharedUI.Shared.Methods.Controls
                                 if (filesValue.Files.Count > 0)
                                 {
                                     var idx = 0;
-                                    foreach (FileValueInfo value1 in filesValue.Files)
+                                    foreach (FileValueInfo fileValue in filesValue.Files)
                                     {
-                                        if (value1.ToBeDelete)
+                                        if (fileValue.ToBeDelete)
                                         {
-                                            await JS!.InvokeVoidAsync("mmJs.dotNetHelper.fileChangeRemove", control.ClientId, Model!.Prefix, value1);
+                                            await JS!.InvokeVoidAsync("mmJs.dotNetHelper.fileChangeRemove", control.ClientId, Model!.Prefix, fileValue);
                                         }
 
                                         idx++;
@@ -1908,11 +1908,11 @@ namespace SharedUI.Shared.Methods.Controls
         {
             showLoader = false;
 
-            bool isvalid = Model?.IsValid == false;
-            if (isvalid)
-                isvalid = !await IsValidMethod();
+            bool isInvalid = Model?.IsValid == false;
+            if (isInvalid)
+                isInvalid = !await IsValidMethod();
 
-            if (isvalid && savedFail)
+            if (isInvalid && savedFail)
             {
                 await OnFocusValidationSummaryAsync();
                 savedFail = false;
