@@ -40,7 +40,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using IH = SharedUI.Repositories.IHttpWrapper;
 
 namespace SharedUI.Shared.Methods.Controls
 {
