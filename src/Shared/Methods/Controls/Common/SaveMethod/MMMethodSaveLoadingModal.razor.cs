@@ -116,7 +116,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.SaveMethod
                     builder.AddContent(32, $"{Localizer["Ok"]} ");
                     // The seconds left before the modal continues by itself.
                     builder.OpenComponent<MMCountdownSaving>(33);
-                    builder.AddAttribute(34, "Time", (object)_countdown);
+                    builder.AddAttribute(34, "Time", _countdown);
                     builder.CloseComponent();
                     builder.CloseElement();
                 }
