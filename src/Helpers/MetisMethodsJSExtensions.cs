@@ -16,8 +16,6 @@ public static class MetisMethodsJSExtensions
 
     public static ValueTask ControlsReferencesClear(this IJSRuntime js, string scope) => js.InvokeVoidAsync("mmJs.clearControls", scope);
 
-    public static ValueTask ControlsReferencesClear2(this IJSRuntime js, string prefix) => js.InvokeVoidAsync("mmJs.clearControls", prefix);
-
     public static async Task<int> ControlsReferencesCount(this IJSRuntime js, string prefix) => await js.InvokeAsync<int>("mmJs.countControls", prefix);
 
     public static ValueTask mmMethodLoadJs(this IJSRuntime js, string prefix, string code) => js.InvokeVoidAsync("mmJs.loadMethodJs", prefix, code);

@@ -1970,7 +1970,7 @@ namespace SharedUI.Shared.Methods.Controls
         {
             if (Model != null)
             {
-                JS.ControlsReferencesClear2(Model?.Prefix);
+                JS.ControlsReferencesClear(Model?.Prefix);
             }
             State.ChangeState -= StateHasChanged;
         }
