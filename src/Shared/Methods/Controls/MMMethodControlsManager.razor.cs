@@ -40,7 +40,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using IH = SharedUI.Repositories.IHttpWrapper;
 
 namespace SharedUI.Shared.Methods.Controls
 {
@@ -937,10 +936,6 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     result = false;
                 }
-                else
-                {
-                    result = result;
-                }
             }
             catch (Exception)
             {
@@ -1049,7 +1044,7 @@ namespace SharedUI.Shared.Methods.Controls
                     string jsonResponse = await response.Content.ReadAsStringAsync();
                     if (!string.IsNullOrEmpty(jsonResponse))
                     {
-                        notify = JsonConvert.DeserializeObject<NotificationDto>(jsonResponse) ?? null;
+                        notify = JsonConvert.DeserializeObject<NotificationDto>(jsonResponse);
                     }
                 }
                 currentTime += delay;
@@ -1590,7 +1585,6 @@ namespace SharedUI.Shared.Methods.Controls
                 {
                     continue;
                 }
-                BaseControl control1 = control;
                 switch (control)
                 {
                     case FileControl:
@@ -1607,11 +1601,11 @@ namespace SharedUI.Shared.Methods.Controls
                                 if (filesValue.Files.Count > 0)
                                 {
                                     var idx = 0;
-                                    foreach (FileValueInfo value1 in filesValue.Files)
+                                    foreach (FileValueInfo fileValue in filesValue.Files)
                                     {
-                                        if (value1.ToBeDelete)
+                                        if (fileValue.ToBeDelete)
                                         {
-                                            await JS!.InvokeVoidAsync("mmJs.dotNetHelper.fileChangeRemove", control.ClientId, Model!.Prefix, value1);
+                                            await JS!.InvokeVoidAsync("mmJs.dotNetHelper.fileChangeRemove", control.ClientId, Model!.Prefix, fileValue);
                                         }
 
                                         idx++;
@@ -1642,7 +1636,7 @@ namespace SharedUI.Shared.Methods.Controls
                         value = control?.GetValueByType()?.ToString()!;
                         break;
                 }
-                datos.Add(new KeyValuePair<string?, string?>(control1?.Key, value));
+                datos.Add(new KeyValuePair<string?, string?>(control?.Key, value));
             }
             return new FormUrlEncodedContent(datos);
 
@@ -1913,11 +1907,11 @@ namespace SharedUI.Shared.Methods.Controls
         {
             showLoader = false;
 
-            bool isvalid = Model?.IsValid == false;
-            if (isvalid)
-                isvalid = !await IsValidMethod();
+            bool isInvalid = Model?.IsValid == false;
+            if (isInvalid)
+                isInvalid = !await IsValidMethod();
 
-            if (isvalid && savedFail)
+            if (isInvalid && savedFail)
             {
                 await OnFocusValidationSummaryAsync();
                 savedFail = false;
@@ -1976,7 +1970,7 @@ namespace SharedUI.Shared.Methods.Controls
         {
             if (Model != null)
             {
-                JS.ControlsReferencesClear2(Model?.Prefix);
+                JS.ControlsReferencesClear(Model?.Prefix);
             }
             State.ChangeState -= StateHasChanged;
         }
@@ -2079,12 +2073,11 @@ namespace SharedUI.Shared.Methods.Controls
         /// </summary>
         public string ShowSecondEditButton()
         {
-            string response = "";
             if (Model.Controls.Count <= 6)
             {
                 return "d-none";
             }
-            return response;
+            return "";
         }
 
         /// <summary>
