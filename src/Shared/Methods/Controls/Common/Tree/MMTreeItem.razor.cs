@@ -22,12 +22,12 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
     public class MMTreeItem : ComponentBase
     {
         private bool IsLoading = true;
-        private bool Selected = false;
+        private bool IsOpen = false;
         /// <summary>
         /// While true the child list keeps only "collapse" without " show "; ticking an unopened
         /// node or pressing Enter flips it.
         /// </summary>
-        private bool SelectedKey = true;
+        private bool IsCollapsed = true;
         private bool IsModeReadOnly = false;
         /// <summary>
         /// Appended as-is to the child list's class attribute; it stays empty unless changed
@@ -95,7 +95,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
 
             // Expand / collapse toggle: a click shows or hides the child list as Enter does.
             builder.OpenElement(11, "span");
-            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { SelectedKey = !SelectedKey; return OnOpen(TreeNode); }));
+            builder.AddAttribute(12, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { IsCollapsed = !IsCollapsed; return OnOpen(TreeNode); }));
             builder.AddAttribute(13, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => OnOpenTreeNodes(e, TreeNode)));
             builder.AddAttribute(14, "tabindex", "0");
             builder.AddAttribute(15, "role", "button");
@@ -106,7 +106,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             builder.AddAttribute(18, "aria-expanded", "false");
             builder.AddAttribute(19, "aria-label", TreeNode.Description + " item");
             builder.AddAttribute(20, "aria-controls", itemsId);
-            builder.AddMarkupContent(21, Selected
+            builder.AddMarkupContent(21, IsOpen
                 ? "<i class=\"show-btn-tree fa-solid fa-caret-down fa-lg\"></i>"
                 : "<i class=\"fa-solid fa-caret-down fa-rotate-270 fa-lg\"></i>");
             builder.CloseElement();
@@ -149,7 +149,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             // Child nodes
             builder.OpenElement(36, "ul");
             builder.AddAttribute(37, "id", itemsId);
-            builder.AddAttribute(38, "class", "tree-items collapse " + (SelectedKey ? "" : " show ") + " " + OpenInModeReadOnly);
+            builder.AddAttribute(38, "class", "tree-items collapse " + (IsCollapsed ? "" : " show ") + " " + OpenInModeReadOnly);
             builder.AddAttribute(39, "role", "group");
             builder.AddAttribute(40, "style", "margin-left: 30px; list-style-type: none;");
 
@@ -220,9 +220,9 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
         {
             // Ticking a closed node also opens it; freshly loaded children show their own tick
             // until the parent's tick is pushed down to them below.
-            if (TreeNode.IsSelected && !Selected)
+            if (TreeNode.IsSelected && !IsOpen)
             {
-                SelectedKey = false;
+                IsCollapsed = false;
 
                 await OnOpen(TreeNode);
             }
@@ -263,10 +263,10 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
         {
             // Each call flips the open state; only opening triggers a load, so closing keeps the
             // fetched children.
-            Selected = !Selected;
+            IsOpen = !IsOpen;
             IsLoading = true;
 
-            if (Selected)
+            if (IsOpen)
             {
                 // Key "1" is never fetched from the server; it is only opened or closed.
                 if (treeNode.Key != "1")
@@ -284,7 +284,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             {
                 try
                 {
-                    this.SelectedKey = !SelectedKey;
+                    this.IsCollapsed = !IsCollapsed;
                     // Awaited, so the catch also sees failures of the load.
                     await this.OnOpen(treeNode);
                 }
