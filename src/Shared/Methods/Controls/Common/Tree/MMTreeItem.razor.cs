@@ -305,8 +305,6 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             // Children are rebuilt on every open, each with its tick in the field's ticked keys.
             treeParent?.Nodes?.Clear();
 
-            MTreeNodes treeNodes = new();
-
             // On this or any later early return the list stays cleared and empty.
             if (_treeNodeValueManager == null)
                 return;
@@ -318,9 +316,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
             if (nodes == null)
                 return;
 
-            treeNodes = nodes;
-
-            if (treeNodes.TreeNodes == null)
+            if (nodes.TreeNodes == null)
                 return;
 
             if (treeParent.Nodes == null)
@@ -328,7 +324,7 @@ namespace SharedUI.Shared.Methods.Controls.Common.Tree
                 treeParent.Nodes = new List<TreeNode>();
             }
 
-            foreach (var treeNode in treeNodes.TreeNodes)
+            foreach (var treeNode in nodes.TreeNodes)
             {
                 treeParent.Nodes.Add(new TreeNode
                 {
