@@ -52,7 +52,6 @@ public class MMGlobalActions : ComponentBase {
         } else { 
             ctrlname = Control.DisplayName;
         }
-        string retval = ctrlname + @", " + text;
-        return retval;
+        return ctrlname + @", " + text;
     }
 }
