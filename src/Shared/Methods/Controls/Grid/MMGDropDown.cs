@@ -132,16 +132,14 @@ public class MMGDropDown : ComponentBase
                 break;
         }
 
-        var CurrentText = "";
         if (Catalogo != null)
         {
             // Only the string and default branches fill ValorS, so only those content types can
             // find their catalogue item here and get an initial tooltip.
-            CatItem ? tmp = Catalogo.FirstOrDefault(ci=> ci.Key == ValorS);
-            if (tmp != null)
+            CatItem? currentItem = Catalogo.FirstOrDefault(ci=> ci.Key == ValorS);
+            if (currentItem != null)
             {
-                CurrentText = tmp.Text ?? string.Empty;
-                SetTooltip(CurrentText);
+                SetTooltip(currentItem.Text ?? string.Empty);
             }
         }
     }
@@ -195,7 +193,7 @@ public class MMGDropDown : ComponentBase
         __builder.AddAttribute(5, "HtmlAttributes", Atributos);
         __builder.AddAttribute(6, "PopupHeight", "230px");
         __builder.AddAttribute(7, "Placeholder", PlaceHolder);
-        __builder.AddAttribute(8, "DataSource", (IEnumerable<CatItem>)Catalogo);
+        __builder.AddAttribute(8, "DataSource", Catalogo);
         __builder.AddAttribute(9, "Enabled", !this.ReadOnly);
         __builder.AddAttribute(10, "CssClass", Celda?.GetValidationStyle());
         __builder.AddAttribute(11, "Value", value);
@@ -206,7 +204,7 @@ public class MMGDropDown : ComponentBase
             __builder2.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
             // The events bind to the list's own TValue (they attach only to a list of the same
             // types) and hand the pick on to the string handler; the empty entry stays null.
-            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, new Action<ChangeEventArgs<TValue, CatItem>>(e => OnChange(new ChangeEventArgs<string, CatItem> { Value = e.Value?.ToString(), ItemData = e.ItemData }))));
+            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, e => OnChange(new ChangeEventArgs<string, CatItem> { Value = e.Value?.ToString(), ItemData = e.ItemData })));
             __builder2.CloseComponent();
             __builder2.OpenComponent<DropDownListFieldSettings>(17);
             __builder2.AddAttribute(18, "Text", "Text");
