@@ -240,11 +240,11 @@ namespace SharedUI.Shared.Methods.Controls
             return Task.CompletedTask;
         }
 
-        private object GetKeyVal(MetisRowDto a, OrderByColumn attr)
+        private object GetKeyVal(MetisRowDto row, OrderByColumn attr)
         {
 
             var column = MetisGrid?.Columns?.FirstOrDefault(c => c.KeyAlias == attr.Key);
-            var prop = a.Attributes?.FirstOrDefault(att => att.Key == attr.Key)?.Value;
+            var prop = row.Attributes?.FirstOrDefault(att => att.Key == attr.Key)?.Value;
 
             // With no matching column the raw text is returned, so the row is compared as a
             // string.
@@ -406,7 +406,7 @@ namespace SharedUI.Shared.Methods.Controls
             // ranges, 0 to 5 and 81 to 103.
             builder.AddAttribute(1, "class", IsReadOnly() ? "d-none" : "");
             builder.OpenComponent<MMControlContainer>(2);
-            builder.AddAttribute(3, "InputControl", (InputControlBase)Control);
+            builder.AddAttribute(3, "InputControl", Control);
             builder.AddAttribute(4, "IsLoading", _isLoading);
             builder.AddAttribute(5, "MethodControl", new RenderFragment(BuildMethodControl));
             builder.CloseComponent();
@@ -459,7 +459,7 @@ namespace SharedUI.Shared.Methods.Controls
             builder.OpenComponent<MMGlobalActions>(8);
             builder.AddAttribute(9, "OnActionClicked", EventCallback.Factory.Create<ActionButton>(this, ActionClickedAsync));
             builder.AddAttribute(10, "GlobalActionButtons", GlobalActions);
-            builder.AddAttribute(11, "Control", (InputControlBase)Control);
+            builder.AddAttribute(11, "Control", Control);
             builder.CloseComponent();
 
             builder.OpenElement(13, "button");
