@@ -99,7 +99,7 @@ namespace SharedUI.Shared.Methods.Controls
                 }
             // Text that does not parse as a decimal resets the value to zero without going through
             // ControlChange, so no change notification is raised for it.
-            if (!decimal.TryParse(Control?.ValueString.OrEmpty(), out decimal value11))
+            if (!decimal.TryParse(Control?.ValueString.OrEmpty(), out _))
             {
                 Control.ValueString = "0";
                 Control.ValueDecimalStr = "0";
@@ -220,8 +220,8 @@ namespace SharedUI.Shared.Methods.Controls
                     inputBuilder.AddAttribute(13, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, OnBlur));
                     inputBuilder.AddAttribute(14, "class", "form-control form-control-lg mm-input " + (Control.IsLoading ? "d-none" : ""));
                     inputBuilder.AddAttribute(15, "type", "text");
-                    inputBuilder.AddAttribute(16, "min", (object?)Control?.MinValue);
-                    inputBuilder.AddAttribute(17, "max", (object?)Control?.MaxValue);
+                    inputBuilder.AddAttribute(16, "min", Control?.MinValue);
+                    inputBuilder.AddAttribute(17, "max", Control?.MaxValue);
                     inputBuilder.AddAttribute(18, "aria-describedby", Control.HasHintText ? "hint-text-" + Control.ClientId : "");
                     inputBuilder.CloseElement();
                 }));

@@ -43,8 +43,8 @@ namespace SharedUI.Shared.Methods.Controls
             // A default value (a fraction, shown in percent) takes precedence over an existing
             // ValueString as the starting numeric value. LoadContextValue runs next and may
             // overwrite both.
-            if (Control?.DefaultValue != null && double.TryParse(Control.DefaultValue.ToString(), out double defaultValue1)) Value = ToPercent(defaultValue1);
-            else if (Control?.ValueString != null && double.TryParse(Control.ValueString.ToString(), out double value1)) Value = value1;
+            if (Control?.DefaultValue != null && double.TryParse(Control.DefaultValue.ToString(), out double defaultValue)) Value = ToPercent(defaultValue);
+            else if (Control?.ValueString != null && double.TryParse(Control.ValueString.ToString(), out double value)) Value = value;
             LoadContextValue();
             // A control that observes another control only counts as loaded once
             // LoadControlValueAsync runs after its trigger value arrives.
@@ -229,32 +229,32 @@ namespace SharedUI.Shared.Methods.Controls
                     // Min 0 and Max 100 restrict the box to display percent, which is stored
                     // fractions from 0 to 1.
                     sectionBuilder.AddAttribute(16, "Format", "### '%'");
-                    sectionBuilder.AddAttribute(17, "Max", (object)(double?)100);
-                    sectionBuilder.AddAttribute(18, "Min", (object)(double?)0);
+                    sectionBuilder.AddAttribute(17, "Max", (double?)100);
+                    sectionBuilder.AddAttribute(18, "Min", (double?)0);
                     sectionBuilder.AddAttribute(19, "class", Control.IsValidControl ? "form-control-lg" : "form-control-lg mm-is-invalid");
                     sectionBuilder.AddAttribute(20, "aria-describedby", Control.HasHintText ? "hint-text-" + Control.ClientId : _ariaDescribedBy);
                     sectionBuilder.AddAttribute(21, "id", Control?.ClientId);
                     sectionBuilder.AddAttribute(22, "name", Control?.DisplayName);
-                    sectionBuilder.AddAttribute(23, "required", (object?)Control?.Required);
-                    sectionBuilder.AddAttribute(24, "readonly", (object?)Control?.ReadOnly);
+                    sectionBuilder.AddAttribute(23, "required", Control?.Required);
+                    sectionBuilder.AddAttribute(24, "readonly", Control?.ReadOnly);
                     // The border is hidden while the control is valid, so the invalid styling
                     // shows only when validation fails.
                     sectionBuilder.AddAttribute(25, "style", Control.IsValidControl ? "border-color: transparent !important;" : "");
-                    sectionBuilder.AddAttribute(26, "maxlength", (object?)Control?.MaxLength);
+                    sectionBuilder.AddAttribute(26, "maxlength", Control?.MaxLength);
                     sectionBuilder.AddAttribute(27, "type", "numeric");
                     sectionBuilder.AddAttribute(28, "data-role", "numerictextbox");
                     sectionBuilder.AddAttribute(29, "role", "spinbutton");
                     sectionBuilder.AddAttribute(30, "aria-label", label);
-                    sectionBuilder.AddAttribute(31, "onblur", (object)EventCallback.Factory.Create<FocusEventArgs>(this, OnBlur));
-                    sectionBuilder.AddAttribute(32, "Value", (object?)Value);
+                    sectionBuilder.AddAttribute(31, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, OnBlur));
+                    sectionBuilder.AddAttribute(32, "Value", Value);
                     // ValueChanged only updates Value. Saving happens in the ValueChange event
                     // handler below.
-                    sectionBuilder.AddAttribute(33, "ValueChanged", (object)EventCallback.Factory.Create<double?>(this, newValue => Value = newValue));
-                    sectionBuilder.AddAttribute(34, "ValueExpression", (object)(System.Linq.Expressions.Expression<Func<double?>>)(() => Value));
+                    sectionBuilder.AddAttribute(33, "ValueChanged", EventCallback.Factory.Create<double?>(this, newValue => Value = newValue));
+                    sectionBuilder.AddAttribute(34, "ValueExpression", (System.Linq.Expressions.Expression<Func<double?>>)(() => Value));
                     sectionBuilder.AddAttribute(35, "ChildContent", new RenderFragment(eventsBuilder =>
                     {
                         eventsBuilder.OpenComponent<Syncfusion.Blazor.Inputs.NumericTextBoxEvents<double?>>(36);
-                        eventsBuilder.AddAttribute(37, "ValueChange", (object)EventCallback.Factory.Create<Syncfusion.Blazor.Inputs.ChangeEventArgs<double?>>(this, ValueChangeHandler));
+                        eventsBuilder.AddAttribute(37, "ValueChange", EventCallback.Factory.Create<Syncfusion.Blazor.Inputs.ChangeEventArgs<double?>>(this, ValueChangeHandler));
                         eventsBuilder.CloseComponent();
                     }));
                     sectionBuilder.CloseComponent();
