@@ -209,9 +209,8 @@ public partial class MMDatePickerControl : MMBaseControl
     [JSInvokable("SetVal")]
     public override async Task SetVal(object value)
     {
-        DateOnly? val = GetValidNullableDateTime(value);
         // The picker's bound date is updated before the base class stores the raw value.
-        SelectedDate = val;
+        SelectedDate = GetValidNullableDateTime(value);
         await base.SetVal(value);
     }
 

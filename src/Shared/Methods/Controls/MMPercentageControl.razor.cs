@@ -22,7 +22,7 @@ namespace SharedUI.Shared.Methods.Controls
     {
         private string _ariaDescribedBy = string.Empty;
         private double? Value { get; set; }
-        private string label = string.Empty!;
+        private string label = string.Empty;
         private string instructions = string.Empty;
         [Inject]
         private IStringLocalizer<Resources> Localizer { get; set; } = null!;
@@ -165,7 +165,7 @@ namespace SharedUI.Shared.Methods.Controls
             if (firstRender)
             {
                 RefControl = DotNetObjectReference.Create(this);
-                await MetisMethodsJSExtensions.DotNetHelperAddControl(JS, RefControl, BControl?.ClientId, BControl?.GetPrefix());
+                await JS.DotNetHelperAddControl(RefControl, BControl?.ClientId, BControl?.GetPrefix());
                 await InitValidation();
                 base.OnAfterRenderAsync(firstRender);
             }
