@@ -237,8 +237,7 @@ namespace SharedUI.Pages.Views
             {
                 if (response.IsSuccessStatusCode)
                 {
-                    var responseBody = await response.Content.ReadAsStringAsync();
-                    return responseBody;
+                    return await response.Content.ReadAsStringAsync();
                 }
                 else
                 {
