@@ -168,12 +168,12 @@ namespace SharedUI.Pages.Views
         /// </summary>
         private async Task<DashboardDto> GetReport()
         {
-            DashboardDto DashboardDto = new DashboardDto();
+            DashboardDto dashboardDto = new DashboardDto();
 
             if (string.IsNullOrEmpty(DisplayKey))
             {
                 IsValidReport = false;
-                return DashboardDto;
+                return dashboardDto;
             }
 
             try
@@ -184,33 +184,33 @@ namespace SharedUI.Pages.Views
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        DashboardDto = JsonConvert.DeserializeObject<DashboardDto>(responseBody) ?? new DashboardDto();
+                        dashboardDto = JsonConvert.DeserializeObject<DashboardDto>(responseBody) ?? new DashboardDto();
                         IsValidReport = true;
                         // A report is valid only when the dashboard carries a Url, which is also
                         // used for the breadcrumb link.
-                        if (string.IsNullOrEmpty(DashboardDto.Url))
+                        if (string.IsNullOrEmpty(dashboardDto.Url))
                         {
                             IsValidReport = false;
                         }
-                        return DashboardDto;
+                        return dashboardDto;
                     }
                     else
                     {
                         IsValidReport = false;
-                        return DashboardDto;
+                        return dashboardDto;
                     }
                 }
                 else
                 {
                     IsValidReport = false;
-                    return DashboardDto;
+                    return dashboardDto;
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine($"Exception: {e.Message}");
                 IsValidReport = false;
-                return DashboardDto;
+                return dashboardDto;
             }
         }
         /// <summary>
