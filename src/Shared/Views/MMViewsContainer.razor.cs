@@ -144,7 +144,7 @@ namespace SharedUI.Shared.Views
             }           
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Nothing at all renders while the node is missing or its Oid is not positive.
             if (Node != null && Node.Oid > 0)
@@ -153,82 +153,82 @@ namespace SharedUI.Shared.Views
                 {
                     if (View != null)
                     {
-                        __builder.OpenComponent<DebugWidget>(0);
-                        __builder.AddAttribute(1, "Body", (RenderFragment)(__builder2 =>
+                        builder.OpenComponent<DebugWidget>(0);
+                        builder.AddAttribute(1, "Body", (RenderFragment)(content =>
                         {
-                            __builder2.OpenElement(2, "p");
-                            __builder2.AddAttribute(3, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(4, "<strong b-6vgtexv7xt>ViewOid:</strong> ");
-                            __builder2.AddContent(5, View.Oid);
-                            __builder2.CloseElement();
-                            __builder2.AddMarkupContent(6, "\r\n                    ");
-                            __builder2.OpenElement(7, "p");
-                            __builder2.AddAttribute(8, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(9, "<strong b-6vgtexv7xt>DisplayKey:</strong> ");
-                            __builder2.AddContent(10, View.DisplayKey);
-                            __builder2.CloseElement();
-                            __builder2.AddMarkupContent(11, "\r\n                    ");
-                            __builder2.OpenElement(12, "p");
-                            __builder2.AddAttribute(13, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(14, "<strong b-6vgtexv7xt>Acid:</strong> ");
-                            __builder2.AddContent(15, View.Acid);
-                            __builder2.CloseElement();
-                            __builder2.AddMarkupContent(16, "\r\n                    ");
-                            __builder2.OpenElement(17, "p");
-                            __builder2.AddAttribute(18, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(19, "<strong b-6vgtexv7xt>Editable:</strong> ");
-                            __builder2.AddContent(20, View.Editable);
-                            __builder2.CloseElement();
-                            __builder2.AddMarkupContent(21, "\r\n                    ");
-                            __builder2.OpenElement(22, "p");
-                            __builder2.AddAttribute(23, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(24, "<strong b-6vgtexv7xt>Sequence:</strong> ");
-                            __builder2.AddContent(25, View.Sequence);
-                            __builder2.CloseElement();
-                            __builder2.AddMarkupContent(26, "\r\n                    ");
-                            __builder2.OpenElement(27, "p");
-                            __builder2.AddAttribute(28, "b-6vgtexv7xt");
-                            __builder2.AddMarkupContent(29, "<strong b-6vgtexv7xt>Name:</strong> ");
-                            __builder2.AddContent(30, View.Name);
-                            __builder2.CloseElement();
+                            content.OpenElement(2, "p");
+                            content.AddAttribute(3, "b-6vgtexv7xt");
+                            content.AddMarkupContent(4, "<strong b-6vgtexv7xt>ViewOid:</strong> ");
+                            content.AddContent(5, View.Oid);
+                            content.CloseElement();
+                            content.AddMarkupContent(6, "\r\n                    ");
+                            content.OpenElement(7, "p");
+                            content.AddAttribute(8, "b-6vgtexv7xt");
+                            content.AddMarkupContent(9, "<strong b-6vgtexv7xt>DisplayKey:</strong> ");
+                            content.AddContent(10, View.DisplayKey);
+                            content.CloseElement();
+                            content.AddMarkupContent(11, "\r\n                    ");
+                            content.OpenElement(12, "p");
+                            content.AddAttribute(13, "b-6vgtexv7xt");
+                            content.AddMarkupContent(14, "<strong b-6vgtexv7xt>Acid:</strong> ");
+                            content.AddContent(15, View.Acid);
+                            content.CloseElement();
+                            content.AddMarkupContent(16, "\r\n                    ");
+                            content.OpenElement(17, "p");
+                            content.AddAttribute(18, "b-6vgtexv7xt");
+                            content.AddMarkupContent(19, "<strong b-6vgtexv7xt>Editable:</strong> ");
+                            content.AddContent(20, View.Editable);
+                            content.CloseElement();
+                            content.AddMarkupContent(21, "\r\n                    ");
+                            content.OpenElement(22, "p");
+                            content.AddAttribute(23, "b-6vgtexv7xt");
+                            content.AddMarkupContent(24, "<strong b-6vgtexv7xt>Sequence:</strong> ");
+                            content.AddContent(25, View.Sequence);
+                            content.CloseElement();
+                            content.AddMarkupContent(26, "\r\n                    ");
+                            content.OpenElement(27, "p");
+                            content.AddAttribute(28, "b-6vgtexv7xt");
+                            content.AddMarkupContent(29, "<strong b-6vgtexv7xt>Name:</strong> ");
+                            content.AddContent(30, View.Name);
+                            content.CloseElement();
                         }));
-                        __builder.AddAttribute(31, "Actions", (RenderFragment)(__builder2 =>
+                        builder.AddAttribute(31, "Actions", (RenderFragment)(content =>
                         {
                             // The copy action is offered only when the configuration passes
                             // IsUseful.
                             if (View.XmlConfig.IsUseful())
                             {
-                                __builder2.OpenElement(32, "li");
-                                __builder2.AddAttribute(33, "b-6vgtexv7xt");
-                                __builder2.OpenElement(34, "a");
-                                __builder2.AddAttribute(35, "class", "dropdown-item");
-                                __builder2.AddAttribute(36, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyXmlConfig));
-                                __builder2.AddAttribute(37, "b-6vgtexv7xt");
-                                __builder2.AddContent(38, "Copy XML config");
-                                __builder2.CloseElement();
-                                __builder2.CloseElement();
+                                content.OpenElement(32, "li");
+                                content.AddAttribute(33, "b-6vgtexv7xt");
+                                content.OpenElement(34, "a");
+                                content.AddAttribute(35, "class", "dropdown-item");
+                                content.AddAttribute(36, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyXmlConfig));
+                                content.AddAttribute(37, "b-6vgtexv7xt");
+                                content.AddContent(38, "Copy XML config");
+                                content.CloseElement();
+                                content.CloseElement();
                             }
                         }));
-                        __builder.CloseComponent();
+                        builder.CloseComponent();
                     }
                     if (View != null)
                     {
-                        __builder.OpenComponent<ManageView>(39);
-                        __builder.AddAttribute(40, "Node", Node);
-                        __builder.AddAttribute(41, "View", View);
-                        __builder.CloseComponent();
+                        builder.OpenComponent<ManageView>(39);
+                        builder.AddAttribute(40, "Node", Node);
+                        builder.AddAttribute(41, "View", View);
+                        builder.CloseComponent();
                     }
                     else
                     {
-                        __builder.OpenComponent<BrowseView>(42);
-                        __builder.AddAttribute(43, "Node", Node);
-                        __builder.CloseComponent();
+                        builder.OpenComponent<BrowseView>(42);
+                        builder.AddAttribute(43, "Node", Node);
+                        builder.CloseComponent();
                     }
                 }
                 else
                 {
-                    __builder.OpenComponent<MMLoaderGeneric>(44);
-                    __builder.CloseComponent();
+                    builder.OpenComponent<MMLoaderGeneric>(44);
+                    builder.CloseComponent();
                 }
             }
         }
