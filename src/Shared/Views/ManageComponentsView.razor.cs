@@ -25,15 +25,15 @@ public class ManageComponentsView : ComponentBase {
     private IDictionary<string, object> Parameters;
     private Type Type;
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
         // An unresolved name leaves Type null, and the component renders nothing.
         if (Type != null && Component != null && Node != null)
         {
-            __builder.OpenComponent<DynamicComponent>(0);
-            __builder.AddAttribute(1, "Type", Type);
-            __builder.AddAttribute(2, "Parameters", Parameters);
-            __builder.CloseComponent();
+            builder.OpenComponent<DynamicComponent>(0);
+            builder.AddAttribute(1, "Type", Type);
+            builder.AddAttribute(2, "Parameters", Parameters);
+            builder.CloseComponent();
         }
     }
 
