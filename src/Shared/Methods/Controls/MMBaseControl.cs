@@ -436,86 +436,86 @@ namespace SharedUI.Shared.Methods.Controls
         /// Sequence numbers must stay fixed for Blazor's diffing, so renumbering them changes how
         /// updates are matched.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             if (BControl is not null)
             {
-                __builder.OpenComponent<DebugWidget>(0);
-                __builder.AddAttribute(1, "Body", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+                builder.OpenComponent<DebugWidget>(0);
+                builder.AddAttribute(1, "Body", (Microsoft.AspNetCore.Components.RenderFragment)((content) =>
                 {
-                    __builder2.AddContent(2, (Microsoft.AspNetCore.Components.MarkupString)GetDebugDescription());
+                    content.AddContent(2, (Microsoft.AspNetCore.Components.MarkupString)GetDebugDescription());
                 }
                 ));
-                __builder.AddAttribute(3, "Actions", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+                builder.AddAttribute(3, "Actions", (Microsoft.AspNetCore.Components.RenderFragment)((content) =>
                 {
-                    __builder2.OpenElement(4, "li");
-                    __builder2.OpenElement(5, "a");
-                    __builder2.AddAttribute(6, "class", "dropdown-item");
-                    __builder2.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyValue));
-                    __builder2.AddContent(8, "Copy value");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(9, "\r\n            ");
-                    __builder2.OpenElement(10, "li");
-                    __builder2.OpenElement(11, "a");
-                    __builder2.AddAttribute(12, "class", "dropdown-item");
-                    __builder2.AddAttribute(13, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyKey));
-                    __builder2.AddContent(14, "Copy key");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(15, "\r\n            ");
-                    __builder2.OpenElement(16, "li");
-                    __builder2.OpenElement(17, "a");
-                    __builder2.AddAttribute(18, "class", "dropdown-item");
-                    __builder2.AddAttribute(19, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyXpath));
-                    __builder2.AddContent(20, "Copy xpath");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(21, "\r\n            ");
-                    __builder2.OpenElement(22, "li");
-                    __builder2.OpenElement(23, "a");
-                    __builder2.AddAttribute(24, "class", "dropdown-item");
-                    __builder2.AddAttribute(25, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyCtxInfo));
-                    __builder2.AddContent(26, "Copy ctx info");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(27, "\r\n            ");
-                    __builder2.AddMarkupContent(28, "<li><a class=\"dropdown-item\">Copy as MOMF Test</a></li>\r\n            ");
-                    __builder2.AddMarkupContent(29, "<li><a class=\"dropdown-item\">Copy all info</a></li>\r\n            ");
-                    __builder2.OpenElement(30, "li");
-                    __builder2.OpenElement(31, "a");
-                    __builder2.AddAttribute(32, "class", "dropdown-item");
-                    __builder2.AddAttribute(33, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SetDummyData));
-                    __builder2.AddContent(34, "Set dummy data");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(35, "\r\n            ");
-                    __builder2.AddMarkupContent(36, "<li><a class=\"dropdown-item\">Open with metis maker</a></li>\r\n            ");
-                    __builder2.OpenElement(37, "li");
-                    __builder2.OpenElement(38, "a");
-                    __builder2.AddAttribute(39, "class", "dropdown-item");
-                    __builder2.AddAttribute(40, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, UpdateLoaded));
-                    __builder2.AddContent(41, "Enabled Loaded");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
+                    content.OpenElement(4, "li");
+                    content.OpenElement(5, "a");
+                    content.AddAttribute(6, "class", "dropdown-item");
+                    content.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyValue));
+                    content.AddContent(8, "Copy value");
+                    content.CloseElement();
+                    content.CloseElement();
+                    content.AddMarkupContent(9, "\r\n            ");
+                    content.OpenElement(10, "li");
+                    content.OpenElement(11, "a");
+                    content.AddAttribute(12, "class", "dropdown-item");
+                    content.AddAttribute(13, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyKey));
+                    content.AddContent(14, "Copy key");
+                    content.CloseElement();
+                    content.CloseElement();
+                    content.AddMarkupContent(15, "\r\n            ");
+                    content.OpenElement(16, "li");
+                    content.OpenElement(17, "a");
+                    content.AddAttribute(18, "class", "dropdown-item");
+                    content.AddAttribute(19, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyXpath));
+                    content.AddContent(20, "Copy xpath");
+                    content.CloseElement();
+                    content.CloseElement();
+                    content.AddMarkupContent(21, "\r\n            ");
+                    content.OpenElement(22, "li");
+                    content.OpenElement(23, "a");
+                    content.AddAttribute(24, "class", "dropdown-item");
+                    content.AddAttribute(25, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyCtxInfo));
+                    content.AddContent(26, "Copy ctx info");
+                    content.CloseElement();
+                    content.CloseElement();
+                    content.AddMarkupContent(27, "\r\n            ");
+                    content.AddMarkupContent(28, "<li><a class=\"dropdown-item\">Copy as MOMF Test</a></li>\r\n            ");
+                    content.AddMarkupContent(29, "<li><a class=\"dropdown-item\">Copy all info</a></li>\r\n            ");
+                    content.OpenElement(30, "li");
+                    content.OpenElement(31, "a");
+                    content.AddAttribute(32, "class", "dropdown-item");
+                    content.AddAttribute(33, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, SetDummyData));
+                    content.AddContent(34, "Set dummy data");
+                    content.CloseElement();
+                    content.CloseElement();
+                    content.AddMarkupContent(35, "\r\n            ");
+                    content.AddMarkupContent(36, "<li><a class=\"dropdown-item\">Open with metis maker</a></li>\r\n            ");
+                    content.OpenElement(37, "li");
+                    content.OpenElement(38, "a");
+                    content.AddAttribute(39, "class", "dropdown-item");
+                    content.AddAttribute(40, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, UpdateLoaded));
+                    content.AddContent(41, "Enabled Loaded");
+                    content.CloseElement();
+                    content.CloseElement();
 
                     // Conditional entry; it reuses the same positive-oid rule as
                     // SourceNodeDetailUrl.
                     if (BControl?.ControlValue?.item?.sourceNodeOid > 0)
                     {
-                        __builder2.OpenElement(42, "li");
-                        __builder2.OpenElement(43, "a");
-                        __builder2.AddAttribute(44, "class", "dropdown-item");
-                        __builder2.AddAttribute(45, "href", SourceNodeDetailUrl());
-                        __builder2.AddAttribute(46, "target", "_blank");
-                        __builder2.AddContent(47, "Open with node view");
-                        __builder2.CloseElement();
-                        __builder2.CloseElement();
+                        content.OpenElement(42, "li");
+                        content.OpenElement(43, "a");
+                        content.AddAttribute(44, "class", "dropdown-item");
+                        content.AddAttribute(45, "href", SourceNodeDetailUrl());
+                        content.AddAttribute(46, "target", "_blank");
+                        content.AddContent(47, "Open with node view");
+                        content.CloseElement();
+                        content.CloseElement();
                     }
                 }
                 ));
 
-                __builder.CloseComponent();
+                builder.CloseComponent();
             }
         }
     }

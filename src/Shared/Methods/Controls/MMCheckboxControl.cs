@@ -108,68 +108,68 @@ namespace SharedUI.Shared.Methods.Controls
             SetCheckValue();
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            base.BuildRenderTree(__builder);
+            base.BuildRenderTree(builder);
 
             if (Control is not null)
             {
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "b-ers2j4r4ts");
-                __builder.OpenElement(2, "div");
+                builder.OpenElement(0, "div");
+                builder.AddAttribute(1, "b-ers2j4r4ts");
+                builder.OpenElement(2, "div");
                 // The editable and read-only views are always both rendered, and IsReadOnly picks
                 // which one gets d-none.
-                __builder.AddAttribute(3, "class", IsReadOnly() ? "d-none" : "");
-                __builder.AddAttribute(4, "b-ers2j4r4ts");
-                __builder.OpenComponent<MMControlContainer>(5);
-                __builder.AddAttribute(6, "InputControl", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<InputControlBase>(Control));
-                __builder.AddAttribute(7, "IsLoading", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Control.IsLoading));
-                __builder.AddAttribute(8, "MethodControl", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) =>
+                builder.AddAttribute(3, "class", IsReadOnly() ? "d-none" : "");
+                builder.AddAttribute(4, "b-ers2j4r4ts");
+                builder.OpenComponent<MMControlContainer>(5);
+                builder.AddAttribute(6, "InputControl", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<InputControlBase>(Control));
+                builder.AddAttribute(7, "IsLoading", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Control.IsLoading));
+                builder.AddAttribute(8, "MethodControl", (Microsoft.AspNetCore.Components.RenderFragment)((content) =>
                 {
-                    __builder2.OpenElement(9, "div");
-                    __builder2.AddAttribute(10, "class", "mm-checkboxes__item " + (Control.IsValidControl ? "" : "is-invalid"));
-                    __builder2.AddAttribute(11, "b-ers2j4r4ts");
-                    __builder2.OpenElement(12, "input");
-                    __builder2.AddAttribute(13, "id", Control?.ClientId);
-                    __builder2.AddAttribute(14, "class", "mm-checkboxes__input " + (Control.IsValidControl ? "" : "mm-is-invalid") + " " + (Control.IsLoading ? "d-none" : ""));
-                    __builder2.AddAttribute(15, "type", "checkbox");
-                    __builder2.AddAttribute(16, "name", Control?.DisplayName);
+                    content.OpenElement(9, "div");
+                    content.AddAttribute(10, "class", "mm-checkboxes__item " + (Control.IsValidControl ? "" : "is-invalid"));
+                    content.AddAttribute(11, "b-ers2j4r4ts");
+                    content.OpenElement(12, "input");
+                    content.AddAttribute(13, "id", Control?.ClientId);
+                    content.AddAttribute(14, "class", "mm-checkboxes__input " + (Control.IsValidControl ? "" : "mm-is-invalid") + " " + (Control.IsLoading ? "d-none" : ""));
+                    content.AddAttribute(15, "type", "checkbox");
+                    content.AddAttribute(16, "name", Control?.DisplayName);
                     // The user's toggle goes through oninput. The onchange binder only reads CheckValue
                     // again from ValueString, not from the box, so a change fired by script before the
                     // box is redrawn cannot bring back its old state; it does not run autosave.
-                    __builder2.AddAttribute(17, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, SetValueString));
-                    __builder2.AddAttribute(18, "aria-describedby", Control.HasHintText ? "hint-text-" + Control.ClientId : "");
-                    __builder2.AddAttribute(19, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckValue));
-                    __builder2.AddAttribute(20, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, new Action<bool>(__value => SetCheckValue()), CheckValue));
-                    __builder2.SetUpdatesAttributeName("checked");
-                    __builder2.AddAttribute(21, "b-ers2j4r4ts");
-                    __builder2.CloseElement();
-                    __builder2.AddMarkupContent(22, "\r\n                        ");
-                    __builder2.OpenElement(23, "label");
-                    __builder2.AddAttribute(24, "class", "mm-checkboxes__label");
-                    __builder2.AddAttribute(25, "for", Control.ClientId);
-                    __builder2.AddAttribute(26, "b-ers2j4r4ts");
-                    __builder2.CloseElement();
-                    __builder2.CloseElement();
+                    content.AddAttribute(17, "oninput", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, SetValueString));
+                    content.AddAttribute(18, "aria-describedby", Control.HasHintText ? "hint-text-" + Control.ClientId : "");
+                    content.AddAttribute(19, "checked", Microsoft.AspNetCore.Components.BindConverter.FormatValue(CheckValue));
+                    content.AddAttribute(20, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.CreateBinder(this, new Action<bool>(__value => SetCheckValue()), CheckValue));
+                    content.SetUpdatesAttributeName("checked");
+                    content.AddAttribute(21, "b-ers2j4r4ts");
+                    content.CloseElement();
+                    content.AddMarkupContent(22, "\r\n                        ");
+                    content.OpenElement(23, "label");
+                    content.AddAttribute(24, "class", "mm-checkboxes__label");
+                    content.AddAttribute(25, "for", Control.ClientId);
+                    content.AddAttribute(26, "b-ers2j4r4ts");
+                    content.CloseElement();
+                    content.CloseElement();
                 }
                 ));
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.AddMarkupContent(27, "\r\n\r\n        ");
-                __builder.OpenElement(28, "div");
-                __builder.AddAttribute(29, "id", Control.ClientId + "-m-readonly");
-                __builder.AddAttribute(30, "class", IsReadOnly() ? "" : "d-none");
-                __builder.AddAttribute(31, "b-ers2j4r4ts");
-                __builder.OpenComponent<SharedUI.Shared.Common.AttributeManagement>(32);
-                __builder.AddAttribute(33, "Control", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<InputControlBase>(Control));
-                __builder.CloseComponent();
-                __builder.CloseElement();
-                __builder.CloseElement();
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.AddMarkupContent(27, "\r\n\r\n        ");
+                builder.OpenElement(28, "div");
+                builder.AddAttribute(29, "id", Control.ClientId + "-m-readonly");
+                builder.AddAttribute(30, "class", IsReadOnly() ? "" : "d-none");
+                builder.AddAttribute(31, "b-ers2j4r4ts");
+                builder.OpenComponent<SharedUI.Shared.Common.AttributeManagement>(32);
+                builder.AddAttribute(33, "Control", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<InputControlBase>(Control));
+                builder.CloseComponent();
+                builder.CloseElement();
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenComponent<MMControlLoading>(34);
-                __builder.CloseComponent();
+                builder.OpenComponent<MMControlLoading>(34);
+                builder.CloseComponent();
             }
         }
     }
