@@ -144,88 +144,88 @@ public class MMGDropDown : ComponentBase
         }
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
         // With no ContentType set, nothing is rendered at all.
         if (ContentType != null)
         {
-            __builder.OpenElement(0, "span");
-            __builder.AddAttribute(1, "class", Celda?.GetValidationStyle());
+            builder.OpenElement(0, "span");
+            builder.AddAttribute(1, "class", Celda?.GetValidationStyle());
             switch (ContentType)
             {
                 case DataType.Number:
-                    BuildDropDown<int?>(__builder, ValorI, v => ValorI = v, () => ValorI, false);
+                    BuildDropDown<int?>(builder, ValorI, v => ValorI = v, () => ValorI, false);
                     break;
                 case DataType.Decimal:
                 case DataType.Float:
-                    BuildDropDown<double?>(__builder, ValorD, v => ValorD = v, () => ValorD, false);
+                    BuildDropDown<double?>(builder, ValorD, v => ValorD = v, () => ValorD, false);
                     break;
                 case DataType.Currency:
-                    BuildDropDown<double?>(__builder, ValorD, v => ValorD = v, () => ValorD, false);
+                    BuildDropDown<double?>(builder, ValorD, v => ValorD = v, () => ValorD, false);
                     break;
                 case DataType.String:
                 case DataType.Textarea:
-                    BuildDropDown<string>(__builder, ValorS, v => ValorS = v, () => ValorS, false);
+                    BuildDropDown<string>(builder, ValorS, v => ValorS = v, () => ValorS, false);
                     break;
                 case DataType.Boolean:
-                    BuildDropDown<bool?>(__builder, ValorB, v => ValorB = v, () => ValorB, false);
+                    BuildDropDown<bool?>(builder, ValorB, v => ValorB = v, () => ValorB, false);
                     break;
                 case DataType.Date:
-                    BuildDropDown<DateTime?>(__builder, ValorDT, v => ValorDT = v, () => ValorDT, false);
+                    BuildDropDown<DateTime?>(builder, ValorDT, v => ValorDT = v, () => ValorDT, false);
                     break;
                 default:
                     // Only the fallback branch adds the item template, which repeats each item's
                     // text as a title so long entries can be read in the list.
-                    BuildDropDown<string>(__builder, ValorS, v => ValorS = v, () => ValorS, true);
+                    BuildDropDown<string>(builder, ValorS, v => ValorS = v, () => ValorS, true);
                     break;
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
     }
 
-    private void BuildDropDown<TValue>(RenderTreeBuilder __builder, TValue value, Action<TValue> setValue, Expression<Func<TValue>> valueExpression, bool withItemTemplate)
+    private void BuildDropDown<TValue>(RenderTreeBuilder builder, TValue value, Action<TValue> setValue, Expression<Func<TValue>> valueExpression, bool withItemTemplate)
     {
         // The sequence numbers stay fixed whatever TValue is, so the renderer can diff the same
         // frame positions between renders.
-        __builder.OpenComponent<SfDropDownList<TValue, CatItem>>(2);
-        __builder.AddAttribute(3, "AllowFiltering", true);
-        __builder.AddAttribute(4, "FilterType", FilterType.Contains);
-        __builder.AddAttribute(5, "HtmlAttributes", Atributos);
-        __builder.AddAttribute(6, "PopupHeight", "230px");
-        __builder.AddAttribute(7, "Placeholder", PlaceHolder);
-        __builder.AddAttribute(8, "DataSource", Catalogo);
-        __builder.AddAttribute(9, "Enabled", !this.ReadOnly);
-        __builder.AddAttribute(10, "CssClass", Celda?.GetValidationStyle());
-        __builder.AddAttribute(11, "Value", value);
-        __builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<TValue>(this, setValue));
-        __builder.AddAttribute(13, "ValueExpression", valueExpression);
-        __builder.AddAttribute(14, "ChildContent", (RenderFragment)(__builder2 =>
+        builder.OpenComponent<SfDropDownList<TValue, CatItem>>(2);
+        builder.AddAttribute(3, "AllowFiltering", true);
+        builder.AddAttribute(4, "FilterType", FilterType.Contains);
+        builder.AddAttribute(5, "HtmlAttributes", Atributos);
+        builder.AddAttribute(6, "PopupHeight", "230px");
+        builder.AddAttribute(7, "Placeholder", PlaceHolder);
+        builder.AddAttribute(8, "DataSource", Catalogo);
+        builder.AddAttribute(9, "Enabled", !this.ReadOnly);
+        builder.AddAttribute(10, "CssClass", Celda?.GetValidationStyle());
+        builder.AddAttribute(11, "Value", value);
+        builder.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<TValue>(this, setValue));
+        builder.AddAttribute(13, "ValueExpression", valueExpression);
+        builder.AddAttribute(14, "ChildContent", (RenderFragment)(content =>
         {
-            __builder2.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
+            content.OpenComponent<DropDownListEvents<TValue, CatItem>>(15);
             // The events bind to the list's own TValue (they attach only to a list of the same
             // types) and hand the pick on to the string handler; the empty entry stays null.
-            __builder2.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, e => OnChange(new ChangeEventArgs<string, CatItem> { Value = e.Value?.ToString(), ItemData = e.ItemData })));
-            __builder2.CloseComponent();
-            __builder2.OpenComponent<DropDownListFieldSettings>(17);
-            __builder2.AddAttribute(18, "Text", "Text");
-            __builder2.AddAttribute(19, "Value", "Value");
-            __builder2.CloseComponent();
+            content.AddAttribute(16, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<TValue, CatItem>>(this, e => OnChange(new ChangeEventArgs<string, CatItem> { Value = e.Value?.ToString(), ItemData = e.ItemData })));
+            content.CloseComponent();
+            content.OpenComponent<DropDownListFieldSettings>(17);
+            content.AddAttribute(18, "Text", "Text");
+            content.AddAttribute(19, "Value", "Value");
+            content.CloseComponent();
             if (withItemTemplate)
             {
-                __builder2.OpenComponent<DropDownListTemplates<CatItem>>(20);
-                __builder2.AddAttribute(21, "ItemTemplate", (RenderFragment<CatItem>)(context => __builder3 =>
+                content.OpenComponent<DropDownListTemplates<CatItem>>(20);
+                content.AddAttribute(21, "ItemTemplate", (RenderFragment<CatItem>)(context => itemContent =>
                 {
-                    __builder3.OpenElement(22, "div");
-                    __builder3.AddAttribute(23, "class", "name");
-                    __builder3.AddAttribute(24, "title", context.Text);
-                    __builder3.AddContent(25, context.Text);
-                    __builder3.CloseElement();
+                    itemContent.OpenElement(22, "div");
+                    itemContent.AddAttribute(23, "class", "name");
+                    itemContent.AddAttribute(24, "title", context.Text);
+                    itemContent.AddContent(25, context.Text);
+                    itemContent.CloseElement();
                 }));
-                __builder2.CloseComponent();
+                content.CloseComponent();
             }
-            __builder2.AddMarkupContent(26, "<style>\r\n                        input {\r\n                            height: 40px;\r\n                        }\r\n                    </style>");
+            content.AddMarkupContent(26, "<style>\r\n                        input {\r\n                            height: 40px;\r\n                        }\r\n                    </style>");
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <summary>
