@@ -144,8 +144,8 @@ namespace SharedUI.Shared.Wizard
 
         void StepSelected(int step)
         {
-            currentIndex = Convert.ToInt32(step);
-            currentKey = steps[Convert.ToInt32(step)].Key;
+            currentIndex = step;
+            currentKey = steps[step].Key;
 
         }
 
@@ -178,8 +178,8 @@ namespace SharedUI.Shared.Wizard
                 if (response.Error == false)
                 {
                     Metis.Domain.Common.Language.Wizard? savedWizard = response.Response;
-                    string? savedIndexValue = ((Parameter?)savedWizard.Metadata.Controls
-                        .Find(c => ((Parameter)c).Key.Equals("CurrentIndex", StringComparison.InvariantCultureIgnoreCase)))?.Value;
+                    string? savedIndexValue = savedWizard.Metadata.Controls
+                        .Find(c => c.Key.Equals("CurrentIndex", StringComparison.InvariantCultureIgnoreCase))?.Value;
 
                     if (savedIndexValue == null)
                     {
@@ -323,12 +323,12 @@ namespace SharedUI.Shared.Wizard
             // The metadata is preloaded before any value is written into it. currentIndex counts
             // the visible steps, so the step is found in the full step list by its key.
             Wizard?.PreloadMetadata();
-            int stepIndex = Wizard.Steps.FindIndex(s => ((Parameter)s).Key == currentKey);
+            int stepIndex = Wizard.Steps.FindIndex(s => s.Key == currentKey);
 
 			Step? currentStep = Wizard?.Steps[stepIndex];
 
             // Save Key to wizard current step in the Metadata
-            Wizard?.SetMetadataValue("stepKey", ((Parameter)(currentStep))?.Key);
+            Wizard?.SetMetadataValue("stepKey", currentStep?.Key);
             // Set Current Index to the wizard Metadata
             Wizard?.SetMetadataValue("CurrentIndex", currentIndex);
 
@@ -339,7 +339,7 @@ namespace SharedUI.Shared.Wizard
 
                     // Only the controls that the step's metadata already declares are copied from
                     // the model. Metadata keys with no matching control are skipped.
-                    var findedIcontrol = modelo.Controls.FindIndex(c => c.Key == ((Parameter)controlsToSave[i]).Key);
+                    var findedIcontrol = modelo.Controls.FindIndex(c => c.Key == controlsToSave[i].Key);
                     if (findedIcontrol < 0) {
                         continue;
                     }
@@ -364,7 +364,7 @@ namespace SharedUI.Shared.Wizard
 
 			// Forward navigation is found by the key of the current visible step, not by
 			// currentIndex, because the visible list may have changed length after the save.
-			var index = steps.FindIndex(s => ((Parameter)s).Key == currentKey);
+			var index = steps.FindIndex(s => s.Key == currentKey);
 			if (toNext)
 			{
 				// Saving the last step leaves the wizard the same way a cancel does.
@@ -375,7 +375,7 @@ namespace SharedUI.Shared.Wizard
 				else
 				{
 					currentIndex = index + 1;
-					currentKey = ((Parameter)steps[index + 1]).Key;
+					currentKey = steps[index + 1].Key;
 				}
 			}
 		}
@@ -427,7 +427,7 @@ namespace SharedUI.Shared.Wizard
 				{
 					foreach (var item in wizard.Steps)
 					{
-						if (((Parameter)item).Key == itemOfMandatoryKeys)
+						if (item.Key == itemOfMandatoryKeys)
 						{
 							item.SetMetadataValue("SavedStep", "false");
 						}
@@ -438,11 +438,11 @@ namespace SharedUI.Shared.Wizard
 
 		private void OnPreviusClic(MethodVM modelo)
         {
-            var index = steps.FindIndex(s => ((Parameter)s).Key == currentKey);
+            var index = steps.FindIndex(s => s.Key == currentKey);
             // The caller keeps the previous button off the first step. At index 0 the lookup below
             // would be out of range.
             currentIndex = index - 1;
-            currentKey = ((Parameter)steps[index - 1]).Key;
+            currentKey = steps[index - 1].Key;
         }
 
         private void OnWizardCancel()         
@@ -531,7 +531,7 @@ namespace SharedUI.Shared.Wizard
             builder.OpenComponent<MethodWizardSteps>(34);
             builder.AddAttribute(35, "CurrentIndex", (int?)currentIndex);
             builder.AddAttribute(36, "Steps", steps);
-            builder.AddAttribute(37, "XmlWizard", ((Parameter)Wizard).XmlConfig);
+            builder.AddAttribute(37, "XmlWizard", Wizard.XmlConfig);
             builder.AddAttribute(38, "NodeType", Model.Name);
             builder.AddAttribute(39, "OnStepSelected", EventCallback.Factory.Create<int>(this, StepSelected));
             builder.AddAttribute(40, "Wizard", Wizard);
