@@ -405,7 +405,7 @@ namespace SharedUI.Shared.Wizard
 			return value;
 		}
 
-		private void FindMandatorySteps(Metis.Domain.Common.Language.Wizard? wizard, int currentIndex)
+		private void FindMandatorySteps(Metis.Domain.Common.Language.Wizard? wizard, int stepIndex)
 		{
 			string? mandatoryKeys=null;
             try
@@ -413,7 +413,7 @@ namespace SharedUI.Shared.Wizard
                 // MandatoryAfterSave holds a comma-separated list of step keys. Each listed step
                 // is marked not saved, so it has to be saved again. Keys are compared exactly,
                 // with no trimming, so "a, b" does not match a key "b".
-                mandatoryKeys = wizard?.Steps[currentIndex].GetAttributeValue("MandatoryAfterSave", null);
+                mandatoryKeys = wizard?.Steps[stepIndex].GetAttributeValue("MandatoryAfterSave", null);
             }
             catch (Exception e)
             {
