@@ -81,7 +81,7 @@ namespace SharedUI.Shared.Workflow
             builder.OpenComponent<SfComboBox<int?, StepQueue>>(7);
             builder.AddAttribute(8, "PopupHeight", "230px");
             builder.AddAttribute(9, "Placeholder", (string)Localizer["-- Select the User --"]);
-            builder.AddAttribute(10, "DataSource", (IEnumerable<StepQueue>)StepQueues);
+            builder.AddAttribute(10, "DataSource", StepQueues);
             builder.AddAttribute(11, "style", "font-size: 1rem !important;");
             builder.AddAttribute(12, "Value", ComboBoxValue);
             // ValueChanged and ValueExpression together give the combo box two-way binding to
@@ -91,7 +91,7 @@ namespace SharedUI.Shared.Workflow
             builder.AddAttribute(15, "ChildContent", (RenderFragment)(child =>
             {
                 child.OpenComponent<ComboBoxEvents<int?, StepQueue>>(16);
-                child.AddAttribute(17, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<int?, StepQueue>>(this, new Action<ChangeEventArgs<int?, StepQueue>>(OnChange)));
+                child.AddAttribute(17, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<int?, StepQueue>>(this, OnChange));
                 child.CloseComponent();
                 child.OpenComponent<ComboBoxFieldSettings>(18);
                 // The text and value field names must match the StepQueue property names, or the

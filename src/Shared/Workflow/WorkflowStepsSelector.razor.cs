@@ -132,7 +132,7 @@ namespace SharedUI.Shared.Workflow
                 builder.OpenComponent<SfComboBox<string, TargetStep>>(12);
                 builder.AddAttribute(13, "PopupHeight", "230px");
                 builder.AddAttribute(14, "Placeholder", (string)Localizer["-- Select the Step --"]);
-                builder.AddAttribute(15, "DataSource", (IEnumerable<TargetStep>)Steps);
+                builder.AddAttribute(15, "DataSource", Steps);
                 builder.AddAttribute(16, "style", "font-size: 1rem !important;");
                 builder.AddAttribute(17, "Value", ComboBoxValue);
                 builder.AddAttribute(18, "ValueChanged", EventCallback.Factory.Create<string>(this, (string value) => ComboBoxValue = value));
@@ -140,7 +140,7 @@ namespace SharedUI.Shared.Workflow
                 builder.AddAttribute(20, "ChildContent", (RenderFragment)(child =>
                 {
                     child.OpenComponent<ComboBoxEvents<string, TargetStep>>(21);
-                    child.AddAttribute(22, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<string, TargetStep>>(this, new Func<ChangeEventArgs<string, TargetStep>, Task>(OnChange)));
+                    child.AddAttribute(22, "ValueChange", EventCallback.Factory.Create<ChangeEventArgs<string, TargetStep>>(this, OnChange));
                     child.CloseComponent();
                     child.OpenComponent<ComboBoxFieldSettings>(23);
                     child.AddAttribute(24, "Text", "Name");
@@ -165,7 +165,7 @@ namespace SharedUI.Shared.Workflow
                 builder.AddAttribute(32, "class", "form-control");
                 builder.AddAttribute(33, "rows", "3");
                 builder.AddAttribute(34, "placeholder", (string)Localizer["Put a comment (máx 1000 characters)."]);
-                builder.AddAttribute(35, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, new Action<FocusEventArgs>(SaveComment)));
+                builder.AddAttribute(35, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, SaveComment));
                 builder.AddAttribute(36, "value", BindConverter.FormatValue(comment));
                 // The local comment updates on the change event. The blur handler then copies it
                 // to State.StepComment.
