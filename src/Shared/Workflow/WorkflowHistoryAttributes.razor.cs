@@ -308,9 +308,9 @@ public partial class WorkflowHistoryAttributes : ComponentBase
     /// </summary>
     /// <param name="date"></param>
     /// <returns></returns>
-    private string TimestampToDateTime(string date)
+    private string DateTimeToTimestamp(string date)
     {
-        string returnDCT = "";
+        string timestamp = "";
         Char[] chArray = new Char[date.Length];
         chArray = date.ToCharArray();
         for (int i = 0; i < date.Length; i++)
@@ -322,9 +322,9 @@ public partial class WorkflowHistoryAttributes : ComponentBase
             {
                 conversion = intValue.ToString();
             }
-            returnDCT += conversion;
+            timestamp += conversion;
         }
-        return returnDCT;
+        return timestamp;
     }
 
     /// <summary>
