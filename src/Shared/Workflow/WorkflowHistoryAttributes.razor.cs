@@ -25,7 +25,7 @@ public partial class WorkflowHistoryAttributes : ComponentBase
     /// </summary>
     private const string ID_TAB_WORKFLOW_HISTORY = "mm-tab-workflow-history";
     /// <summary>
-    /// Not referenced in the code shown; the tab ids below are the constants that drive OpenTab.
+    /// Not referenced; the tab ids below are the constants that drive OpenTab.
     /// </summary>
     private readonly string WORKFLOW_HISTORY = "Worflow";
     private readonly string WORKFLOW_ATTRIBUTE = "Worflow Attribute";
