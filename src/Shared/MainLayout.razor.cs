@@ -144,7 +144,7 @@ namespace SharedUI.Shared
             builder.OpenComponent<ControlSideBar>(9);
             builder.AddAttribute(10, "ChildContent", (RenderFragment)(controlSideBar =>
             {
-                controlSideBar.OpenComponent<RigthSiteMenu>(0);
+                controlSideBar.OpenComponent<RightSideMenu>(0);
                 controlSideBar.CloseComponent();
             }));
             builder.CloseComponent();

@@ -9,7 +9,7 @@ namespace SharedUI.Shared.Options
     /// This is the content of the right control side bar, which currently holds only the language
     /// selector.
     /// </summary>
-    public class RigthSiteMenu: ComponentBase
+    public class RightSideMenu: ComponentBase
     {
         [Inject] 
         IStringLocalizer<SharedUI.Localization.Resources> Localizer { get; set; } = null!;
