@@ -22,33 +22,33 @@ public class HttpWrapper : IHttpWrapper
     {
         // This call is outside the try, so network failures and token exceptions reach the caller
         // instead of becoming an error result.
-        var responseHtml = await _httpClient.GetAsync(url);
+        var httpResponseMessage = await _httpClient.GetAsync(url);
         try
         {
-            if (responseHtml == null)
+            if (httpResponseMessage == null)
                 return new ResponseHttpWrapper<T>(default,
                                                   true,
-                                                  responseHtml);
+                                                  httpResponseMessage);
             // Non-success statuses return Error true with a default value, and the raw message is
             // kept for inspection.
-            if (responseHtml.IsSuccessStatusCode)
+            if (httpResponseMessage.IsSuccessStatusCode)
             {
-                T? response = await DeserializarResponse<T>(responseHtml, JsonSerializerOptionsDefault);
+                T? response = await DeserializarResponse<T>(httpResponseMessage, JsonSerializerOptionsDefault);
                 return new ResponseHttpWrapper<T>(response!,
                                                   false,
-                                                  responseHtml);
+                                                  httpResponseMessage);
             }
 
             return new ResponseHttpWrapper<T>(default!,
                                               true,
-                                              responseHtml);
+                                              httpResponseMessage);
             
         }
         catch (Exception)
         {
             return new ResponseHttpWrapper<T>(default!,
                                               true,
-                                              responseHtml);
+                                              httpResponseMessage);
         }
 
     }
