@@ -251,14 +251,10 @@ namespace SharedUI.Shared
             {
                 var savedcontrols = JsonSerializer.Deserialize<List<JsonControl>>(metodojson);
 
-                var MethodToSave = new AutoSavedMethod()
+                return new AutoSavedMethod()
                 {
                     Controls = savedcontrols
                 };
-
-
-
-                return MethodToSave;
             }
 
             return null;

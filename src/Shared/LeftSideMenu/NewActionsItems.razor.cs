@@ -131,8 +131,7 @@ namespace SharedUI.Shared.LeftSideMenu
             }
             else if (cadena.Length > lenghtReq)
             {
-                var salida = cadena.Substring(0, lenghtReq) + "...";
-                return salida;
+                return cadena.Substring(0, lenghtReq) + "...";
             }
             else
             {
