@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Web.Virtualization;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
 using Microsoft.JSInterop;
-using System.Net.Http.Json;
-using System.Net.Http;
 using System.Linq.Expressions;
 using System.Net.NetworkInformation;
 using System.Web;
@@ -19,17 +17,8 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Components;
 using System.Net.Mail;
 using Blazored.LocalStorage;
-using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Routing;
-using Microsoft.AspNetCore.Components.Web;
-using Microsoft.AspNetCore.Components.Web.Virtualization;
-using Microsoft.AspNetCore.Components.WebAssembly.Http;
-using Microsoft.JSInterop;
 using SharedUI;
 using Blazored.Toast;
-using Blazored.LocalStorage;
 
 namespace SharedUI
 {
