@@ -87,25 +87,25 @@ public class WelcomePickup : ComponentBase
         }
     }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "section");
-        __builder.AddAttribute(1, "aria-labelledby", "pickups");
-        __builder.AddAttribute(2, "b-a4gjb3d4p1");
-        __builder.AddMarkupContent(3, "<h3 id=\"pickups\" b-a4gjb3d4p1>Pick up where you left off.</h3>");
+        builder.OpenElement(0, "section");
+        builder.AddAttribute(1, "aria-labelledby", "pickups");
+        builder.AddAttribute(2, "b-a4gjb3d4p1");
+        builder.AddMarkupContent(3, "<h3 id=\"pickups\" b-a4gjb3d4p1>Pick up where you left off.</h3>");
         // An empty list shows the loading placeholder; a null Model falls through to the else
         // branch and renders an empty list container instead.
         if (Model?.HomePickupDtos.Count == 0)
         {
-            __builder.OpenComponent<MMSmallCardLoading>(4);
-            __builder.CloseComponent();
+            builder.OpenComponent<MMSmallCardLoading>(4);
+            builder.CloseComponent();
         }
         else
         {
-            __builder.OpenElement(5, "div");
-            __builder.AddAttribute(6, "class", "row mt-2");
-            __builder.AddAttribute(7, "role", "list");
-            __builder.AddAttribute(8, "b-a4gjb3d4p1");
+            builder.OpenElement(5, "div");
+            builder.AddAttribute(6, "class", "row mt-2");
+            builder.AddAttribute(7, "role", "list");
+            builder.AddAttribute(8, "b-a4gjb3d4p1");
             int position = 1;
             foreach (var pickup in Model?.HomePickupDtos ?? Enumerable.Empty<WelcomePickupDto>())
             {
@@ -115,32 +115,32 @@ public class WelcomePickup : ComponentBase
                 attributes.Add("aria-label", Localizer[$"{pickup.Name} {pickup.TypeName} {position} of {Model?.HomePickupDtos.Count}"]);
                 attributes.Add("title", Localizer[pickup.Name]);
 
-                __builder.OpenComponent<MMCardGeneric>(9);
-                __builder.AddAttribute(10, "Link", pickup.UriPath);
-                __builder.AddAttribute(11, "CardContainerCssClass", "col-md-6 col-lg-3");
-                __builder.AddAttribute(12, "AdditionalParameters", attributes);
-                __builder.AddAttribute(13, "CardBody", (RenderFragment)(__builder2 =>
+                builder.OpenComponent<MMCardGeneric>(9);
+                builder.AddAttribute(10, "Link", pickup.UriPath);
+                builder.AddAttribute(11, "CardContainerCssClass", "col-md-6 col-lg-3");
+                builder.AddAttribute(12, "AdditionalParameters", attributes);
+                builder.AddAttribute(13, "CardBody", (RenderFragment)(content =>
                 {
-                    __builder2.OpenElement(14, "div");
-                    __builder2.AddAttribute(15, "class", "pickup-body");
-                    __builder2.AddAttribute(16, "b-a4gjb3d4p1");
-                    __builder2.AddContent(17, TextTruncate(80, Localizer[pickup.Name]));
-                    __builder2.CloseElement();
+                    content.OpenElement(14, "div");
+                    content.AddAttribute(15, "class", "pickup-body");
+                    content.AddAttribute(16, "b-a4gjb3d4p1");
+                    content.AddContent(17, TextTruncate(80, Localizer[pickup.Name]));
+                    content.CloseElement();
                 }));
-                __builder.AddAttribute(18, "CardFooter", (RenderFragment)(__builder2 =>
+                builder.AddAttribute(18, "CardFooter", (RenderFragment)(content =>
                 {
-                    __builder2.OpenElement(19, "span");
-                    __builder2.AddAttribute(20, "class", "ml-4");
-                    __builder2.AddAttribute(21, "title", pickup.TypeName);
-                    __builder2.AddAttribute(22, "b-a4gjb3d4p1");
-                    __builder2.AddContent(23, pickup.TypeName);
-                    __builder2.CloseElement();
+                    content.OpenElement(19, "span");
+                    content.AddAttribute(20, "class", "ml-4");
+                    content.AddAttribute(21, "title", pickup.TypeName);
+                    content.AddAttribute(22, "b-a4gjb3d4p1");
+                    content.AddContent(23, pickup.TypeName);
+                    content.CloseElement();
                 }));
-                __builder.CloseComponent();
+                builder.CloseComponent();
                 position++;
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

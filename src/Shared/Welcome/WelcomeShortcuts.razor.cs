@@ -49,27 +49,27 @@ public class WelcomeShortcuts : ComponentBase
 
     private void NavTo(string url) => Navigation?.NavigateTo(url, false, false);
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "section");
-        __builder.AddAttribute(1, "aria-labelledby", "shortcuts");
-        __builder.AddAttribute(2, "b-8pbucn96a6");
-        __builder.OpenElement(3, "h2");
-        __builder.AddAttribute(4, "id", "shortcuts");
-        __builder.AddAttribute(5, "b-8pbucn96a6");
-        __builder.AddContent(6, Localizer["Click on shortcuts below to get started on your work."].Value);
-        __builder.CloseElement();
+        builder.OpenElement(0, "section");
+        builder.AddAttribute(1, "aria-labelledby", "shortcuts");
+        builder.AddAttribute(2, "b-8pbucn96a6");
+        builder.OpenElement(3, "h2");
+        builder.AddAttribute(4, "id", "shortcuts");
+        builder.AddAttribute(5, "b-8pbucn96a6");
+        builder.AddContent(6, Localizer["Click on shortcuts below to get started on your work."].Value);
+        builder.CloseElement();
         if (Shortcuts == null)
         {
-            __builder.OpenComponent<MMSmallCardLoading>(7);
-            __builder.CloseComponent();
+            builder.OpenComponent<MMSmallCardLoading>(7);
+            builder.CloseComponent();
         }
         else
         {
-            __builder.OpenElement(8, "div");
-            __builder.AddAttribute(9, "class", "row mt-2");
-            __builder.AddAttribute(10, "role", "list");
-            __builder.AddAttribute(11, "b-8pbucn96a6");
+            builder.OpenElement(8, "div");
+            builder.AddAttribute(9, "class", "row mt-2");
+            builder.AddAttribute(10, "role", "list");
+            builder.AddAttribute(11, "b-8pbucn96a6");
             int position = 1;
             foreach (var shortcut in Shortcuts)
             {
@@ -80,42 +80,42 @@ public class WelcomeShortcuts : ComponentBase
 
                 // Each card sits in its own listitem wrapper, which carries the column classes;
                 // that is why the card's CardContainerCssClass is left blank.
-                __builder.OpenElement(12, "div");
-                __builder.AddAttribute(13, "role", "listitem");
-                __builder.AddAttribute(14, "class", "col-md-6 col-lg-3");
-                __builder.AddAttribute(15, "b-8pbucn96a6");
-                __builder.OpenComponent<MMCardGeneric>(16);
-                __builder.AddAttribute(17, "Link", shortcut.Uri);
-                __builder.AddAttribute(18, "CardContainerCssClass", " ");
-                __builder.AddAttribute(19, "CardAdditionalCssClass", "welcome-card-shortcut-decor cursor-pointer");
+                builder.OpenElement(12, "div");
+                builder.AddAttribute(13, "role", "listitem");
+                builder.AddAttribute(14, "class", "col-md-6 col-lg-3");
+                builder.AddAttribute(15, "b-8pbucn96a6");
+                builder.OpenComponent<MMCardGeneric>(16);
+                builder.AddAttribute(17, "Link", shortcut.Uri);
+                builder.AddAttribute(18, "CardContainerCssClass", " ");
+                builder.AddAttribute(19, "CardAdditionalCssClass", "welcome-card-shortcut-decor cursor-pointer");
                 // The color string is concatenated straight into the style; an empty color
                 // produces "background-color:;".
-                __builder.AddAttribute(20, "CardFooterStyle", "background-color:" + shortcut.Color + ";");
-                __builder.AddAttribute(21, "AdditionalParameters", attributes);
-                __builder.AddAttribute(22, "CardBody", (RenderFragment)(__builder2 =>
+                builder.AddAttribute(20, "CardFooterStyle", "background-color:" + shortcut.Color + ";");
+                builder.AddAttribute(21, "AdditionalParameters", attributes);
+                builder.AddAttribute(22, "CardBody", (RenderFragment)(content =>
                 {
-                    __builder2.OpenElement(23, "div");
-                    __builder2.AddAttribute(24, "class", "shortcut-text");
-                    __builder2.AddAttribute(25, "b-8pbucn96a6");
-                    __builder2.AddContent(26, shortcut.Description);
-                    __builder2.CloseElement();
+                    content.OpenElement(23, "div");
+                    content.AddAttribute(24, "class", "shortcut-text");
+                    content.AddAttribute(25, "b-8pbucn96a6");
+                    content.AddContent(26, shortcut.Description);
+                    content.CloseElement();
                 }));
-                __builder.AddAttribute(27, "CardFooter", (RenderFragment)(__builder2 =>
+                builder.AddAttribute(27, "CardFooter", (RenderFragment)(content =>
                 {
-                    __builder2.OpenElement(28, "span");
-                    __builder2.AddAttribute(29, "style", "color: " + shortcut.ColorTetxFooter);
-                    __builder2.AddAttribute(30, "class", "ml-4");
-                    __builder2.AddAttribute(31, "title", shortcut.Title);
-                    __builder2.AddAttribute(32, "b-8pbucn96a6");
-                    __builder2.AddContent(33, shortcut.Title);
-                    __builder2.CloseElement();
+                    content.OpenElement(28, "span");
+                    content.AddAttribute(29, "style", "color: " + shortcut.ColorTetxFooter);
+                    content.AddAttribute(30, "class", "ml-4");
+                    content.AddAttribute(31, "title", shortcut.Title);
+                    content.AddAttribute(32, "b-8pbucn96a6");
+                    content.AddContent(33, shortcut.Title);
+                    content.CloseElement();
                 }));
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.CloseComponent();
+                builder.CloseElement();
                 position++;
             }
-            __builder.CloseElement();
+            builder.CloseElement();
         }
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }
