@@ -23,9 +23,8 @@ using Blazored.Toast;
 namespace SharedUI
 {
     /// <summary>
-    /// Shared base for the component files in this folder; the using directives above apply to
-    /// every file in the SharedUI namespace that needs them, so removing one can break pages
-    /// elsewhere.
+    /// Names the SharedUI assembly for the client's router (App.razor); the using directives
+    /// above apply to this file only.
     /// </summary>
     public class _Imports : ComponentBase
     {
@@ -33,7 +32,7 @@ namespace SharedUI
         /// Renders nothing by design; the class exists only to carry the imports, so adding markup
         /// here would show up wherever it is used.
         /// </summary>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
         }
     }
